@@ -1,5 +1,4 @@
 using Autodesk.Revit.DB;
-using Newtonsoft.Json;
 using ZENRERO.Revit.Business;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Analysis;
 using ZENRERO.Revit.DataAccess;
 using System.Linq;
 

@@ -1,4 +1,4 @@
-using ZENRERO.Revit.Helpers.Utils;
+using static ZENRERO.Revit.Helpers.Utils;
 using System;
 using System.Data;
 using System.Collections.ObjectModel;

@@ -5,7 +5,7 @@ using System.Data;
 using System.Linq;
 using ZENRERO.Revit.DataAccess.Tools;
 using ZENRERO.Revit.Business;
-using ZENRERO.Revit.Helpers.Utils;
+using static ZENRERO.Revit.Helpers.Utils;
 
 #nullable disable
 namespace ZENRERO.Revit.DataAccess;
@@ -130,7 +130,7 @@ internal class ConditionsManager
       // the loop.
       if (inStatement.Contains(","))
       {
-        inStatement = inStatement[..inStatement.LastIndexOf(',')];
+        inStatement = inStatement.Substring(0, inStatement.LastIndexOf(','));
       }
       inStatement += ")";
 

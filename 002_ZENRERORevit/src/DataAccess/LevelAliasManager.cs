@@ -1,6 +1,6 @@
 using System;
 using ZENRERO.Revit.DataAccess.Tools;
-using ZENRERO.Revit.Helpers.Utils;
+using static ZENRERO.Revit.Helpers.Utils;
 using System.Data;
 
 #nullable disable

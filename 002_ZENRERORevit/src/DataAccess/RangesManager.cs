@@ -1,8 +1,7 @@
 using ZENRERO.Revit.DataAccess.Tools;
-using ZENRERO.Revit.Models.Conditions;
 using System;
 using System.Data;
-using ZENRERO.Revit.Helpers.Utils;
+using static ZENRERO.Revit.Helpers.Utils;
 
 namespace ZENRERO.Revit.DataAccess
 {

@@ -1,5 +1,5 @@
 using ZENRERO.Revit.DataAccess.Tools;
-using ZENRERO.Revit.Helpers.Utils;
+using static ZENRERO.Revit.Helpers.Utils;
 using System;
 using System.Data;
 

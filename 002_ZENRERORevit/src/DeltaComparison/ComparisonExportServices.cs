@@ -1,4 +1,3 @@
-using LotSpec.Logging;
 using ZENRERO.Revit.DeltaComparison.Models;
 using ZENRERO.Revit.External_Event_Handlers;
 using ZENRERO.Revit.PipelineAPI;

@@ -1,5 +1,4 @@
 using LotSpec.Common.Models;
-using LotSpec.Logging;
 using ZENRERO.Revit.DeltaComparison.Models;
 using ZENRERO.Revit.External_Event_Handlers;
 using ZENRERO.Revit.LotSpecCommon;

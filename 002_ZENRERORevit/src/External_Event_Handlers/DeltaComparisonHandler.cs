@@ -1,6 +1,6 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using GarbeRen.Common.Models;
+using LotSpec.Common.Models;
 using ZENRERO.Pipeline.SharedLib;
 using ZENRERO.Revit.DeltaComparison;
 using ZENRERO.Revit.DeltaComparison.Models;

@@ -7,12 +7,10 @@ using System.Windows.Forms;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
-using Microsoft.Reporting.WinForms;
 
 using ZENRERO.Revit.Business;
 using ZENRERO.Revit.DataAccess;
 using ZENRERO.Revit.ScanningEngine;
-using ZENRERO.Revit.Properties;
 using ZENRERO.Revit.Views;
 
 namespace ZENRERO.Revit.External_Event_Handlers

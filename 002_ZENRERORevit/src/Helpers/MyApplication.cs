@@ -1,5 +1,4 @@
 using ZENRERO.Revit.DataAccess.Tools;
-using ZENRERO.Revit.SharedLib.SharedSource;
 
 
 namespace ZENRERO.Revit.Helpers

@@ -1,4 +1,3 @@
-using ZENRERO.Revit.SharedLib.SharedSource;
 
 
 namespace ZENRERO.Revit.Helpers

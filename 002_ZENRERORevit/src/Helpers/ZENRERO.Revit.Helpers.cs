@@ -633,11 +633,11 @@ namespace ZENRERO.Revit.Helpers
                 return null;
         }
 
-        internal class Settings
+        internal class OptionSupportSettings
         {
             internal static void OverwriteOptionSupportSetting(string value)
             {
-                Logger.LogDebug("Utils.Settings.OverwriteOptionSupportSetting");
+                Logger.LogDebug("Utils.OptionSupportSettings.OverwriteOptionSupportSetting");
 
                 // Saving persists the setting at once, so it survives a restart.
                 ZENRERO.Revit.Properties.Settings.Default.OptionsSupport = value;

@@ -5,13 +5,12 @@ using Microsoft.Win32;
 using ZENRERO.Pipeline.SharedLib;
 using System.Collections.ObjectModel;
 using ZENRERO.Revit.PipelineAPI.DataAccess.Tools;
-using ZENRERO.Revit.Helpers.Utils;
+using static ZENRERO.Revit.Helpers.Utils;
 using ZENRERO.Revit.ScanningEngine;
 using ZENRERO.Revit.Properties;
 using PipelineIntegrator;
 using ZENRERO.Revit.Business;
 using ZENRERO.Revit.API.Models;
-using ZENRERO.Revit.UI;
 using ZENRERO.Revit.PipelineAPI.DataAccess;
 
 namespace ZENRERO.Revit.PipelineAPI

@@ -7,7 +7,7 @@ using Autodesk.Revit.DB;
 using ZENRERO.Revit.Business;
 using ZENRERO.Revit.DataAccess;
 using ZENRERO.Revit.Helpers;
-using ZENRERO.Revit.Helpers.Utils;
+using static ZENRERO.Revit.Helpers.Utils;
 
 namespace ZENRERO.Revit.ScanningEngine
 {

@@ -1,21 +1,15 @@
 using System;
 using System.Data;
 using System.Collections.Generic;
-using System.Collections.Immutable;
 using System.ComponentModel;
 using System.Linq;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using Microsoft.VisualBasic;
-using Microsoft.Data.Sqlite;
-using ZENRERO.Revit.Helpers.DB;
-using ZENRERO.Revit.Helpers.DB.Sqlite;
-using ZENRERO.Revit.Helpers.Utils;
+using static ZENRERO.Revit.Helpers.Utils;
 using ZENRERO.Revit.DataAccess;
-using ZENRERO.Revit.Host;
 using ZENRERO.Revit.Business;
-using GarbeRen.Common;
 using static ZENRERO.Revit.Helpers.Utils.RoomSupport;
 
 namespace ZENRERO.Revit.ScanningEngine

@@ -6,7 +6,7 @@ using System.IO;
 using System.Xml.Serialization;
 using Microsoft.Reporting.WinForms;
 using System.Linq;
-using ZENRERO.Revit.API.Utils;
+using static ZENRERO.Revit.API.Utils;
 using Autodesk.Revit.DB;
 
 #region Additional Namespaces

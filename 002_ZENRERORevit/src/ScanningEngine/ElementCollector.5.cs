@@ -4,19 +4,14 @@ using System.Linq;
 using System.Text;
 using Autodesk.Revit.DB;
 using ZENRERO.Revit.Business;
-using ZENRERO.Revit.APIHelper;
 using System.Data;
 using Microsoft.Reporting.WinForms;
-using ZENRERO.Revit.Helpers.Domain;
 using Autodesk.Revit.DB.ExtensibleStorage;
-using ZENRERO.Revit.Filters.FilterOptions;
 using ZENRERO.Revit.API.Models;
 using System.IO;
-using ZENRERO.Revit.Helpers.Utils;
-using Autodesk.Revit;
+using static ZENRERO.Revit.Helpers.Utils;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB.Architecture;
-using Autodesk.Revit.DB.Events;
 using ZENRERO.Revit.LotSpecCommon;
 
 namespace ZENRERO.Revit.ScanningEngine

@@ -3,7 +3,6 @@ using ZENRERO.Revit.Business;
 using ZENRERO.Revit.Business.Model;
 using ZENRERO.Revit.DataAccess;
 using ZENRERO.Revit.Views.Helpers;
-using ZENRERO.Utils;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

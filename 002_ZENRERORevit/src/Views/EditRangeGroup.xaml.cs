@@ -6,13 +6,10 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Forms;
 
-using ZENRERO_Revit;
 using ZENRERO.Revit.Business;
 using ZENRERO.Revit.DataAccess;
 using ZENRERO.Revit.Views.Helpers;
-using ZENRERO.Revit.Business.QueryExceptions;
 using ZENRERO.Revit;
-using Ini;
 
 namespace ZENRERO.Revit.Views
 {

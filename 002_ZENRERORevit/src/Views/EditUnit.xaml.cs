@@ -6,11 +6,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using ZENRERO_Revit;
 using ZENRERO.Revit.Business;
 using ZENRERO.Revit.DataAccess;
 using ZENRERO.Revit.Views.Helpers;
-using ZENRERO.Revit.Business.QueryExceptions;
 
 using System.Xml.Serialization;
 

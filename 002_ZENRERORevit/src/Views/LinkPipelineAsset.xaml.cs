@@ -1,7 +1,5 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
-using Autodesk.Revit.DB.Mechanical;
-using Autodesk.Revit.DB.Plumbing;
 using ZENRERO.Pipeline.SharedLib;
 using ZENRERO.Revit.PipelineAPI;
 using ZENRERO.Revit.Views.Helpers;

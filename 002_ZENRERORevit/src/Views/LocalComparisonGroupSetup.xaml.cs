@@ -2,7 +2,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
-using LotSpec.Common;
 using LotSpec.Common.Models;
 using ZENRERO.Revit.DeltaComparison;
 using ZENRERO.Revit.DeltaComparison.Models;
@@ -11,7 +10,6 @@ using ZENRERO.Revit.LotSpecCommon;
 using ZENRERO.Revit.PipelineAPI;
 using ZENRERO.Revit.Views.Helpers;
 using System.Collections.ObjectModel;
-using Logger = LotSpec.Logging.NetCoreZENRERO.Logger;
 
 namespace ZENRERO.Revit.Views;
 

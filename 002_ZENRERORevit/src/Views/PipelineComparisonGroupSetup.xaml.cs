@@ -8,15 +8,12 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
-using LotSpec.Common;
-using LotSpec.Common.LotSpecXml;
+using static LotSpec.Common.LotSpecXml;
 using LotSpec.Common.Models;
 using ZENRERO.Pipeline.SharedLib;
 using ZENRERO.Revit.Helpers;
-using ZENRERO.Revit.ILotSpecCommon;
 using ZENRERO.Revit.PipelineAPI;
 using ZENRERO.Revit.PipelineAPI.DataAccess.Tools;
-using ZENRERO.Revit.Services;
 using ZENRERO.Revit.Views.Helpers;
 using System;
 

@@ -1,7 +1,5 @@
-using ZENRERO.Core.Constants;
 using ZENRERO.Revit.PipelineAPI;
 using ZENRERO.Revit.Views.Helpers;
-using ZENRERO.Utils;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;

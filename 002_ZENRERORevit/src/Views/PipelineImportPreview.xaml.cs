@@ -1,10 +1,7 @@
-using GarbeRen.Revit.Helpers;
-using ZENRERO.Core.Constants;
 using ZENRERO.Pipeline.SharedLib;
 using ZENRERO.Revit.External_Event_Handlers;
 using ZENRERO.Revit.PipelineAPI;
 using ZENRERO.Revit.Views.Helpers;
-using ZENRERO.Utils;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -18,9 +15,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Microsoft.Extensions.Configuration;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 
 namespace ZENRERO.Revit.Views
 {

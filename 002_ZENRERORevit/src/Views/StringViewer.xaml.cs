@@ -1,4 +1,3 @@
-using ClosedXML.Excel;
 using Microsoft.Win32;
 using ZENRERO.Revit.Helpers;
 using System.Windows;

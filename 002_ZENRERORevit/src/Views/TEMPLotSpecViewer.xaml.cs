@@ -1,18 +1,9 @@
-using ClosedXML.Excel;
-using LotSpec.Common.Models;
-using LotSpec.Common.Services;
-using LotSpec.DataIsolation;
-using LotSpec.DataIsolation.Repositories;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Win32;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Input;
 using ZENRERO.Revit.Views.Helpers;
-using ClosedXML.Excel;
-using ZENRERO.Revit.Utilities;
 using Autodesk.Revit.DB;
-using LotSpec.Revit;
 using ZENRERO.Revit.LotSpecCommon;
 
 

@@ -650,7 +650,7 @@ namespace ZENRERO.Revit.API.ScanningEngine
             {
                 // The setting is overwritten through the settings helper rather than through
                 // Settings.Default directly.
-                ZENRERO.Revit.Helpers.Utils.Settings.OverwriteOptionSupportSetting("Revit");
+                ZENRERO.Revit.Helpers.Utils.OptionSupportSettings.OverwriteOptionSupportSetting("Revit");
                 List<Document> myDocs = new List<Document>();
                 if (includeLinks)
                 {

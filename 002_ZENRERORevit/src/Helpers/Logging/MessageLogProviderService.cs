@@ -1,4 +1,3 @@
-using Helpers;
 using System;
 using System.Windows;
 

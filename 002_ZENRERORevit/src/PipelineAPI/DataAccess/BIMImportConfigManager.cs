@@ -2,7 +2,7 @@ using ZENRERO.Revit.PipelineAPI.DataAccess.Tools;
 using System;
 using System.Data;
 using System.Linq;
-using ZENRERO.Revit.Helpers.Utils;
+using static ZENRERO.Revit.Helpers.Utils;
 
 namespace ZENRERO.Revit.PipelineAPI.DataAccess
 {

@@ -1,4 +1,4 @@
-using ZENRERO.Revit.Helpers.Utils;
+using static ZENRERO.Revit.Helpers.Utils;
 using ZENRERO.Revit.PipelineAPI.DataAccess.Tools;
 using System;
 using System.Data;

@@ -1,9 +1,8 @@
 #nullable disable
 using ZENRERO.Revit.PipelineAPI.DataAccess.Tools;
-using ZENRERO.Revit.PipelineAPI.Logging;
 using System;
 using System.Data;
-using ZENRERO.Revit.Helpers.Utils;
+using static ZENRERO.Revit.Helpers.Utils;
 
 namespace ZENRERO.Revit.PipelineAPI.DataAccess
 {

@@ -2,7 +2,6 @@ using LotSpec.Common;
 using LotSpec.Common.Models;
 using ZENRERO.Pipeline.SharedLib;
 using ZENRERO.Revit.Views;
-using ZENRERO.SharedLib;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
