@@ -33,7 +33,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <param name="_options"></param>
         internal static ObservableCollection<LocalComparisonGroupModel> GenerateComparisonGroups(ObservableCollection<OptSet> _optSets, int _pipelineMax, string _path, string _houseId, ObservableCollection<LocalComparisonGroupOptionModel> _options)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.GenerateComparisonGroups");
+            Logger.LogDebug("CompGroupTools.GenerateComparisonGroups");
             notificationCount = 0;
             maxLevel = _pipelineMax;
             path = _path;
@@ -92,7 +92,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <returns></returns>
         private static int GetMaxOptsPerOptSet()
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.GetMaxOptsPerOptSet");
+            Logger.LogDebug("CompGroupTools.GetMaxOptsPerOptSet");
             int maxOptsPerOptSet = 0;
             foreach (OptSet os in OptSets)
             {
@@ -108,7 +108,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <returns></returns>
         private static bool FindBaseOptSets(ref List<OptSet> qBaseOptSets, ref int maxOptsPerOptSet)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.FindBaseOptSets");
+            Logger.LogDebug("CompGroupTools.FindBaseOptSets");
             bool attemptFindBaseOptSets = true;
             while (attemptFindBaseOptSets)
             {
@@ -144,7 +144,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <param name="baseOptSet"></param>
         private static void TryGetBaseOptFromSingleOptSet(List<OptSet> qBaseOptSets, string _path, ref OptSel baseOpt, ref List<OptSel> baseOpts, ref OptSet baseOptSet)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.TryGetBaseOptFromSingleOptSet");
+            Logger.LogDebug("CompGroupTools.TryGetBaseOptFromSingleOptSet");
             ObservableCollection<OptGroup> groups = new ObservableCollection<OptGroup>();
             foreach (OptSet os in qBaseOptSets)
             {
@@ -195,7 +195,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <returns></returns>
         private static bool TryGetBaseOptFromUserSelection(List<OptSet> qBaseOptSets, ref OptSet baseOptSet, ref OptSel baseOpt, ref List<OptSel> baseOpts, ref List<OptSel> baseOptsBeyondBaseOpt)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.TryGetBaseOptFromUserSelection");
+            Logger.LogDebug("CompGroupTools.TryGetBaseOptFromUserSelection");
             if (!ShowAndSelectBaseOptSet(qBaseOptSets, ref baseOptSet)) return false;
 
             // A set holding several options needs a second dialog to choose which of them is the
@@ -224,8 +224,8 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <returns></returns>
         private static bool ShowAndSelectBaseOptSet(List<OptSet> qBaseOptSets, ref OptSet baseOptSet)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.ShowAndSelectBaseOptSet");
-            Views.CompGroupBaseGroupSelect optionSetSelect = new Views.CompGroupBaseGroupSelect(qBaseOptSets);
+            Logger.LogDebug("CompGroupTools.ShowAndSelectBaseOptSet");
+            Views.PipelineCompGroupBaseGroupSelect optionSetSelect = new Views.PipelineCompGroupBaseGroupSelect(qBaseOptSets);
 
             if (optionSetSelect.ShowDialog() == true)
             {
@@ -258,8 +258,8 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <returns></returns>
         private static bool SelectBaseOptAndFilterSets(List<OptSet> qBaseOptSets, OptSet baseOptSet, ref OptSel baseOpt, ref List<OptSel> baseOpts, ref List<OptSel> baseOptsBeyondBaseOpt)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.SelectBaseOptAndFilterSets");
-            Views.CompGroupBaseOptSelect baseOptSelect = new Views.CompGroupBaseOptSelect(baseOptSet);
+            Logger.LogDebug("CompGroupTools.SelectBaseOptAndFilterSets");
+            Views.PipelineCompGroupBaseOptSelect baseOptSelect = new Views.PipelineCompGroupBaseOptSelect(baseOptSet);
 
             if (baseOptSelect.ShowDialog() == true)
             {
@@ -283,7 +283,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <param name="baseOpts"></param>
         private static void SelectBaseOpt(IEnumerable<OptSel> optSels, ref OptSel baseOpt, ref List<OptSel> baseOpts)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.SelectBaseOpt");
+            Logger.LogDebug("CompGroupTools.SelectBaseOpt");
             foreach (OptSel sel in optSels)
             {
                 if (sel.IsSelected)
@@ -304,7 +304,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <param name="baseOpts"></param>
         private static void AddBaseOptsBeyondBaseOpt(IEnumerable<OptSel> optSels, OptSel baseOpt, ref List<OptSel> baseOptsBeyondBaseOpt, ref List<OptSel> baseOpts)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.AddBaseOptsBeyondBaseOpt");
+            Logger.LogDebug("CompGroupTools.AddBaseOptsBeyondBaseOpt");
             foreach (OptSel sel in optSels)
             {
                 // Options are matched by Name here, while most of this class matches by Code.
@@ -323,7 +323,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <param name="baseOptsBeyondBaseOpt"></param>
         private static void RemoveFilteredBaseOptSets(List<OptSet> qBaseOptSets, List<OptSel> baseOptsBeyondBaseOpt)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.RemoveFilteredBaseOptSets");
+            Logger.LogDebug("CompGroupTools.RemoveFilteredBaseOptSets");
             // The loop runs backwards so that removing an entry does not skip the one after it.
             for (int i = qBaseOptSets.Count - 1; i >= 0; i--)
             {
@@ -349,7 +349,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <param name="baseOpts"></param>
         private static void ProcessMultiLevelComparisonGroups(List<OptSet> qBaseOptSets, OptSel baseOpt, OptSet baseOptSet, List<OptSel> baseOpts, List<OptSel> baseOptsBeyondBaseOpt)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.ProcessMultiLevelComparisonGroups");
+            Logger.LogDebug("CompGroupTools.ProcessMultiLevelComparisonGroups");
             // The chosen base becomes the single root. Every other qualifying base set hangs under
             // it as a child.
             LocalComparisonGroupModel baseCompGroup = CreateBaseCompGroup(baseOpt, baseOptSet);
@@ -398,7 +398,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <param name="ElevLCGMs"></param>
         private static void ProcessSingleBaseMultiLevel(ObservableCollection<LocalComparisonGroupModel> ElevLCGMs)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.ProcessSingleBaseMultiLevel");
+            Logger.LogDebug("CompGroupTools.ProcessSingleBaseMultiLevel");
             bool attemtpingOptsForElev = true;
             // The first pass starts at option sets of size 2 and goes up until no set has that
             // size. A gap in the sizes, such as 2 then 4, ends the loop at 3.
@@ -426,7 +426,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <returns></returns>
         private static List<OptSet> GetOptionSetsWithCount(int count)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.GetOptionSetsWithCount");
+            Logger.LogDebug("CompGroupTools.GetOptionSetsWithCount");
             // Reads the member OptSets, already filtered, not the base candidates.
             return OptSets.Where(os => os.OptSels.Count == count).ToList();
         }
@@ -439,7 +439,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <param name="qElevPlusOpts"></param>
         private static void ProcessElevLCGMsForOpts(ObservableCollection<LocalComparisonGroupModel> ElevLCGMs, List<OptSet> qElevPlusOpts)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.ProcessElevLCGMsForOpts");
+            Logger.LogDebug("CompGroupTools.ProcessElevLCGMsForOpts");
             foreach (LocalComparisonGroupModel lcgm in ElevLCGMs)
             {
                 foreach (OptSet os in qElevPlusOpts)
@@ -455,7 +455,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <param name="os"></param>
         private static void ProcessSingleOptSetForLCGM(LocalComparisonGroupModel lcgm, OptSet os)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.ProcessSingleOptSetForLCGM");
+            Logger.LogDebug("CompGroupTools.ProcessSingleOptSetForLCGM");
             string elevCode = lcgm.Option.Code;
             var qElevOpts = os.OptSels.Where(opt => opt.Code == elevCode).ToList();
             if (qElevOpts.Count > 0)
@@ -480,7 +480,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <param name="elevCode"></param>
         private static void HandleNonElevOpts(LocalComparisonGroupModel lcgm, OptSet os, string elevCode)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.HandleNonElevOpts");
+            Logger.LogDebug("CompGroupTools.HandleNonElevOpts");
             var qNonElevOpts = os.OptSels.Where(opt => opt.Code != elevCode).ToList();
             int compGroupFindCtr = 0;
             foreach (OptSel opt in qNonElevOpts)
@@ -507,7 +507,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <param name="baseOptSetOptCount"></param>
         private static void ProcessMultiBaseMultiLevel(ObservableCollection<LocalComparisonGroupModel> ElevLCGMs, int baseOptSetOptCount)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.ProcessMultiBaseMultiLevel");
+            Logger.LogDebug("CompGroupTools.ProcessMultiBaseMultiLevel");
             bool attemptingVarOptSets = true;
             // The search starts one above the base set size, because sets of base size are already
             // in the tree as bases.
@@ -534,7 +534,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <returns></returns>
         private static List<OptSet> GetUnprocessedOptSets(int count)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.GetUnprocessedOptSets");
+            Logger.LogDebug("CompGroupTools.GetUnprocessedOptSets");
             var optSetsWithCount = OptSets.Where(os => os.OptSels.Count == count).ToList();
             // A set counts as processed when a group already uses the same set Name.
             return optSetsWithCount.Where(a => !CompGroups.Any(x => x.OptSet.Name == a.Name)).ToList();
@@ -546,7 +546,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <param name="qUnprocessedOptSets"></param>
         private static void ProcessMultiBaseLevelForLCGMs(ObservableCollection<LocalComparisonGroupModel> ElevLCGMs, List<OptSet> qUnprocessedOptSets)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.ProcessMultiBaseLevelForLCGMs");
+            Logger.LogDebug("CompGroupTools.ProcessMultiBaseLevelForLCGMs");
             foreach (LocalComparisonGroupModel cgm in ElevLCGMs)
             {
                 ProcessMultiBaseLevelForLCGM(cgm, qUnprocessedOptSets);
@@ -559,7 +559,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <param name="qUnprocessedOptSets"></param>
         private static void ProcessMultiBaseLevelForLCGM(LocalComparisonGroupModel cgm, List<OptSet> qUnprocessedOptSets)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.ProcessMultiBaseLevelForLCGM");
+            Logger.LogDebug("CompGroupTools.ProcessMultiBaseLevelForLCGM");
             // This runs backwards because TryAddSubCompGroup may remove entry i from the list
             // being walked.
             for (int i = qUnprocessedOptSets.Count - 1; i >= 0; i--)
@@ -586,7 +586,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <param name="index"></param>
         private static void TryAddSubCompGroup(LocalComparisonGroupModel cgm, List<OptSet> qUnprocessedOptSets, int index)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.TryAddSubCompGroup");
+            Logger.LogDebug("CompGroupTools.TryAddSubCompGroup");
             OptSet optSet = qUnprocessedOptSets[index];
             foreach (LocalComparisonGroupModel tempCgm in CompGroups)
             {
@@ -610,7 +610,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <param name="baseOptSetOptCount"></param>
         private static void SetConditionFlags(List<OptSet> qBaseOptSets, int baseOptSetOptCount)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.SetConditionFlags");
+            Logger.LogDebug("CompGroupTools.SetConditionFlags");
             foreach (LocalComparisonGroupModel lcgm in CompGroups)
             {
                 // Groups that share an OptionName compare the same option under different bases.
@@ -648,7 +648,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <param name="qBaseOptSets"></param>
         private static void ProcessSingleLevelComparisonGroups(List<OptSet> qBaseOptSets)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.ProcessSingleLevelComparisonGroups");
+            Logger.LogDebug("CompGroupTools.ProcessSingleLevelComparisonGroups");
             ObservableCollection<LocalComparisonGroupModel> TopLevelLCGMs = CreateTopLevelLCGMs(qBaseOptSets);
             ProcessSingleLevelSubGroups(TopLevelLCGMs);
             SetSingleLevelConditions(qBaseOptSets);
@@ -661,7 +661,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <returns></returns>
         private static ObservableCollection<LocalComparisonGroupModel> CreateTopLevelLCGMs(List<OptSet> qBaseOptSets)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.CreateTopLevelLCGMs");
+            Logger.LogDebug("CompGroupTools.CreateTopLevelLCGMs");
             ObservableCollection<LocalComparisonGroupModel> TopLevelLCGMs = new ObservableCollection<LocalComparisonGroupModel>();
             foreach (OptSet os in qBaseOptSets)
             {
@@ -680,7 +680,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <param name="TopLevelLCGMs"></param>
         private static void ProcessSingleLevelSubGroups(ObservableCollection<LocalComparisonGroupModel> TopLevelLCGMs)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.ProcessSingleLevelSubGroups");
+            Logger.LogDebug("CompGroupTools.ProcessSingleLevelSubGroups");
             bool attemptingDecisionOptSets = true;
             int decisionCountBase = 2;
 
@@ -720,7 +720,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <param name="qBaseOptSets"></param>
         private static void SetSingleLevelConditions(List<OptSet> qBaseOptSets)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.SetSingleLevelConditions");
+            Logger.LogDebug("CompGroupTools.SetSingleLevelConditions");
             foreach (LocalComparisonGroupModel lcgm in CompGroups)
             {
                 // This is the same duplicate-name rule as SetConditionFlags, but nothing is
@@ -749,7 +749,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// </summary>
         private static void ShowCompletionMessage()
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.ShowCompletionMessage");
+            Logger.LogDebug("CompGroupTools.ShowCompletionMessage");
             if (notificationCount > 0)
             {
                 // The total counts every group, roots included. The review count adds option and
@@ -770,7 +770,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <returns></returns>
         internal static LocalComparisonGroupModel CreateSubCompGroup(LocalComparisonGroupModel _parentLCGM, OptSet _os)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.CreateSubCompGroup");
+            Logger.LogDebug("CompGroupTools.CreateSubCompGroup");
             LocalComparisonGroupModel newLCGM = new LocalComparisonGroupModel();
             newLCGM.HouseId = houseId;
 
@@ -859,7 +859,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <returns></returns>
         internal static LocalComparisonGroupModel CreateSubCompGroupforSingleBase(LocalComparisonGroupModel _parentLCGM, OptSet _os)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.CreateSubCompGroupforSingleBase");
+            Logger.LogDebug("CompGroupTools.CreateSubCompGroupforSingleBase");
             LocalComparisonGroupModel newLCGM = new LocalComparisonGroupModel();
             newLCGM.HouseId = houseId;
 
@@ -942,7 +942,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <param name="_optSet"></param>
         internal static void GetLowestLevelCMG(LocalComparisonGroupModel _parent, OptSet _optSet)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.GetLowestLevelCMG");
+            Logger.LogDebug("CompGroupTools.GetLowestLevelCMG");
             // The search goes down through children whose option is in the set. A group is added
             // only at a leaf whose option the set contains.
             foreach (LocalComparisonGroupModel cgm in _parent.SubComparisonGroups)
@@ -972,7 +972,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <returns></returns>
         internal static LocalComparisonGroupModel CreateBaseCompGroup(OptSel baseOpt, OptSet baseOptSet)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.CreateBaseCompGroup");
+            Logger.LogDebug("CompGroupTools.CreateBaseCompGroup");
             LocalComparisonGroupModel newLCGM = new LocalComparisonGroupModel();
             newLCGM.HouseId = houseId;
             newLCGM.OptionSets = OptSets;
@@ -1034,7 +1034,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <param name="_optSet"></param>
         internal static void GetLowestLevelCMGForSingleLevel(LocalComparisonGroupModel _parent, OptSet _optSet)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.GetLowestLevelCMGForSingleLevel");
+            Logger.LogDebug("CompGroupTools.GetLowestLevelCMGForSingleLevel");
             foreach (LocalComparisonGroupModel cgm in _parent.SubComparisonGroups)
             {
 
@@ -1075,7 +1075,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <returns></returns>
         internal static LocalComparisonGroupModel CreateBaseCompGroupForSingleLevel(OptSel baseOpt, OptSet _optset)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.CreateBaseCompGroupForSingleLevel");
+            Logger.LogDebug("CompGroupTools.CreateBaseCompGroupForSingleLevel");
             LocalComparisonGroupModel newLCGM = new LocalComparisonGroupModel();
             newLCGM.HouseId = houseId;
             newLCGM.OptionSets = OptSets;
@@ -1118,7 +1118,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// <returns></returns>
         internal static bool checkIfOptionIsContained(List<OptSel> _opts, OptSet _optset)
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.checkIfOptionIsContained");
+            Logger.LogDebug("CompGroupTools.checkIfOptionIsContained");
             int ctr = 0;
             foreach (OptSel opt in _opts)
             {
@@ -1150,7 +1150,7 @@ namespace ZENRERO.Revit.DeltaComparison
         /// </summary>
         internal static void CheckForNonMaterialOptSets()
         {
-            LotSpec.Common.Logger.LogDebug("CompGroupTools.CheckForNonMaterialOptSets");
+            Logger.LogDebug("CompGroupTools.CheckForNonMaterialOptSets");
             // This runs backwards so that removing an entry does not skip the next one.
             for (int i = OptSets.Count - 1; i >= 0; i--)
             {

@@ -272,7 +272,7 @@ namespace ZENRERO.Revit.External_Event_Handlers
                     DataSet dataSet = new DataSet("Comparison");
                     dataSet.Tables.Add(data);
 
-                    string pathName = GarbeRenCommon.GarbeRenCommon.GetPathName(doc);
+                    string pathName = LotSpecCommon.LotSpecCommon.GetPathName(doc);
                     FileInfo fileInfo = new FileInfo(pathName);
                     string path = fileInfo.DirectoryName + "\\Comparison Exports";
 
@@ -758,7 +758,7 @@ namespace ZENRERO.Revit.External_Event_Handlers
                 {
                     try
                     {
-                        garberenPath = GarbeRenCommon.GarbeRenCommon.GetRootPathWhenCloudModel(_doc);
+                        garberenPath = LotSpecCommon.LotSpecCommon.GetRootPathWhenCloudModel(_doc);
                     }
                     catch (System.Exception ex)
                     {
@@ -773,10 +773,10 @@ namespace ZENRERO.Revit.External_Event_Handlers
                     garberenPath = fileInfoLS.DirectoryName;
                 }
             }
-            garberenOptions = Path.Combine(garberenPath, "garberen.xml");
+            garberenOptions = Path.Combine(garberenPath, "lotspec.xml");
 
             ObservableCollection<OptSel> optSelModels = new ObservableCollection<OptSel>();
-            ObservableCollection<OptSel>? tempOptSelModels = GarbeRenCommon.GarbeRenCommon.GetGarbeRenOptions(garberenOptions);
+            ObservableCollection<OptSel>? tempOptSelModels = LotSpecCommon.LotSpecCommon.GetLotSpecOptions(garberenOptions);
 
             if(tempOptSelModels != null)
                 optSelModels = new ObservableCollection<OptSel>(tempOptSelModels);
@@ -811,7 +811,7 @@ namespace ZENRERO.Revit.External_Event_Handlers
                         lcgm.OptionName = entity.Get<string>(MySchemas.ComparisonGroupSchema().GetField("ComparisonGroupOptionName"));
                         string optSetCode = entity.Get<string>(MySchemas.ComparisonGroupSchema().GetField("ComparisonGroupLSOptSetCode"));
                         lcgm.LevelNum = entity.Get<int>(MySchemas.ComparisonGroupSchema().GetField("ComparisonGroupLevelNumber"));
-                        lcgm.OptionSets = GarbeRenCommon.GarbeRenCommon.GetGarbeRenOptionSets(garberenOptions);
+                        lcgm.OptionSets = LotSpecCommon.LotSpecCommon.GetLotSpecOptionSets(garberenOptions);
                         foreach (OptSet optset in lcgm.OptionSets)
                         {
                             if (optset.Code == optSetCode)

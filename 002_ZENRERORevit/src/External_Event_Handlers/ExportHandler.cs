@@ -61,14 +61,14 @@ namespace ZENRERO.Revit.External_Event_Handlers
                 {
                     FolderSelectDialog fsd = new FolderSelectDialog();
                     fsd.Title = "Select Folder";
-                    fsd.InitialDirectory = Settings.Default.DefaultExportPath;
+                    fsd.InitialDirectory = Properties.Settings.Default.DefaultExportPath;
 
                     // Cancelling the folder dialog skips the whole export, and the saved default
                     // path is left unchanged.
                     if (fsd.ShowDialog(IntPtr.Zero))
                     {
-                        Settings.Default.DefaultExportPath = fsd.FileName;
-                        Settings.Default.Save();
+                        Properties.Settings.Default.DefaultExportPath = fsd.FileName;
+                        Properties.Settings.Default.Save();
 
                         Utils.UpdateHanding(doc);
                         // This overload writes from vExport.ElemCollector, the collector kept by
@@ -265,11 +265,11 @@ namespace ZENRERO.Revit.External_Event_Handlers
                 }
             }
             #endregion
-            string connectionString = Settings.Default.SQLiteDbDirectory;
+            string connectionString = Properties.Settings.Default.SQLiteDbDirectory;
 
             if (connectionString != "")
             {
-                connectionString = "Data Source=" + Settings.Default.SQLiteDbDirectory;
+                connectionString = "Data Source=" + Properties.Settings.Default.SQLiteDbDirectory;
                     DataTable dbCategories = ComponentsManager.GetComponents();
                     // With no component rows, Categories keeps its previous contents instead of
                     // being emptied.
@@ -417,7 +417,7 @@ namespace ZENRERO.Revit.External_Event_Handlers
                     {
                         foreach (Component localComponent in activeComponents)
                         {
-                            if (Settings.Default.OptionsSupport == "Revit")
+                            if (Properties.Settings.Default.OptionsSupport == "Revit")
                                 elemCollector.CollectTheConditionedData(localComponent, linkedDoc);
                         }
                     }
@@ -428,7 +428,7 @@ namespace ZENRERO.Revit.External_Event_Handlers
                     // Only checked condition groups constrain collection for the categories the
                     // user has checked.
                     IEnumerable<ConditionGroup> ConditionGroups = vExport.ConditionGroups.Where(cg => cg.IsChecked);
-                    if (Settings.Default.OptionsSupport == "Revit" && c.IsChecked)
+                    if (Properties.Settings.Default.OptionsSupport == "Revit" && c.IsChecked)
                         elemCollector.CollectTheConditionedData(c, doc, ConditionGroups.ToList());
                 }
                 #endregion
@@ -460,9 +460,9 @@ namespace ZENRERO.Revit.External_Event_Handlers
             // block to run determines which report is shown.
             if (vExport.IsHouseRDOChecked)
             {
-                vExport.bs.BeginInit();
+                ((System.ComponentModel.ISupportInitialize)vExport.bs).BeginInit();
                 vExport.bs.DataSource = elemCollector.Products;
-                vExport.bs.EndInit();
+                ((System.ComponentModel.ISupportInitialize)vExport.bs).EndInit();
                 ReportDataSource reportDataSource = new ReportDataSource
                 {
                     Name = "DataSet1",
@@ -478,9 +478,9 @@ namespace ZENRERO.Revit.External_Event_Handlers
             #region (RDO or LS for both House Lvl and Job Lvl) AND Base RDO
             if (vExport.IsJobRDOChecked || vExport.IsJobLSChecked)
             {
-                vExport.bs.BeginInit();
+                ((System.ComponentModel.ISupportInitialize)vExport.bs).BeginInit();
                 vExport.bs.DataSource = elemCollector.Products;
-                vExport.bs.EndInit();
+                ((System.ComponentModel.ISupportInitialize)vExport.bs).EndInit();
                 ReportDataSource reportDataSource = new ReportDataSource
                 {
                     Name = "DataSet1",
@@ -493,9 +493,9 @@ namespace ZENRERO.Revit.External_Event_Handlers
             }
             if (vExport.IsBaseRDOChecked)
             {
-                vExport.bs.BeginInit();
+                ((System.ComponentModel.ISupportInitialize)vExport.bs).BeginInit();
                 vExport.bs.DataSource = elemCollector.Products;
-                vExport.bs.EndInit();
+                ((System.ComponentModel.ISupportInitialize)vExport.bs).EndInit();
                 ReportDataSource reportDataSource = new ReportDataSource
                 {
                     Name = "DataSet1",
@@ -508,9 +508,9 @@ namespace ZENRERO.Revit.External_Event_Handlers
             }
             if (vExport.IsBaseLSChecked)
             {
-                vExport.bs.BeginInit();
+                ((System.ComponentModel.ISupportInitialize)vExport.bs).BeginInit();
                 vExport.bs.DataSource = elemCollector.Products;
-                vExport.bs.EndInit();
+                ((System.ComponentModel.ISupportInitialize)vExport.bs).EndInit();
                 ReportDataSource reportDataSource = new ReportDataSource
                 {
                     Name = "DataSet1",
@@ -539,7 +539,7 @@ namespace ZENRERO.Revit.External_Event_Handlers
             ElementCollector elemCollector = vExport.ElemCollector;
             if (vExport.IsHouseRDOChecked)
             {
-                elemCollector.ToXML(_path, Settings.Default.MainModelKeyword, out fileName, ref _doc);
+                elemCollector.ToXML(_path, Properties.Settings.Default.MainModelKeyword, out fileName, ref _doc);
             }
             #region (RDO or LS) AND (Job Lvl)
             if (vExport.IsJobRDOChecked || vExport.IsJobLSChecked)
@@ -550,7 +550,7 @@ namespace ZENRERO.Revit.External_Event_Handlers
             #region (LS) AND (House Lvl) OR Base Lvl AND BaseLS
             if (vExport.IsBaseRDOChecked || vExport.IsBaseLSChecked)
             {
-                elemCollector.BaseToXML(_path, Settings.Default.MainModelKeyword, out fileName, ref _doc);
+                elemCollector.BaseToXML(_path, Properties.Settings.Default.MainModelKeyword, out fileName, ref _doc);
             }
             #endregion
 

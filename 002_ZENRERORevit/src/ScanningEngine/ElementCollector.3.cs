@@ -1,12 +1,12 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
 using Autodesk.Revit.UI;
-using ZENRERO.Revit.API;
 using ZENRERO.Revit.API.Models;
 using ZENRERO.Revit.Business;
 using static ZENRERO.Revit.Helpers.Utils;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
 using Point = System.Drawing.Point;

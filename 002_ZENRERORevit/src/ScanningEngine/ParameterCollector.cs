@@ -14,7 +14,7 @@ namespace ZENRERO.Revit.ScanningEngine
 {
     public class ParameterCollector
     {
-        internal static (string, ScanResult) GetParameterInformation(Parameter para, Document document, string elemType, Condition cond)
+        internal static (string ComparisonParameterValue, ScanResult) GetParameterInformation(Parameter para, Document document, string elemType, Condition cond)
         {
             Logger.LogDebug("ParameterCollector.GetParameterInformation");
             (string defValue, ScanResult storage) response = ("", ScanResult.unspecified);
@@ -251,7 +251,7 @@ namespace ZENRERO.Revit.ScanningEngine
                     var expr = new NCalc.Expression(LookUpVal);
                     // This path rounds to three decimals, so 12.34567 gives 12.346. The material
                     // path rounds to two.
-                    p.Quantity = Math.Round(Formatting.myCDec(expr.Evaluate()), 3).myCStr();
+                    p.Quantity = Formatting.myCStr(Math.Round(Formatting.myCDec(expr.Evaluate()), 3));
                 }
                 catch (Exception e2)
                 {
@@ -382,7 +382,7 @@ namespace ZENRERO.Revit.ScanningEngine
                 }
                 var expr = new NCalc.Expression(LookUpVal);
                 // Material quantities are rounded to two decimals; for example, 4.567 gives 4.57.
-                p.Quantity = Math.Round(Formatting.myCDec(expr.Evaluate()), 2).myCStr();
+                p.Quantity = Formatting.myCStr(Math.Round(Formatting.myCDec(expr.Evaluate()), 2));
                 if (LookUpUnit != "")
                 {
                     p.Unit = LookUpUnit;
@@ -796,7 +796,7 @@ namespace ZENRERO.Revit.ScanningEngine
                     // setting. Text like "Interior" fails to parse and is returned as is.
                     if (double.TryParse(defValue.defValue, out double jack))
                     {
-                        double f = Conversion.AutoConvertValueUnitFromInternalToProjectSetting(
+                        double f = Helpers.Utils.Conversion.AutoConvertValueUnitFromInternalToProjectSetting(
                         jack, para.Definition.GetDataType(), document);
                         return (f.ToString(), defValue.storage);
                     }

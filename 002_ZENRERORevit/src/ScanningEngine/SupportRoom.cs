@@ -122,7 +122,7 @@ internal class SupportRoomArea : BoltOn
                 // Area is rounded to Settings.Default.GlobalRoundingValue digits and formatted
                 // with the current culture, so the decimal separator depends on the machine
                 // settings.
-                result = System.Math.Round(RoomElement.Area, Settings.Default.GlobalRoundingValue).ToString();
+                result = System.Math.Round(RoomElement.Area, Properties.Settings.Default.GlobalRoundingValue).ToString();
             }
         }
         catch (System.Exception ex)
@@ -148,7 +148,7 @@ internal class SupportRoomPerimeter : BoltOn
                 Room RoomElement = RoomSupport.GetUnifiedRoomForElement(ref Elements.Element, _doc);
                 // Same rounding and culture-dependent formatting as area; a value such as 12.3456
                 // with two digits becomes "12.35" or "12,35".
-                result = System.Math.Round(RoomElement.Perimeter, Settings.Default.GlobalRoundingValue).ToString();
+                result = System.Math.Round(RoomElement.Perimeter, Properties.Settings.Default.GlobalRoundingValue).ToString();
             }
         }
         catch (System.Exception ex)
@@ -200,7 +200,7 @@ internal class SupportRoomVolume : BoltOn
                 Room RoomElement = RoomSupport.GetUnifiedRoomForElement(ref Elements.Element, _doc);
                 // Volume follows the same rounding rule as area and perimeter, so all three
                 // compare at the same precision.
-                result = System.Math.Round(RoomElement.Volume, Settings.Default.GlobalRoundingValue).ToString();
+                result = System.Math.Round(RoomElement.Volume, Properties.Settings.Default.GlobalRoundingValue).ToString();
             }
         }
         catch (System.Exception ex)

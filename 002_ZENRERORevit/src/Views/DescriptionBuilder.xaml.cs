@@ -9,6 +9,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Condition = ZENRERO.Revit.Business.Condition;
 #endregion
 
 namespace ZENRERO.Revit.Views

@@ -14,6 +14,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Xml.Linq;
 using System.Xml.Serialization;
+using Condition = ZENRERO.Revit.Business.Condition;
 
 namespace ZENRERO.Revit.Views
 {

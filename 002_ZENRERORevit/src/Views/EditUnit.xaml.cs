@@ -14,6 +14,7 @@ using System.Xml.Serialization;
 
 namespace ZENRERO.Revit.Views
 {
+    using Unit = ZENRERO.Revit.Business.Unit;
     /// <summary>
     /// Interaction logic for EditUnit.xaml
     /// </summary>
@@ -143,7 +144,7 @@ namespace ZENRERO.Revit.Views
         /// </summary>
         private void UnitSystem_Click(object sender, RoutedEventArgs e)
         {
-            ZENRERO.Revit.Logger.LogDebug("EditUnit.UnitSystem_Click", null);
+            Logger.LogDebug("EditUnit.UnitSystem_Click", null);
 
             if (Imperial)
             {

@@ -61,8 +61,8 @@ namespace ZENRERO.Revit.Views
                 }
                 else
                 {
-                    e.Accepted = item.OptSet.Name?.Contains(_appliedSearchText, System.StringComparison.InvariantCultureIgnoreCase) == true
-                              || item.OptSet.Code?.Contains(_appliedSearchText, System.StringComparison.InvariantCultureIgnoreCase) == true;
+                    e.Accepted = item.OptSet.Name?.IndexOf(_appliedSearchText, System.StringComparison.InvariantCultureIgnoreCase) >= 0
+                              || item.OptSet.Code?.IndexOf(_appliedSearchText, System.StringComparison.InvariantCultureIgnoreCase) >= 0;
                 }
             }
         }

@@ -12,6 +12,7 @@ using System.Windows.Input;
 
 namespace ZENRERO.Revit.Views
 {
+    using Pipeline = ZENRERO.Revit.PipelineAPI.Pipeline;
     /// <summary>
     /// Interaction logic for LinkPipelineAsset.xaml
     /// </summary>

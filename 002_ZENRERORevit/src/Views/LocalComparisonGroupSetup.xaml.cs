@@ -1,3 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Autodesk.Revit.DB;
@@ -13,11 +18,15 @@ using System.Collections.ObjectModel;
 
 namespace ZENRERO.Revit.Views;
 
+using Pipeline = ZENRERO.Revit.PipelineAPI.Pipeline;
+
 /// <summary>
 ///  Interaction logic for LocalComparisonGroupSetup.xaml
 /// </summary>
 public partial class LocalComparisonGroupSetup : Window
 {
+    private System.Windows.Controls.GridViewColumn colOption;
+    private System.Windows.Controls.GridViewColumn colConfig;
     public Document doc;
     /// <summary>
     /// Setting the path also re-initializes the shared LotSpec XML data access. Assigning it
@@ -369,7 +378,7 @@ public partial class LocalComparisonGroupSetup : Window
         var selectedLCGM = (sender as FrameworkElement).DataContext as LocalComparisonGroupModel;
 
         // Only a confirmed edit dialog writes the condition back. Cancel leaves it unchanged.
-        var compGroupCondEdit = new CompGroupCondEdit(selectedLCGM.Options, selectedLCGM.Condition);
+        var compGroupCondEdit = new PipelineCompGroupCondEdit(selectedLCGM.Options, selectedLCGM.Condition);
         var dialogResult = compGroupCondEdit.ShowDialog();
 
         if (dialogResult.GetValueOrDefault())
@@ -1172,6 +1181,9 @@ public partial class LocalComparisonGroupSetup : Window
     public LocalComparisonGroupSetup(Document _doc)
     {
         InitializeComponent();
+        // The columns live in a resource, which gets no generated field, so they are looked up.
+        colOption = ((System.Windows.Controls.GridViewColumnCollection)gridComparisonGroups.Resources["ComparisonGroupColumns"])[0];
+        colConfig = ((System.Windows.Controls.GridViewColumnCollection)gridComparisonGroups.Resources["ComparisonGroupColumns"])[2];
         doc = _doc;
         compGroupService = new ComparisonGroupServices();
         try

@@ -27,6 +27,8 @@ namespace ZENRERO.Revit.Views
 	/// </summary>
 	public partial class PipelineComparisonGroupSetup : Window
 	{
+		private GridViewColumn colOption;
+		private GridViewColumn colConfig;
 		public Document doc;
 		private string _path;
 
@@ -379,6 +381,9 @@ namespace ZENRERO.Revit.Views
 		public PipelineComparisonGroupSetup(Document _doc)
 		{
 			InitializeComponent();
+			// The columns live in a resource, which gets no generated field, so they are looked up.
+			colOption = ((GridViewColumnCollection)gridComparisonGroups.Resources["ComparisonColumns"])[0];
+			colConfig = ((GridViewColumnCollection)gridComparisonGroups.Resources["ComparisonColumns"])[2];
 			doc = _doc;
 			try
 			{

@@ -21,6 +21,7 @@ using System.Windows.Input;
 
 namespace ZENRERO.Revit.Views
 {
+    using Pipeline = ZENRERO.Revit.PipelineAPI.Pipeline;
     /// <summary>
     /// Interaction logic for PipelineHouseMaterialFileManagement.xaml
     /// </summary>
@@ -391,7 +392,7 @@ namespace ZENRERO.Revit.Views
         {
             Logger.LogDebug("PipelineHouseMaterialFileManagement.GetImportFiles");
 
-            List<SharedBIMImportFile> files = Pipeline.GetBIMImportFiles(id);
+            List<SharedBIMImportFile> files = Pipeline.GetBIMImportFiles(id).ToList();
 
             foreach (SharedBIMImportFile importFile in files)
             {
@@ -739,7 +740,7 @@ namespace ZENRERO.Revit.Views
                 imp.AssetNumber = code;
                 imp.AssetId = id;
                 imp.AssetType = AssetType;
-                imp.SourceName = Settings.Default.QtySrc;
+                imp.SourceName = Properties.Settings.Default.QtySrc;
                 // The type is set to "Pending" so that pending files show it as their TypeName.
                 imp.ImportType = "Pending";
 

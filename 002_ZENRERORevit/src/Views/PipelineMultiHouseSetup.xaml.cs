@@ -48,7 +48,7 @@ public partial class PipelineMultiHouseSetup
             if (doc.IsModelInCloud)
                 try
                 {
-                    rootPath = doc.GetRootPathWhenCloudModel();
+                    rootPath = LotSpecCommon.LotSpecCommon.GetRootPathWhenCloudModel(doc);
                 }
                 catch (Exception ex)
                 {

@@ -172,6 +172,10 @@ namespace ZENRERO.Revit.Views
         #endregion
 
 
+        public SelectCategories(List<Component> _cats, string title) : this(_cats, title, "")
+        {
+        }
+
         public SelectCategories(List<Component> _cats, string _title, string _message)
         {
             InitializeComponent();

@@ -20,6 +20,7 @@ using ZENRERO.Revit.Properties;
 
 namespace ZENRERO.Revit.Views
 {
+    using Pipeline = ZENRERO.Revit.PipelineAPI.Pipeline;
     public partial class Settings : Window
     {
         #region Methods

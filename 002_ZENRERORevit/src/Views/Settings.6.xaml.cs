@@ -19,11 +19,11 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Interop;
 using System.Windows.Shapes;
-using Unit = ZENRERO.Revit.Business.Unit;
 using Window = System.Windows.Window;
 
 namespace ZENRERO.Revit.Views
 {
+    using Unit = ZENRERO.Revit.Business.Unit;
     /// <summary>
     /// Interaction logic for Settings.xaml
     /// </summary>

@@ -17,6 +17,7 @@ using Range = ZENRERO.Revit.Business.Range;
 
 namespace ZENRERO.Revit.Views
 {
+    using Unit = ZENRERO.Revit.Business.Unit;
     public partial class Settings : Window
     {
         #region Constants

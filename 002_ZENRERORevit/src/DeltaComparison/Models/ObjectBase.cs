@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace ZENRERO.Revit.DeltaComparison.Models
+namespace ZENRERO.Revit
 {
     /// <summary>
     /// Base for bindable models; property names are passed as plain strings and must match the
