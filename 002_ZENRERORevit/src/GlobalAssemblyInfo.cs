@@ -16,3 +16,4 @@ using System.Runtime.InteropServices;
 [assembly: AssemblyTitle("ZENRERO.Revit")]
 
 [assembly: ComVisible(false)]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("ZENRERO.Revit.Tests")]

@@ -1,14 +1,17 @@
+using System.Data;
 using Xunit;
-using ZENRERO.Pipeline.SharedLib;
+using ZENRERO.Revit.DataAccess.Tools;
 
 namespace ZENRERO.Revit.Tests
 {
     public class BuildTests
     {
         [Fact]
-        public void SharedLibLoads()
+        public void DatabaseFromScriptAnswers()
         {
-            Assert.NotNull(new SharedHouse());
+            Assert.NotNull(TestEnvironment.App);
+            DataTable t = EasyData.FillTable("SELECT * FROM ScanningOptions");
+            Assert.Equal(1, t.Rows.Count);
         }
     }
 }
