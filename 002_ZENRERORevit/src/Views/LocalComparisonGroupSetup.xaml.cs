@@ -1224,8 +1224,8 @@ public partial class LocalComparisonGroupSetup : Window
             ComparisonGroups = new ObservableCollection<LocalComparisonGroupModel>();
 
             var collector = new FilteredElementCollector(doc);
-            collector.OfCategory(BuiltInCategory.OST_ProjectBasePoint);
-            // This takes the first project base point without checking the count. If the collector
+            collector.OfCategory(BuiltInCategory.OST_ProjectInformation);
+            // This takes the Project Information element without checking the count. If the collector
             // returns nothing, the exception falls through to the outer catch, which shows the
             // "Unable to load" message.
             var ele = collector.ToList()[0];

@@ -503,10 +503,9 @@ namespace ZENRERO.Revit.Views
             Logger.LogDebug("PipelineHouseMaterialFileManagement.GetPipelineAssetInfo");
 
             FilteredElementCollector pipelineCollector = new FilteredElementCollector(doc);
-            pipelineCollector.OfCategory(BuiltInCategory.OST_GenericModel);
-            // The document must contain at least one generic model element, because the asset
-            // entities are read from the first one found; this indexer sits outside the try, so an
-            // empty collection is not caught by the fallback below.
+            pipelineCollector.OfCategory(BuiltInCategory.OST_ProjectInformation);
+            // The asset entities are read from the Project Information element; this indexer sits
+            // outside the try, so an empty collection is not caught by the fallback below.
             Element pipeline = pipelineCollector.ToElements()[0];
 
             try

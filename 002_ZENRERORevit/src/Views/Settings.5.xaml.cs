@@ -48,7 +48,7 @@ namespace ZENRERO.Revit.Views
                     this.PipelineAssetName = lpa.SelPipelineJob.House.Name;
                 }
                 // All four fields are written into one entity built from the schema. A later link
-                // replaces the whole entity on the base point, so house and job values never mix.
+                // replaces the whole entity on Project Information, so house and job values never mix.
                 Entity pae = new Entity(MySchemas.PipelineAssetSchema());
                 pae.Set<String>("PipelineAssetType", PipelineAssetTypeText);
                 pae.Set<Int32>("PipelineAssetID", PipelineAssetID);
@@ -56,10 +56,8 @@ namespace ZENRERO.Revit.Views
                 pae.Set<String>("PipelineAssetName", PipelineAssetName);
                 this.PipelineAssetType = PipelineAssetTypeText;
                 FilteredElementCollector fec = new FilteredElementCollector(doc);
-                fec.OfCategory(BuiltInCategory.OST_ProjectBasePoint);
-                // The link is stored on the first project base point the collector returns.
-                // Linking, unlinking and reading all pick it the same way, so they always touch
-                // one element. A document with no base point throws here.
+                fec.OfCategory(BuiltInCategory.OST_ProjectInformation);
+                // The link is stored on the Project Information element, where its readers look.
                 var eleBP = fec.ToList()[0];
                 using (Transaction t = new Transaction(doc, "Link Pipeline Asset"))
                 {
@@ -80,7 +78,7 @@ namespace ZENRERO.Revit.Views
             if (result == MessageBoxResult.Yes)
             {
                 FilteredElementCollector fec = new FilteredElementCollector(doc);
-                fec.OfCategory(BuiltInCategory.OST_ProjectBasePoint);
+                fec.OfCategory(BuiltInCategory.OST_ProjectInformation);
                 var eleBP = fec.ToList()[0];
                 try
                 {
@@ -89,7 +87,7 @@ namespace ZENRERO.Revit.Views
                         t.Start();
                         // Deleting by schema GUID removes the whole link entity in one step; the
                         // GUID has to name the same schema that MySchemas.PipelineAssetSchema()
-                        // writes, or the link is left on the base point and only the window's
+                        // writes, or the link is left on Project Information and only the window's
                         // fields get cleared.
                         Schema schema = Schema.Lookup(new System.Guid("B3DD2B71-7E09-4D08-A118-552ADB3BDC16"));
                         eleBP.DeleteEntity(schema);
@@ -135,11 +133,11 @@ namespace ZENRERO.Revit.Views
             else
             {
                 FilteredElementCollector fec = new FilteredElementCollector(doc);
-                fec.OfCategory(BuiltInCategory.OST_ProjectBasePoint);
+                fec.OfCategory(BuiltInCategory.OST_ProjectInformation);
                 var eleBP = fec.ToList()[0];
                 try
                 {
-                    // If the base point has no entity, or the schema or a field is missing, the
+                    // If Project Information has no entity, or the schema or a field is missing, the
                     // reads throw. The catch shows "Not Set" and logs a warning instead of failing
                     // the click.
                     Entity pae = eleBP.GetEntity(MySchemas.PipelineAssetSchema());
