@@ -43,6 +43,7 @@ namespace LotSpec.DataIsolation.DAOs
                 {
                     Code = (string)setElement.Attribute("Code") ?? "",
                     Name = (string)setElement.Attribute("Name") ?? "",
+                    ForMaterials = (bool?)setElement.Attribute("ForMaterials") ?? true,
                 };
                 foreach (XElement selElement in setElement.Elements("Sel"))
                 {

@@ -36,6 +36,19 @@ namespace LotSpec.Common.Models
             }
         }
 
+        /// <summary>
+        /// The set is solved with materials.
+        /// </summary>
+        public bool ForMaterials
+        {
+            get { return _forMaterials; }
+            set
+            {
+                _forMaterials = value;
+                RaisePropertyChanged("ForMaterials");
+            }
+        }
+
         public ObservableCollection<OptSel> OptSels
         {
             get { return _optSels; }
@@ -56,6 +69,7 @@ namespace LotSpec.Common.Models
         private string _code = "";
         private string _name = "";
         private bool _isSelected;
+        private bool _forMaterials = true;
         private ObservableCollection<OptSel> _optSels = new ObservableCollection<OptSel>();
     }
 }
