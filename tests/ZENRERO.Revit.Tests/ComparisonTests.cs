@@ -1,0 +1,295 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.ExtensibleStorage;
+using LotSpec.Common.Models;
+using Xunit;
+using ZENRERO.Pipeline.SharedLib;
+using ZENRERO.Revit.DeltaComparison;
+using ZENRERO.Revit.DeltaComparison.Models;
+using ZENRERO.Revit.DeltaComparison.ViewModels;
+using ZENRERO.Revit.External_Event_Handlers;
+using ZENRERO.Revit.PipelineAPI.DataAccess;
+using Application = Autodesk.Revit.ApplicationServices.Application;
+
+namespace ZENRERO.Revit.Tests
+{
+    /// <summary>
+    /// The comparison jobs: local comparison groups, the delta comparison of pending as-built files,
+    /// the review (delta check, statuses, notes), the export, the solved option-set preview and the
+    /// multi-house setup. The windows are WPF, so each test makes the calls beneath a window in the
+    /// order the window makes them.
+    /// </summary>
+    public class ComparisonTests
+    {
+        static ComparisonTests()
+        {
+            _ = TestEnvironment.App;
+            // The handlers show WPF message boxes, and WPF is not here: a dynamic PresentationFramework
+            // answers MessageBox.Show with None so the code around the message runs.
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, args) => new AssemblyName(args.Name).Name == "PresentationFramework" ? MessageBoxAssembly.Value : null;
+        }
+
+        private static readonly Lazy<Assembly> MessageBoxAssembly = new Lazy<Assembly>(() =>
+        {
+            AssemblyBuilder assembly = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName("PresentationFramework"), AssemblyBuilderAccess.Run);
+            ModuleBuilder module = assembly.DefineDynamicModule("PresentationFramework");
+            Type Enum(string name)
+            {
+                EnumBuilder e = module.DefineEnum("System.Windows." + name, TypeAttributes.Public, typeof(int));
+                e.DefineLiteral("None", 0);
+                return e.CreateType();
+            }
+            Type button = Enum("MessageBoxButton"), image = Enum("MessageBoxImage"), result = Enum("MessageBoxResult");
+            TypeBuilder messageBox = module.DefineType("System.Windows.MessageBox", TypeAttributes.Public | TypeAttributes.Abstract | TypeAttributes.Sealed);
+            foreach (Type[] parameters in new[] { new[] { typeof(string) }, new[] { typeof(string), typeof(string) }, new[] { typeof(string), typeof(string), button }, new[] { typeof(string), typeof(string), button, image } })
+            {
+                ILGenerator il = messageBox.DefineMethod("Show", MethodAttributes.Public | MethodAttributes.Static, result, parameters).GetILGenerator();
+                il.Emit(OpCodes.Ldc_I4_0);
+                il.Emit(OpCodes.Ret);
+            }
+            messageBox.CreateType();
+            return assembly;
+        });
+
+        private const string LotSpecXml = @"<LotSpec>
+  <OptGroup Name='Elevation' RequireSel='true' MultiSel='false'><OptSel Code='A' Name='Elevation A' IsDefault='true'/><OptSel Code='B' Name='Elevation B'/></OptGroup>
+  <OptGroup Name='Extras' MultiSel='true'><OptSel Code='PAT' Name='Patio'/><OptSel Code='FP' Name='Fireplace'/></OptGroup>
+  <OptSet Code='EA' Name='Elev A'><Sel Code='A'/></OptSet>
+  <OptSet Code='EB' Name='Elev B'><Sel Code='B'/></OptSet>
+  <OptSet Code='EA-PAT' Name='Elev A patio'><Sel Code='A'/><Sel Code='PAT'/></OptSet>
+  <OptSet Code='EB-PAT' Name='Elev B patio'><Sel Code='B'/><Sel Code='PAT'/></OptSet>
+  <OptSet Code='EA-FP' Name='Elev A fireplace'><Sel Code='A'/><Sel Code='FP'/></OptSet>
+  <OptSet Code='SITE' Name='Site plan' ForMaterials='false'><Sel Code='A'/><Sel Code='FP'/><Sel Code='PAT'/></OptSet>
+</LotSpec>";
+
+        private const string ModelJson = @"{ ""elements"": [
+  { ""id"": 1, ""class"": ""ProjectInfo"", ""category"": ""OST_ProjectInformation"", ""name"": ""Project Information"" },
+  { ""id"": 10, ""class"": ""Level"", ""category"": ""OST_Levels"", ""name"": ""Level 1"" },
+  { ""id"": 5, ""class"": ""FillPatternElement"", ""name"": ""<Solid fill>"", ""isSolidFill"": true },
+  { ""id"": 20, ""class"": ""View"", ""category"": ""OST_Views"", ""name"": ""Level 1"", ""viewType"": ""FloorPlan"",
+    ""parameters"": [ { ""name"": ""Family"", ""builtIn"": ""VIEW_FAMILY"", ""value"": ""Floor Plan"" } ] },
+  { ""id"": 21, ""class"": ""View"", ""category"": ""OST_Views"", ""name"": ""Template"", ""viewType"": ""FloorPlan"", ""isTemplate"": true },
+  { ""id"": 100, ""class"": ""Wall"", ""category"": ""OST_Walls"", ""name"": ""Generic"", ""levelId"": 10 },
+  { ""id"": 101, ""class"": ""Floor"", ""category"": ""OST_Floors"", ""name"": ""Patio slab"", ""levelId"": 10 },
+  { ""id"": 102, ""class"": ""Wall"", ""category"": ""OST_Walls"", ""name"": ""Generic"", ""levelId"": 10 } ] }";
+
+        /// <summary>
+        /// A model folder with lotspec.xml, the master model, the solved option-set models under
+        /// SOLVED SETS, and the pending-upload database the add-in reads.
+        /// </summary>
+        private static Document NewModelFolder(string name, out string folder)
+        {
+            folder = TestEnvironment.NewFolder(name);
+            File.WriteAllText(Path.Combine(folder, "lotspec.xml"), LotSpecXml);
+            File.WriteAllText(Path.Combine(folder, "House.json"), ModelJson);
+            Directory.CreateDirectory(Path.Combine(folder, "SOLVED SETS"));
+            foreach (string code in new[] { "EA", "EA-PAT" })
+            {
+                File.WriteAllText(Path.Combine(folder, "SOLVED SETS", code + ".json"), ModelJson);
+            }
+            string pending = Path.Combine(folder, "pending.s3db");
+            TestEnvironment.RunScript(pending, Path.Combine(TestEnvironment.DataFolder, "batchupload_2021.2.sql"));
+            Properties.Settings.Default.BatchUploadDBDirectory = pending;
+            return new Application().OpenDocumentFile(Path.Combine(folder, "House.json"));
+        }
+
+        private static object Call(object target, string method, params object[] args)
+        {
+            Type type = target as Type ?? target.GetType();
+            return type.GetMethod(method, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target is Type ? null : target, args);
+        }
+
+        /// <summary>
+        /// A processed (type 0) comparison result, written as InsertPendingBIMImport writes one.
+        /// </summary>
+        private static int InsertProcessed(string code, DateTime date, params (string name, decimal quantity)[] products)
+        {
+            int id = BIMImportManager.InsertBIMImport(1, 2, 0, 0, code + " - Processed", date.ToShortDateString() + " " + date.ToShortTimeString(), "2");
+            int config = BIMImportConfigManager.InsertBIMImportConfig(id, code, code, "");
+            foreach ((string name, decimal quantity) in products)
+            {
+                int product = BIMImportProductManager.InsertBIMImportProduct(id, name, "Wall " + name, "Level 1", null, "SF", quantity, null, null, null, config, 0, null);
+                BIMImportProductElementIdsManager.InsertBIMImportElementIds(product, "100");
+            }
+            return id;
+        }
+
+        private static BIMImportFileModel LoadImport(int type, int id)
+        {
+            BIMImportFileModel file = DeltaComparisonHandler.GetPendingBimImports(type).Single(f => f.ImportFile.BIMImport.Id == id);
+            DeltaComparisonHandler.GetBIMImportFileProducts(file);
+            return file;
+        }
+
+        private static IBIMImportProductAdapter Product(BIMImportFileModel file, string name)
+        {
+            return file.WrappedProducts.Single(p => p.Name == name);
+        }
+
+        [Fact]
+        public void DeltaCheckClassifiesKeyMeasuresAgainstThePreviousResultAndSavesStatusesAndNotes()
+        {
+            NewModelFolder("delta-check", out _);
+            int previousId = InsertProcessed("EA-PAT", new DateTime(2024, 3, 1, 9, 0, 0), ("KM1", 10m), ("KM2", 12m), ("KM3", 5m), ("KM4", 7m), ("KM6", 4m));
+            int currentId = InsertProcessed("EA-PAT", new DateTime(2024, 3, 2, 9, 0, 0), ("KM1", 10m), ("KM2", 15m), ("KM4", 7m), ("KM5", 3m), ("KM6", 4m));
+            var handler = new DeltaComparisonHandler();
+
+            // The earlier result was reviewed and saved (Save).
+            BIMImportFileModel previous = LoadImport(0, previousId);
+            ((IBIMImportReview)Product(previous, "KM1")).Status = ReviewStatus.Verified;
+            ((IBIMImportReview)Product(previous, "KM2")).Status = ReviewStatus.Verified;
+            ((IBIMImportReview)Product(previous, "KM6")).Status = ReviewStatus.RecheckRequired;
+            ((IBIMImportReview)Product(previous, "KM6")).Notes = "Patio 'slab' edge";
+            handler.SaveKeyMeasureStatusesAndNotes(previous.WrappedProducts.OfType<IBIMImportReview>().ToList());
+
+            // Delta Check on the current result: the previous result with its saved statuses is
+            // the historical set.
+            BIMImportFileModel current = LoadImport(0, currentId);
+            previous = LoadImport(0, previousId);
+            Assert.Equal("Patio 'slab' edge", Product(previous, "KM6").Notes);
+            var historical = new HistoricalDataSetViewModel();
+            historical.InitializeHistoricalData(previous);
+            historical.CategorizeKeyMeasures(current.WrappedProducts);
+
+            Assert.Equal(ReportClassification.UnchangedComparedToOriginalReport, Product(current, "KM1").Classification);
+            Assert.Equal(ReviewStatus.Verified, Product(current, "KM1").Status);
+            Assert.Equal(ReportClassification.ChangedComparedToOriginalReport, Product(current, "KM2").Classification);
+            Assert.Equal(ReportClassification.NotCategorized, Product(current, "KM4").Classification);
+            Assert.Equal(ReportClassification.NewKeyMeasures, Product(current, "KM5").Classification);
+            Assert.Equal(ReportClassification.UnchangedOriginallyMarkedAsRecheckedRequired, Product(current, "KM6").Classification);
+            Assert.Equal("KM3", historical.DisplayProducts[0].Name);
+            Assert.Equal(ReportClassification.MissingKeyMeasures, historical.DisplayProducts[0].Classification);
+
+            // Save on the current result keeps the inherited status and a new note.
+            Product(current, "KM2").Notes = "Larger patio";
+            handler.SaveKeyMeasureStatusesAndNotes(current.WrappedProducts.OfType<IBIMImportReview>().ToList());
+            Product(current, "KM2").Notes = "Larger patio, checked";
+            handler.SaveKeyMeasureStatusesAndNotes(current.WrappedProducts.OfType<IBIMImportReview>().ToList());
+            current = LoadImport(0, currentId);
+            Assert.Equal(ReviewStatus.Verified, Product(current, "KM1").Status);
+            Assert.Equal("Larger patio, checked", Product(current, "KM2").Notes);
+            Assert.Equal(ReviewStatus.NeedReviews, Product(current, "KM2").Status);
+            Assert.Equal(current.WrappedProducts.Count, BIMImportReviewManager.GetByImportId(currentId).Rows.Count);
+        }
+
+        /// <summary>
+        /// The file naming the Settings window stores in the model (SaveFileNamingSettings).
+        /// </summary>
+        private static void SaveFileNaming(Document doc, bool code, bool name)
+        {
+            var entities = new List<Entity>();
+            foreach ((string type, bool isChecked) in new[] { ("Option Set Code", code), ("Option Set Name", name) })
+            {
+                var entity = new Entity(MySchemas.FileNamingTypeSchema());
+                entity.Set("FileNamingType", type);
+                entity.Set("IsChecked", isChecked);
+                entities.Add(entity);
+            }
+            Element projectInfo = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_ProjectInformation).ToList()[0];
+            using (var t = new Transaction(doc, "Save file generation types"))
+            {
+                t.Start();
+                var naming = new Entity(MySchemas.FileNameGenerationTypesSchema());
+                naming.Set<IList<Entity>>("FileNamingTypes", entities);
+                projectInfo.SetEntity(naming);
+                t.Commit();
+            }
+        }
+
+        [Fact]
+        public void ExportNamesTheFileFromTheOptionSetAndWritesTheProductRowsToExcel()
+        {
+            Document doc = NewModelFolder("export", out string folder);
+            int id = InsertProcessed("EA-PAT", new DateTime(2024, 3, 2, 9, 0, 0), ("KM1", 10.5m), ("KM2", -3m));
+            BIMImportFileModel file = LoadImport(0, id);
+            file.ImportFile.BIMImport.Configs[0].Name = "Elev A patio";
+
+            // Excel export (ExportCheckedComparisonsToExcel): the naming stored in the model, the
+            // "Comparison Exports" folder beside the model, and the grid's columns.
+            string exports = new FileInfo(doc.PathName).DirectoryName + "\\Comparison Exports";
+            Directory.CreateDirectory(exports);
+            Assert.Equal(Path.Combine(exports, "EA-PAT - Processed.xlsx"), Call(typeof(DeltaComparisonHandler), "GetFilePathComparisonExport", file, doc, exports));
+            SaveFileNaming(doc, true, true);
+            string fileName = (string)Call(typeof(DeltaComparisonHandler), "GetFilePathComparisonExport", file, doc, exports);
+            Assert.Equal(Path.Combine(exports, "EA-PAT-Elev A patio - Processed.xlsx"), fileName);
+            SaveFileNaming(doc, false, true);
+            Assert.Equal(Path.Combine(exports, "Elev A patio - Processed.xlsx"), Call(typeof(DeltaComparisonHandler), "GetFilePathComparisonExport", file, doc, exports));
+
+            // BuildProductDataTable: one column per grid header, the product values under theirs.
+            var data = new DataTable();
+            string[] headers = { "Key Measure ID", "Description", "Quantity", "Unit", "Level", "Status", "Notes" };
+            headers.ToList().ForEach(h => data.Columns.Add(new DataColumn(h)));
+            foreach (SharedBIMImportProduct p in file.ImportFile.BIMImport.Products)
+            {
+                data.Rows.Add(p.Name, p.Description, p.Quantity, p.Unit, p.Level);
+            }
+            var dataSet = new DataSet("Comparison");
+            dataSet.Tables.Add(data);
+            Business.Excel.CreateExcelFile.CreateExcelDocument(dataSet, fileName);
+
+            using (var workbook = new ClosedXML.Excel.XLWorkbook(fileName))
+            {
+                var sheet = workbook.Worksheet(1);
+                Assert.Equal("Quantity", sheet.Cell(1, 3).GetString());
+                Assert.Equal(new[] { "KM1", "Wall KM1", "10.5", "SF", "Level 1" }, Enumerable.Range(1, 5).Select(c => sheet.Cell(2, c).GetString()));
+                Assert.Equal("-3", sheet.Cell(3, 3).GetString());
+                Assert.True(sheet.Cell(4, 1).IsEmpty());
+            }
+
+            // A path over 250 characters keeps " - Processed.xlsx" and shortens the option-set part.
+            string longName = new ComparisonExportServices().GetFullNameOfComparisonExportFile(exports, new string('N', 260) + " - Processed.xlsx", new string('N', 260));
+            Assert.Equal(250, longName.Length);
+            Assert.EndsWith("N - Processed.xlsx", longName);
+        }
+
+        [Fact]
+        public void PreviewHighlightsAndIsolatesTheKeyMeasureElementsOnTheSolvedOptionSet()
+        {
+            Document master = NewModelFolder("preview", out string folder);
+            int id = InsertProcessed("EA-PAT", new DateTime(2024, 3, 2, 9, 0, 0), ("KM1", 10m));
+            BIMImportFileModel file = LoadImport(0, id);
+            IBIMImportProductAdapter product = Product(file, "KM1");
+            product.ElementIds.Add(new SharedBIMImportProductElementIds { Value = "101" });
+
+            // PreviewControlHandler.Execute opens the solved model of the file's option set; the
+            // PreviewSolvedOptionSet window then lists its views and highlights the product.
+            Document solved = LotSpecCommon.LotSpecCommon.GetSolvedOptionSetDocument(master.Application, master, file.ImportFile.BIMImport.Configs[0].Code);
+            Assert.Equal(Path.Combine(folder, "SOLVED SETS", "EA-PAT.json"), solved.PathName);
+            var services = new PreviewControlServices(solved);
+            var viewModel = new PreviewSolvedOptionSetViewModel(product);
+            List<ElementId> elementIds = product.ElementIds.Select(e => Helpers.BackwardCompatibleFactory.ConvertToElementId(e.Value)).ToList();
+            View view = services.GetViews().Single();
+            Assert.Equal("Floor Plan", new RevitView(view).ViewType);
+            viewModel.selectAction = () => { services.ResetIsolation(view); services.ResetGraphicSettings(view); services.HiglightElements(elementIds, view); };
+            viewModel.isolateAction = () => services.IsolateElements(elementIds, view);
+            viewModel.resetAction = () => { services.ResetIsolation(view); services.ResetGraphicSettings(view); };
+            viewModel.ResetCommand.Execute(null);
+            viewModel.SelectCommand.Execute(null);
+
+            foreach (long highlighted in new long[] { 100, 101 })
+            {
+                OverrideGraphicSettings overrides = view.GetElementOverrides(new ElementId(highlighted));
+                Assert.Equal(5, overrides.ProjectionLineWeight);
+                Assert.Equal(191, overrides.ProjectionLineColor.Green);
+                Assert.Equal(5, overrides.SurfaceBackgroundPatternId.Value);
+            }
+            Assert.Equal(-1, view.GetElementOverrides(new ElementId(102)).ProjectionLineWeight);
+
+            viewModel.IsolateCommand.Execute(null);
+            Assert.True(viewModel.IsIsolated);
+            Assert.Equal(new long[] { 100, 101 }, view.TemporaryIsolatedElementIds.Select(e => e.Value));
+
+            viewModel.ResetCommand.Execute(null);
+            Assert.False(view.IsInTemporaryViewMode(TemporaryViewMode.TemporaryHideIsolate));
+            Assert.Equal(-1, view.GetElementOverrides(new ElementId(100)).ProjectionLineWeight);
+            solved.Dispose();
+        }
+    }
+}
