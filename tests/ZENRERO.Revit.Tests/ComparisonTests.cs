@@ -94,7 +94,9 @@ namespace ZENRERO.Revit.Tests
             {
                 File.WriteAllText(Path.Combine(folder, "SOLVED SETS", code + ".json"), ModelJson);
             }
-            string pending = Path.Combine(folder, "pending.s3db");
+            // PipelineExport puts the pending database beside the model, above "\\SOLVED SETS"; on
+            // this system the split on a backslash leaves it in SOLVED SETS.
+            string pending = Path.Combine(folder, "SOLVED SETS", Properties.Settings.Default.PendingDatabaseName);
             TestEnvironment.RunScript(pending, Path.Combine(TestEnvironment.DataFolder, "batchupload_2021.2.sql"));
             Properties.Settings.Default.BatchUploadDBDirectory = pending;
             return new Application().OpenDocumentFile(Path.Combine(folder, "House.json"));
@@ -290,6 +292,81 @@ namespace ZENRERO.Revit.Tests
             Assert.False(view.IsInTemporaryViewMode(TemporaryViewMode.TemporaryHideIsolate));
             Assert.Equal(-1, view.GetElementOverrides(new ElementId(100)).ProjectionLineWeight);
             solved.Dispose();
+        }
+
+        /// <summary>
+        /// A pending as-built file (type 4) of a solved option set, queued by the as-built export.
+        /// </summary>
+        private static void ExportAsBuilt(Document master, string code, string name, string[] options, params (string name, string quantity, string id)[] products)
+        {
+            Document solved = master.Application.OpenDocumentFile(Path.Combine(Path.GetDirectoryName(master.PathName), "SOLVED SETS", code + ".json"));
+            var collector = new ScanningEngine.ElementCollector();
+            foreach ((string productName, string quantity, string id) in products)
+            {
+                collector.FullProducts.Add(new Business.Product { Name = productName, Desc = productName + " desc", Quantity = quantity, Unit = "SF", ParameterValue = "Level 1", UniqueIds = new List<string> { id } });
+            }
+            var configuration = new API.Models.Configuration { name = name, code = code, description = "", options = options.Select(o => new API.Models.OptionInformation { code = o, description = o }).ToList() };
+            using (var stream = new FileStream(Path.Combine(Path.GetDirectoryName(solved.PathName), code + ".xml"), FileMode.Create))
+            {
+                ScanningEngine.ElementCollector.PipelineExport(ref solved, configuration, collector, stream, "As Built");
+            }
+        }
+
+        [Fact]
+        public void ComparisonOfTwoPendingAsBuiltFilesGivesTheDeltaQuantitiesAsAProcessedFile()
+        {
+            Document doc = NewModelFolder("comparison", out string folder);
+            string lotspec = Path.Combine(folder, "lotspec.xml");
+            ExportAsBuilt(doc, "EA", "Elev A", new[] { "A" }, ("KM-W", "100", "100"), ("KM-F", "50", "101"), ("KM-T", "12", "102"), ("KM-T", "8", "103"));
+            ExportAsBuilt(doc, "EA-PAT", "Elev A patio", new[] { "A", "PAT" }, ("KM-W", "60", "100"), ("KM-W", "50", "104"), ("KM-F", "50", "101"), ("KM-P", "30", "105"));
+
+            // The groups the model holds: Elev A patio compared to Elev A.
+            var services = new ComparisonGroupServices();
+            var optSets = new ObservableCollection<OptSet>(services.GetAllOptSets(lotspec));
+            var options = new ObservableCollection<LocalComparisonGroupOptionModel>(services.GetAllLocalComparisonGroupOptions(lotspec));
+            ObservableCollection<LocalComparisonGroupModel> groups = CompGroupTools.GenerateComparisonGroups(optSets, 99, lotspec, "", options);
+            LocalComparisonGroupModel patio = groups.Single(g => g.OptSet.Code == "EA-PAT");
+
+            // InitiateComparison: the group ticked in the dialog, its parent marked as needed, the
+            // pending files of their option sets compared level by level, the ticked one stored.
+            groups.ToList().ForEach(g => { g.IsChecked = g == patio; g.IsNeeded = false; });
+            patio.IsNeeded = patio.ParentLCGM.IsNeeded = true;
+            var handler = new DeltaComparisonHandler();
+            ObservableCollection<BIMImportFileModel> pendingImports = DeltaComparisonHandler.GetPendingBimImports(4);
+            List<LocalComparisonGroupModel> needed = groups.Where(g => g.IsNeeded).ToList();
+            Assert.All(needed, g => Assert.Contains(g.OptSet.OptSels, o => o.Code == g.OptionName));
+            var neededCompGroups = new ObservableCollection<LocalComparisonGroupModel>();
+            object[] assignArgs = { needed, pendingImports, neededCompGroups, 0 };
+            Assert.Equal(0, Call(handler, "AssignPendingImportsToComparisonGroups", assignArgs));
+            for (int level = 1; level <= (int)assignArgs[3]; level++)
+            {
+                foreach (LocalComparisonGroupModel group in neededCompGroups.Where(g => g.LevelNum == level))
+                {
+                    var deltaImport = new BIMImportFileModel();
+                    Call(typeof(DeltaComparisonHandler), "CreateProcessedBIMImportFileModel", group, deltaImport);
+                    deltaImport.ImportFile.BIMImport.Products = (List<SharedBIMImportProduct>)Call(handler, "CompareProducts", group.PendingImport.ImportFile.BIMImport.Products, group, neededCompGroups, false);
+                    group.DeltaImport = deltaImport;
+                    if (group.IsChecked)
+                    {
+                        group.DeltaImport.ImportFile.BIMImport.Id = (int)Call(handler, "InsertPendingBIMImport", group.DeltaImport);
+                    }
+                }
+            }
+
+            BIMImportFileModel processed = DeltaComparisonHandler.GetPendingBimImports(0).Single();
+            Assert.StartsWith("Elev A patio - Processed -", processed.ImportFile.FileName);
+            Assert.Equal("EA-PAT", processed.ImportFile.BIMImport.Configs[0].Code);
+            Assert.Equal("PAT", processed.ImportFile.BIMImport.Options.Single().Code);
+            Assert.Equal("A", processed.ImportFile.BIMImport.Options.Single().Condition);
+            DeltaComparisonHandler.GetBIMImportFileProducts(processed);
+            var delta = processed.ImportFile.BIMImport.Products.ToDictionary(p => p.Name);
+            Assert.Equal(new[] { "KM-P", "KM-T", "KM-W" }, delta.Keys.OrderBy(k => k));
+            Assert.Equal(10m, delta["KM-W"].Quantity);
+            Assert.Equal(new[] { "100" }, delta["KM-W"].ElementIds.Select(e => e.Value));
+            Assert.Equal(30m, delta["KM-P"].Quantity);
+            Assert.Equal(-20m, delta["KM-T"].Quantity);
+            Assert.Equal(new[] { "102", "103" }, delta["KM-T"].ElementIds.Select(e => e.Value));
+            Assert.Equal("Level 1", delta["KM-P"].Level);
         }
     }
 }
