@@ -85,16 +85,13 @@ namespace ZENRERO.Revit.DataAccess
         }
 
 
-        /// <summary>
-        /// Returns the EasyData.Insert result, not the new group id.
-        /// </summary>
         public static int InsertConditionGroup(string group)
         {
             Logger.LogDebug("ConditionGroupsManager.InsertConditionGroup");
 
             try
             {
-                return EasyData.Insert("INSERT INTO ConditionGroups (ConditionGroups_Name) VALUES ('" + group?.Replace("'", "''") + "')");
+                return EasyData.InsertPrimaryReturn("INSERT INTO ConditionGroups (ConditionGroups_Name) VALUES ('" + group?.Replace("'", "''") + "');SELECT last_insert_rowid()");
             }
             catch (Exception exc)
             {
@@ -105,10 +102,6 @@ namespace ZENRERO.Revit.DataAccess
 
 
 
-        /// <summary>
-        /// Returns the result of InsertPrimaryReturn even though this SQL has no
-        /// last_insert_rowid() select.
-        /// </summary>
         internal static int MapConditionToConditionGroup(int Conditions_Id, int ConditionGroups_Id)
         {
             Logger.LogDebug("ConditionGroupsManager.MapConditionToConditionGroup");
@@ -116,7 +109,7 @@ namespace ZENRERO.Revit.DataAccess
             try
             {
                 string sql = "INSERT INTO ConditionsToConditionGroups (Conditions_Id, ConditionGroups_Id) " +
-                            "VALUES (" + Conditions_Id.ToString() + ", " + ConditionGroups_Id.ToString() + " )";
+                            "VALUES (" + Conditions_Id.ToString() + ", " + ConditionGroups_Id.ToString() + " );SELECT last_insert_rowid()";
                 return EasyData.InsertPrimaryReturn(sql);
 
             }

@@ -66,9 +66,7 @@ namespace ZENRERO.Revit.DataAccess;
       Logger.LogDebug(nameof (ConditionTagParamsManager)+"."+nameof(UpdateTagParam));
       try
       {
-        // This sets the ConditionTags_Tag column from ConditionTags_Id, while inserts write
-        // ConditionTags_Id. Changes here must keep both column names in step with the schema.
-        string SQL = "UPDATE ConditionTagParams SET ConditionTags_Tag = " + ConditionTags_Id.ToString() + ", ConditionTagParams_Param = '" + ZENRERO.Revit.Helpers.Utils.Formatting.ReplaceApos(Param) + "', ConditionTagParams_Order = " + Order.ToString() + " WHERE ConditionTagParams_Id = " + Id.ToString();
+        string SQL = "UPDATE ConditionTagParams SET ConditionTags_Id = " + ConditionTags_Id.ToString() + ", ConditionTagParams_Param = '" + ZENRERO.Revit.Helpers.Utils.Formatting.ReplaceApos(Param) + "', ConditionTagParams_Order = " + Order.ToString() + " WHERE ConditionTagParams_Id = " + Id.ToString();
         return EasyData.Update(SQL);
       }
       catch (Exception ex)

@@ -134,9 +134,7 @@ internal class ConditionsManager
       }
       inStatement += ")";
 
-      // Active is tested as the text 'TRUE' here, while GetActiveConditions tests '1'. A row
-      // matches only the form its column actually stores.
-      conditionsTable = EasyData.FillTable("SELECT Conditions_Id, Components.Components_Type FROM Conditions INNER JOIN Components ON Conditions.Components_Id = Components.Components_Id WHERE Components.Components_Type IN " + inStatement + " AND Conditions.Conditions_Active = 'TRUE' ORDER BY Components.Components_Type, Conditions_Id;");
+      conditionsTable = EasyData.FillTable("SELECT Conditions_Id, Components.Components_Type FROM Conditions INNER JOIN Components ON Conditions.Components_Id = Components.Components_Id WHERE Components.Components_Type IN " + inStatement + " AND Conditions.Conditions_Active = '1' ORDER BY Components.Components_Type, Conditions_Id;");
     }
     catch (Exception ex)
     {

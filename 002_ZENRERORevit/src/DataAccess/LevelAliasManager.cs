@@ -33,8 +33,8 @@ public static class LevelAliasManager
     {
       name = ReplaceSingleQuote(name);
       alias = ReplaceSingleQuote(alias);
-      string SQL = "INSERT INTO LevelAlias (Name, Alias) VALUES ('" + name + "', '" + alias + "')";
-      return EasyData.Insert(SQL);
+      string SQL = "INSERT INTO LevelAlias (Name, Alias) VALUES ('" + name + "', '" + alias + "');SELECT last_insert_rowid()";
+      return EasyData.InsertPrimaryReturn(SQL);
     }
     catch (Exception ex)
     {

@@ -156,9 +156,7 @@ namespace ZENRERO.Revit.DataAccess
 
             try
             {
-                // This statement has no last_insert_rowid() select, unlike the other inserts that
-                // use InsertPrimaryReturn. Nothing here stops the same condition and group from
-                // being mapped twice.
+                // Nothing here stops the same condition and group from being mapped twice.
                 string query = "INSERT INTO ConditionsToRangeGroups " +
                     "(" +
                         "Conditions_Id, " +
@@ -167,7 +165,7 @@ namespace ZENRERO.Revit.DataAccess
                     "VALUES (" +
                         Convert.ToString(Conditions_Id) + ", " +
                         Convert.ToString(RangeGroups_Id) + " " +
-                    ")";
+                    ");SELECT last_insert_rowid()";
 
                 return EasyData.InsertPrimaryReturn(query);
             }

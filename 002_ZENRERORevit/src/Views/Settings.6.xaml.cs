@@ -61,7 +61,7 @@ namespace ZENRERO.Revit.Views
                         c => (c.Component, c.Parameter),
                         c => (c.Component, c.Parameter, c.Alias),
                         c => c.Create(), // original, non-prompt, save unique code
-                        c => TypeAliasManager.GetAliasIDByCompAndType(c.Component, c.Parameter),
+                        c => ParameterAliasManager.GetAliasIDByCompAndType(c.Component, c.Parameter),
                         (c, id) => c.Id = id);
 
             // Runs after new aliases have already been created, so an empty category selection
