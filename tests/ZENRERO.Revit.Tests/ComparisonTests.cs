@@ -139,17 +139,19 @@ namespace ZENRERO.Revit.Tests
         public void DeltaCheckClassifiesKeyMeasuresAgainstThePreviousResultAndSavesStatusesAndNotes()
         {
             NewModelFolder("delta-check", out _);
-            int previousId = InsertProcessed("EA-PAT", new DateTime(2024, 3, 1, 9, 0, 0), ("KM1", 10m), ("KM2", 12m), ("KM3", 5m), ("KM4", 7m), ("KM6", 4m));
-            int currentId = InsertProcessed("EA-PAT", new DateTime(2024, 3, 2, 9, 0, 0), ("KM1", 10m), ("KM2", 15m), ("KM4", 7m), ("KM5", 3m), ("KM6", 4m));
+            int previousId = InsertProcessed("EA-PAT", new DateTime(2023, 12, 30, 9, 0, 0), ("KM1", 10m), ("KM2", 12m), ("KM3", 5m), ("KM4", 7m), ("KM6", 4m));
+            int currentId = InsertProcessed("EA-PAT", new DateTime(2024, 1, 2, 9, 0, 0), ("KM1", 10m), ("KM2", 15m), ("KM4", 7m), ("KM5", 3m), ("KM6", 4m));
             var handler = new DeltaComparisonHandler();
 
             // The earlier result was reviewed and saved (Save).
             BIMImportFileModel previous = LoadImport(0, previousId);
-            ((IBIMImportReview)Product(previous, "KM1")).Status = ReviewStatus.Verified;
-            ((IBIMImportReview)Product(previous, "KM2")).Status = ReviewStatus.Verified;
-            ((IBIMImportReview)Product(previous, "KM6")).Status = ReviewStatus.RecheckRequired;
-            ((IBIMImportReview)Product(previous, "KM6")).Notes = "Patio 'slab' edge";
+            Product(previous, "KM1").Status = ReviewStatus.Verified;
+            Product(previous, "KM2").Status = ReviewStatus.Verified;
+            Product(previous, "KM6").Status = ReviewStatus.RecheckRequired;
+            Product(previous, "KM6").Notes = "Patio 'slab' edge";
             handler.SaveKeyMeasureStatusesAndNotes(previous.WrappedProducts.OfType<IBIMImportReview>().ToList());
+            // Only the newest result of an option set asks for its set to be solved again.
+            Assert.Empty(ComparisonExportServices.GetRecheckRequiredBIMImports());
 
             // Delta Check on the current result: the previous result with its saved statuses is
             // the historical set.
@@ -169,16 +171,18 @@ namespace ZENRERO.Revit.Tests
             Assert.Equal("KM3", historical.DisplayProducts[0].Name);
             Assert.Equal(ReportClassification.MissingKeyMeasures, historical.DisplayProducts[0].Classification);
 
-            // Save on the current result keeps the inherited status and a new note.
+            // Save on the current result keeps the inherited status, and a second Save updates.
             Product(current, "KM2").Notes = "Larger patio";
             handler.SaveKeyMeasureStatusesAndNotes(current.WrappedProducts.OfType<IBIMImportReview>().ToList());
-            Product(current, "KM2").Notes = "Larger patio, checked";
+            Product(current, "KM2").Notes = "Larger patio, recheck";
+            Product(current, "KM2").Status = ReviewStatus.RecheckRequired;
             handler.SaveKeyMeasureStatusesAndNotes(current.WrappedProducts.OfType<IBIMImportReview>().ToList());
             current = LoadImport(0, currentId);
             Assert.Equal(ReviewStatus.Verified, Product(current, "KM1").Status);
-            Assert.Equal("Larger patio, checked", Product(current, "KM2").Notes);
-            Assert.Equal(ReviewStatus.NeedReviews, Product(current, "KM2").Status);
+            Assert.Equal("Larger patio, recheck", Product(current, "KM2").Notes);
+            Assert.Equal(ReviewStatus.RecheckRequired, Product(current, "KM2").Status);
             Assert.Equal(current.WrappedProducts.Count, BIMImportReviewManager.GetByImportId(currentId).Rows.Count);
+            Assert.Equal(currentId, ComparisonExportServices.GetRecheckRequiredBIMImports().Single().ImportFile.BIMImport.Id);
         }
 
         /// <summary>

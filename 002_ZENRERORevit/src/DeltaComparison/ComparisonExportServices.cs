@@ -26,7 +26,7 @@ public class ComparisonExportServices
 
         // OrderByDescending date
         var latestModels = modelsGroupedByCode.Select(group => group
-                .OrderByDescending(model => model.ImportFile.ImportDate)
+                .OrderByDescending(model => DateTime.Parse(model.ImportFile.ImportDate))
                 .First()).ToList();
         //get the products for each of the latest models
         latestModels.ForEach(model => DeltaComparisonHandler.GetBIMImportFileProducts(model));
