@@ -64,7 +64,7 @@ namespace ZENRERO.Revit
                 builder.AddSimpleField("PipelineAssetID", typeof(int));
                 builder.AddSimpleField("PipelineAssetCode", typeof(string));
                 builder.AddSimpleField("PipelineAssetName", typeof(string));
-                builder.AddSimpleField("GarbeRenOptSetCode", typeof(string));
+                builder.AddSimpleField("LotSpecOptSetCode", typeof(string));
                 Schema schema = builder.Finish();
                 return schema;
             }
