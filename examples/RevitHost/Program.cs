@@ -1,6 +1,6 @@
 // The host's part, as Revit and LotSpec play it: a settings database made from the add-in's
 // script, the add-in started, a model file opened through the Revit stand-in, and the quantities
-// XML written through the public API.
+// XML written through the public API that LotSpec calls.
 // Usage: RevitHost <model file> <output xml> [conditions sql]
 using System;
 using System.IO;
@@ -25,6 +25,7 @@ string databasePath = Path.Combine(Path.GetTempPath(), "RevitHost-" + Guid.NewGu
 RunScript(databasePath, Path.Combine(AppContext.BaseDirectory, "data", "ZENRERO.sql"));
 RunScript(databasePath, conditionsPath);
 ZENRERO.Revit.Properties.Settings.Default.SQLiteDbDirectory = databasePath;
+Console.WriteLine("Database: " + databasePath);
 
 // Revit constructs the add-in and starts it. Here the Condition Browser page (WPF) cannot be
 // built, so start-up reports Failed after the ribbon; the API does not need it.
@@ -34,6 +35,7 @@ Console.WriteLine("OnStartup: " + started);
 
 RevitApplication revit = new RevitApplication();
 Document doc = revit.OpenDocumentFile(modelPath);
+// The UI application the add-in's external events run with, as Revit has one.
 new UIApplication(revit);
 
 using (FileStream stream = File.Create(outputPath))
