@@ -90,8 +90,7 @@ namespace ZENRERO.Revit
         {
             PushButtonData data = new PushButtonData(name, text, typeof(App).Assembly.Location, "ZENRERO.Revit." + command)
             {
-                AvailabilityClassName = "ZENRERO.Revit." + availability,
-                ToolTip = text
+                AvailabilityClassName = "ZENRERO.Revit." + availability
             };
             panel.AddItem(data);
         }
