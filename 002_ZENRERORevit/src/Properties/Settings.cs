@@ -26,8 +26,12 @@ namespace ZENRERO.Revit.Properties
             set { this["SQLiteDbDirectory"] = value; }
         }
 
+        /// <summary>
+        /// The settings database version this add-in works with (the addin_version row of
+        /// data/ZENRERO.sql); the Settings window offers an upgrade while the database differs.
+        /// </summary>
         [UserScopedSetting]
-        [DefaultSettingValue("")]
+        [DefaultSettingValue("2022.2")]
         public string CurrentDatabaseVersion
         {
             get { return (string)this["CurrentDatabaseVersion"]; }

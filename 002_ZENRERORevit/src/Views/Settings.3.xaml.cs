@@ -453,8 +453,8 @@ namespace ZENRERO.Revit.Views
                         MessageBox.Show("The database experienced an error while upgrading to version " + MyApplication.getSetting("addin_version") + ". If this problem continues, please contact Pipeline Support.", "Warning");
                     else
                     {
-                        // The shown version comes from the add-in setting, and NeedUpgrade stays
-                        // true while it differs from the saved database version.
+                        // The shown version is the database's addin_version row, and NeedUpgrade
+                        // stays true while it differs from the version the add-in works with.
                         VersionNumber = MyApplication.getSetting("addin_version");
                         if (VersionNumber != Properties.Settings.Default.CurrentDatabaseVersion)
                         {
@@ -564,6 +564,9 @@ namespace ZENRERO.Revit.Views
                 // A null selected unit throws here, and the error is only logged, so the global
                 // rounding unit keeps its old value.
                 this.GlobalRoundingUnit = SelRoundingUnit.Value;
+                // The export rounds with this value (ElementCollector.SumProducts, room support).
+                Properties.Settings.Default.GlobalRoundingValue = this.GlobalRoundingUnit;
+                Properties.Settings.Default.Save();
             }
             catch (Exception ex)
             {
@@ -669,6 +672,9 @@ namespace ZENRERO.Revit.Views
                 IsImperial = false;
                 this.UnitFormat = "metric";
             }
+            // Read back by this window and by the unit editor for a new unit's format.
+            Properties.Settings.Default.UnitFormat = this.UnitFormat;
+            Properties.Settings.Default.Save();
             LoadUnits();
         }
 

@@ -271,9 +271,9 @@ namespace ZENRERO.Revit.Views
             #endregion
 
             VersionNumber = MyApplication.getSetting("addin_version");
-            // An upgrade is flagged when the add-in version differs from the stored database
-            // version. This applies only when a database exists, so a missing database is never
-            // reported as an upgrade.
+            // An upgrade is flagged when the database's version differs from the version the
+            // add-in works with. This applies only when a database exists, so a missing database
+            // is never reported as an upgrade.
             if (VersionNumber != Properties.Settings.Default.CurrentDatabaseVersion && !NeedDatabase)
             { NeedUpgrade = true; }
             else { NeedUpgrade = false; }
