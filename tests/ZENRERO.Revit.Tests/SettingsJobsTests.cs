@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 using Autodesk.Revit.DB;
@@ -65,6 +64,8 @@ namespace ZENRERO.Revit.Tests
         static ObservableCollection<T> Import<T>(string file) => JsonHelpers.DeserializeObservableCollection<T>(File.ReadAllText(file));
 
         // The lists as the window's Refresh* methods build them from the database.
+        static ObservableCollection<SwingAlias> Handings() => new ObservableCollection<SwingAlias>(SwingAliasManager.GetAll().Rows.Cast<DataRow>()
+            .Select(r => new SwingAlias { Id = Convert.ToInt32(r["SwingAlias_Id"]), L = Convert.ToString(r["L"]), R = Convert.ToString(r["R"]), Name = Convert.ToString(r["Name"]), Category = new Component(r) }));
         static ObservableCollection<LevelAlias> LevelAliases() => new ObservableCollection<LevelAlias>(LevelAliasManager.GetAll().Rows.Cast<DataRow>()
             .Select(r => new LevelAlias { Name = Convert.ToString(r["Name"]), Alias = Convert.ToString(r["Alias"]), Id = Convert.ToInt32(r["LevelAlias_Id"]) }));
         static ObservableCollection<ConditionGroup> ConditionGroups() => new ObservableCollection<ConditionGroup>(ConditionGroupsManager.GetAll().Rows.Cast<DataRow>().Select(r => new ConditionGroup(r)));
@@ -162,6 +163,7 @@ namespace ZENRERO.Revit.Tests
             {
                 ChooseDatabase(source);
                 int walls = Walls;
+                new SwingAlias { Category = new Component { Id = walls }, Name = "Swing", L = "LH", R = "RH" }.Create();
                 new LevelAlias { Name = "Level 1", Alias = "L1" }.Create();
                 new ConditionGroup { Name = "Framing" }.Create();
                 new Formula { Value = "[Area] * 1.1" }.Create();
@@ -175,6 +177,7 @@ namespace ZENRERO.Revit.Tests
                 new RoomAbbreviation { Name = "Bedroom", Abbreviation = "BR" }.Create();
 
                 // Export: whole lists, and per checked category for the three alias lists (QueryItems).
+                files["Handing"] = Export(source, SettingsWindow.HandingJson, Handings());
                 files["LevelAlias"] = Export(source, SettingsWindow.LevelAliasJson, LevelAliases());
                 files["ConditionGroups"] = Export(source, SettingsWindow.ConditionGroupsJson, ConditionGroups());
                 files["QuantityFormulas"] = Export(source, SettingsWindow.QuantityFormulaJson, Formulas());
@@ -184,12 +187,13 @@ namespace ZENRERO.Revit.Tests
                 files["ParameterAlias"] = Export(source, SettingsWindow.ParameterAliasJson, ParameterAliases().Where(a => a.Component == walls).ToList());
                 files["RoomAbbreviation"] = Export(source, SettingsWindow.RoomAbbreviationJson, RoomAbbreviations());
                 var expected = Snapshot();
-                Assert.Equal(9, expected.Count);
+                Assert.Equal(10, expected.Count);
 
                 // Import into the empty database, as ProcessImportJsonFile and the Process* methods do.
                 ChooseDatabase(target);
-                var levelAliases = LevelAliases();
-                JsonHelpers.AddDistinctBy(Import<LevelAlias>(files["LevelAlias"]), levelAliases, la => (la.Name, la.Alias), la => la.Create());
+                JsonHelpers.AddDistinctOrCollectOverwrite(Import<SwingAlias>(files["Handing"]).Where(h => h.Category != null), Handings(), new ObservableCollection<SwingAlias>(),
+                    h => (h.Category.Id, h.Name), h => (h.Category.Id, h.Name, h.L, h.R), h => h.Create(), h => h.Id, (h, id) => h.Id = id);
+                JsonHelpers.AddDistinctBy(Import<LevelAlias>(files["LevelAlias"]), LevelAliases(), la => (la.Name, la.Alias), la => la.Create());
                 JsonHelpers.AddDistinctBy(Import<ConditionGroup>(files["ConditionGroups"]), ConditionGroups(), cg => cg.Name, cg => cg.Create());
                 JsonHelpers.AddDistinctBy(Import<Formula>(files["QuantityFormulas"]), Formulas(), qf => qf.Value, qf => qf.Create());
                 JsonHelpers.AddDistinctBy(Import<RangeGroup>(files["RangeGroups"]), RangeGroups(), g => g.Name, g =>
@@ -341,9 +345,8 @@ namespace ZENRERO.Revit.Tests
                 Document doc = NewModel("rounding");
                 StoreChoices(doc, MySchemas.FileGenerationTypesSchema(), "FileTypes", MySchemas.FileTypeSchema(), "FileType", ("XML", true), ("Excel", false));
 
-                // Condition's constructors build a Component, which holds a WPF DependencyObject:
-                // a condition with no rounding of its own (Round 0) and no component is made bare.
-                var condition = (Condition)RuntimeHelpers.GetUninitializedObject(typeof(Condition));
+                // A condition with no rounding of its own (Round 0) and no component rounding.
+                var condition = new Condition();
                 var collector = new ScanningEngine.ElementCollector();
                 collector.Products = new Products
                 {
@@ -368,6 +371,7 @@ namespace ZENRERO.Revit.Tests
         static List<string> Snapshot()
         {
             var rows = new List<string>();
+            rows.AddRange(Handings().Select(x => $"HA {x.Category.Id}|{x.Category.Name}|{x.Name}|{x.L}|{x.R}"));
             rows.AddRange(LevelAliases().Select(x => $"LA {x.Name}|{x.Alias}"));
             rows.AddRange(ConditionGroups().Select(x => $"CG {x.Name}|{x.AlternateName}"));
             rows.AddRange(Formulas().Select(x => $"QF {x.Value}"));
