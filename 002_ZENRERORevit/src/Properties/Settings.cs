@@ -29,8 +29,9 @@ namespace ZENRERO.Revit.Properties
         /// <summary>
         /// The settings database version this add-in works with (the addin_version row of
         /// data/ZENRERO.sql); the Settings window offers an upgrade while the database differs.
+        /// Application scope: a user settings file never pins an older add-in's value.
         /// </summary>
-        [UserScopedSetting]
+        [ApplicationScopedSetting]
         [DefaultSettingValue("2022.2")]
         public string CurrentDatabaseVersion
         {
