@@ -316,8 +316,8 @@ internal class ConditionsManager
   }
 
   /// <summary>
-  /// Deletes the condition and then its group and scanning-option links. Only the count from the
-  /// last delete is returned.
+  /// Deletes the condition and then its group and scanning-option links. Returns the number of
+  /// condition rows deleted.
   /// </summary>
   internal static int DeleteCondition(int Conditions_Id)
   {
@@ -325,11 +325,12 @@ internal class ConditionsManager
     try
     {
       string SQL = "DELETE FROM Conditions WHERE Conditions_Id = " + Conditions_Id.ToString();
-      EasyData.Delete(SQL);
+      int count = EasyData.Delete(SQL);
       SQL = "DELETE FROM ConditionsToConditionGroups WHERE Conditions_Id = " + Conditions_Id.ToString();
       EasyData.Delete(SQL);
       SQL = "DELETE FROM ConditionsToScanningOptions WHERE Conditions_Id = " + Conditions_Id.ToString();
-      return EasyData.Delete(SQL);
+      EasyData.Delete(SQL);
+      return count;
     }
     catch (Exception ex)
     {
