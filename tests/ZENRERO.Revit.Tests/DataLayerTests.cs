@@ -16,8 +16,6 @@ namespace ZENRERO.Revit.Tests
     /// <summary>
     /// The settings data behind conditions, groups, ranges, formulas, aliases, units and categories,
     /// run through the business classes and managers in the order the windows and handlers call them.
-    /// Business.Condition, Component and SwingAlias build a WPF EnumModel and cannot be constructed
-    /// here, so their jobs go through the manager calls those classes make (same arguments).
     /// </summary>
     public class DataLayerTests
     {
@@ -30,15 +28,46 @@ namespace ZENRERO.Revit.Tests
 
         private static IEnumerable<DataRow> Rows(DataTable table) => table.Rows.Cast<DataRow>();
 
-        private static int Walls => ComponentsManager.GetComponentId("Walls");
+        // A category as the windows list it.
+        private static Component Category(string name) => Rows(ComponentsManager.GetComponents()).Select(r => new Component(r)).Single(c => c.Name == name);
 
-        /// <summary>
-        /// Condition.Create / Save as ConditionBrowserHandler.OpenEditCondition calls them, then the
-        /// gross-area, condition-group and range-group links it adds.
-        /// </summary>
-        private static int InsertCondition(string name, int active, string value)
+        // A new condition as EditCondition fills its copy: active, description from the type parameter.
+        private static Condition NewCondition(Component category, string value, string name, params ConditionGroup[] groups) =>
+            new Condition(new Condition()) { Component = category, Active = 1, DescSrc = 1, Value = value, Name = name, Desc = "Wall {RG}", Quantity = "[Area]", Unit = "SF", ParameterName = "LEVEL", ParameterValue = "Level 1", ConditionGroups = new ObservableCollection<ConditionGroup>(groups) };
+
+        // A stored condition as OpenEditConditionWithoutReference reloads it and EditCondition copies it.
+        private static Condition Opened(int id)
         {
-            return ConditionsManager.InsertCondition(Walls, active, value, name, "Wall {RG}", 0, "[Area]", "SF", 2, "LEVEL", "", 0);
+            DataRow row = ConditionsManager.GetCondition(id).Rows[0];
+            var cnd = new Condition(new Condition(row) { Component = new Component(row) });
+            cnd.UseGrossArea = Rows(ScanningOptionsManager.GetAllScanningOptionsForCondition(id)).Any(r => r["ScanningOptions_Name"].ToString() == "Report Gross Area");
+            return cnd;
+        }
+
+        // ConditionBrowserHandler.OpenEditCondition after OK: Save or Create, then gross area, condition
+        // groups (only added) and the range group.
+        private static Condition SaveFromEditor(Condition edited, RangeGroup selRangeGroup = null)
+        {
+            if (edited.DescSrc == 1) edited.Desc = "";
+            if (edited.Id > -1) Assert.True(edited.Save());
+            else edited.Id = edited.Create();
+            if (edited.UseGrossArea) Assert.True(ScanningOptionsManager.MapConditionToScanningOption(1, edited.Id) > 0);
+            else ScanningOptionsManager.UnmapConditionToScanningOption(1, edited.Id);
+            var cgs = ConditionGroupsManager.GetAssignedConditionGroupsByConditionId(edited.Id);
+            foreach (ConditionGroup cg in edited.ConditionGroups.Where(cg => !cgs.Any(c => c.Id == cg.Id))) ConditionGroupsManager.MapConditionToConditionGroup(edited.Id, cg.Id);
+            RangeGroupsManager.UnmapConditionToRangeGroup(edited.Id);
+            if (edited.UseRangeGroup) RangeGroupsManager.MapConditionToRangeGroup(edited.Id, selRangeGroup.Id);
+            return edited;
+        }
+
+        // The active conditions of a category as the scanner reads them: ElementCollector's tables,
+        // then GetActiveConditions_LL narrowed by the condition groups chosen for the run.
+        private static List<Condition> Scanned(string type, List<ConditionGroup> groups = null)
+        {
+            new ElementCollector();
+            var conditions = new List<Condition>();
+            for (var node = ConditionsManager.GetActiveConditions_LL(type, App.thisApp.dtActiveConditions, groups); node != null; node = node.link) conditions.Add(node.condition);
+            return conditions;
         }
 
         [Fact]
@@ -48,42 +77,34 @@ namespace ZENRERO.Revit.Tests
             group.Create();
             var rangeGroup = new RangeGroup { Name = Unique("Heights"), TargetParam = "Unconnected Height" };
             rangeGroup.Create();
-            string name = Unique("WALL-KM");
 
-            // New condition, OK in EditCondition: Create, gross area, groups, range group.
-            int id = InsertCondition(name, 1, "Type = Basic Wall");
-            Assert.True(id > 0);
-            Assert.True(ScanningOptionsManager.MapConditionToScanningOption(1, id) > 0);
-            Assert.Empty(ConditionGroupsManager.GetAssignedConditionGroupsByConditionId(id));
-            Assert.True(ConditionGroupsManager.MapConditionToConditionGroup(id, group.Id) > 0);
-            Assert.True(RangeGroupsManager.MapConditionToRangeGroup(id, rangeGroup.Id) > 0);
+            // New condition, OK in EditCondition: gross area (its click sets the quantity), group, range group.
+            Condition added = NewCondition(Category("Walls"), "Type = Basic Wall", Unique("WALL-KM"), group);
+            added.UseGrossArea = added.UseRangeGroup = true;
+            added.Quantity = "'Area'";
+            int id = SaveFromEditor(added, rangeGroup).Id;
 
-            // Edited: Save, the group already linked is not linked again, range group re-linked.
-            Assert.Equal(1, ConditionsManager.UpdateCondition(id, Walls, 1, "Type = Basic Wall 200", name, "Wall {RG}", 0, "[Area]", "SF", 2, "LEVEL", "", 0));
-            Assert.Contains(ConditionGroupsManager.GetAssignedConditionGroupsByConditionId(id), cg => cg.Id == group.Id);
-            RangeGroupsManager.UnmapConditionToRangeGroup(id);
-            RangeGroupsManager.MapConditionToRangeGroup(id, rangeGroup.Id);
+            // Opened again and edited: it comes back with its category, group, range group and gross area.
+            Condition edited = Opened(id);
+            Assert.Equal(("Walls", group.Name, true, true), (edited.Component.Name, edited.ConditionGroupAssignment, edited.UseRangeGroup, edited.UseGrossArea));
+            edited.Value = "Type = Basic Wall 200";
+            edited.Round = 3;
+            SaveFromEditor(edited, rangeGroup);
 
-            // The scanner's tables (ElementCollector constructor) and what Condition(DataRow) and
-            // GetActiveConditions_LL read beside the row.
-            new ElementCollector();
-            DataRow row = Rows(App.thisApp.dtActiveConditions).Single(r => Convert.ToInt32(r["Conditions_Id"]) == id);
-            Assert.Equal("Walls", row["Components_Type"]);
-            Assert.Equal("Type = Basic Wall 200", row["Conditions_Value"]);
-            Assert.Equal(1, Convert.ToInt32(row["Conditions_Active"]));
-            Assert.Contains(Rows(App.thisApp.dtScanningOptions), r => Convert.ToInt32(r["Conditions_Id"]) == id && r["ScanningOptions_Name"].ToString() == "Report Gross Area");
-            var groups = ConditionGroupsManager.GetAssignedConditionGroupsByConditionId(id);
-            Assert.Equal(group.Name, Assert.Single(groups).Name);
-            Assert.Equal(rangeGroup.Id, RangeGroupsManager.GetMappedRangeGroupByConditionId(id));
-            Assert.Contains(Rows(ConditionsManager.GetConditions(new List<string> { "Walls" })), r => Convert.ToInt32(r["Conditions_Id"]) == id);
+            // Read by the scanner once, as saved, and narrowed by the condition groups of the run.
+            Condition scanned = Assert.Single(Scanned("Walls"), c => c.Id == id);
+            Assert.Equal(("Type = Basic Wall 200", "", "'Area'", "SF", 3, "LEVEL", "Level 1"), (scanned.Value, scanned.Desc, scanned.Quantity, scanned.Unit, scanned.Round, scanned.ParameterName, scanned.ParameterValue));
+            Assert.Equal((true, true, group.Name), (scanned.UseGrossArea, scanned.UseRangeGroup, scanned.ConditionGroupAssignment));
+            Assert.Contains(Scanned("Walls", new List<ConditionGroup> { group }), c => c.Id == id);
+            Assert.DoesNotContain(Scanned("Walls", new List<ConditionGroup> { new ConditionGroup() }), c => c.Id == id);
 
-            // Made inactive, it leaves both active lists; deleted, its links go with it.
-            ConditionsManager.UpdateCondition(id, Walls, 0, "Type = Basic Wall 200", name, "Wall {RG}", 0, "[Area]", "SF", 2, "LEVEL", "", 0);
-            Assert.DoesNotContain(Rows(ConditionsManager.GetActiveConditions()), r => Convert.ToInt32(r["Conditions_Id"]) == id);
-            Assert.DoesNotContain(Rows(ConditionsManager.GetConditions(new List<string> { "Walls" })), r => Convert.ToInt32(r["Conditions_Id"]) == id);
-            Assert.True(ConditionsManager.DeleteCondition(id) > 0);
+            // Made inactive it is no longer scanned; deleted, its group and gross-area links go with it.
+            edited.Active = 0;
+            Assert.True(edited.Save());
+            Assert.DoesNotContain(Scanned("Walls"), c => c.Id == id);
+            Assert.True(edited.Delete());
             Assert.Equal(0, ConditionGroupsManager.GetConditionsCountByConditionGroupId(group.Id));
-            Assert.Equal(0, ConditionsManager.GetCondition(id).Rows.Count);
+            Assert.Empty(ScanningOptionsManager.GetAllScanningOptionsForCondition(id).Rows);
         }
 
         [Fact]
@@ -176,7 +197,7 @@ namespace ZENRERO.Revit.Tests
         [Fact]
         public void ParameterAliasesAddedAndImported()
         {
-            int walls = Walls;
+            int walls = Category("Walls").Id;
             var alias = new ParameterAlias { Component = walls, Parameter = Unique("Unconnected Height"), Alias = "HEIGHT" };
             int id = alias.Create();
             Assert.True(id > 0);
@@ -213,15 +234,16 @@ namespace ZENRERO.Revit.Tests
         [Fact]
         public void HandingsAndLevelAliasesAndRoomAbbreviations()
         {
-            // SwingAlias.Create / Save / Delete, through the manager (SwingAlias holds a Component).
-            int doors = ComponentsManager.GetComponentId("Doors");
-            string swing = Unique("Swing");
-            Assert.Equal(1, SwingAliasManager.InsertAlias(doors, swing, "LH", "RH"));
-            int swingId = Rows(SwingAliasManager.GetAll(doors)).Select(r => Convert.ToInt32(r["SwingAlias_Id"])).Max();
-            Assert.Equal(swing, SwingAliasManager.GetSwingName(swingId));
-            Assert.Equal(1, SwingAliasManager.UpdateAlias(swingId, doors, swing, "L", "R"));
-            Assert.Equal("R", SwingAliasManager.GetSwingRValue(swingId));
-            Assert.Equal(1, SwingAliasManager.DeleteAlias(swingId));
+            // Settings.AddHandingCommand with a category from EditHanding's list, EditSelectedHanding
+            // saving EditHanding's copy, read back as RefreshHandingCategories and UpdateHanding read it.
+            var handing = new SwingAlias { Category = new Component(ComponentsManager.GetOnlyValidComponents(" WHERE Components_Type = 'Doors'").Rows[0]), Name = Unique("Swing"), L = "LH", R = "RH" };
+            int swingId = handing.Create();
+            var edited = new SwingAlias { Id = handing.Id, Category = handing.Category, Name = handing.Name, L = "L", R = "R" };
+            Assert.True(edited.Save());
+            DataRow swing = Rows(SwingAliasManager.GetAll()).Single(r => Convert.ToInt32(r["SwingAlias_Id"]) == swingId);
+            Assert.Equal((handing.Name, "L", "R", "OST_Doors"), ((string)swing["Name"], (string)swing["L"], (string)swing["R"], new Component(swing).BuiltInCategory));
+            Assert.True(edited.Delete());
+            Assert.DoesNotContain(Rows(SwingAliasManager.GetAll()), r => Convert.ToInt32(r["SwingAlias_Id"]) == swingId);
 
             var ground = new LevelAlias { Name = Unique("Level 1"), Alias = "L1" };
             var level = new LevelAlias { Name = Unique("Level 2"), Alias = "L2" };
@@ -285,19 +307,22 @@ namespace ZENRERO.Revit.Tests
         [Fact]
         public void CategoryAddedAndDeletedWithItsAliasesAndConditions()
         {
-            string name = Unique("Specialty Equipment");
-            int id = ComponentsManager.CreateComponent(name, "OST_SpecialityEquipment");
-            Assert.True(id > 0);
-            Assert.Equal(id, ComponentsManager.GetComponentId(name));
-            Assert.Equal("OST_SpecialityEquipment", ComponentsManager.GetComponentOST(name));
+            // AddCategories: the checked Component of a model category not stored yet; then listed
+            // as Settings and the condition browser list it, and given a condition and aliases.
+            var missing = new Component { Name = Unique("Specialty Equipment"), BuiltInCategory = "OST_SpecialityEquipment" };
+            Assert.True(ComponentsManager.CreateComponent(missing.Name, missing.BuiltInCategory) > 0);
+            Component category = Category(missing.Name);
+            int id = category.Id;
+            Assert.Equal(("OST_SpecialityEquipment", "0"), (category.BuiltInCategory, category.Rounding));
 
-            int condition = ConditionsManager.InsertCondition(id, 1, "Type = Oven", Unique("OVEN"), "", 0, "1", "EA", 0, "LEVEL", "", 0);
+            int condition = SaveFromEditor(NewCondition(category, "Type = Oven", Unique("OVEN"))).Id;
             new TypeAlias { Component = id, Type = "Oven", Alias = "OV" }.Create();
             new PipelineParameterAlias { Component = id, Type = "Oven", Alias = "OV", DescriptionAlias = "Oven" }.Create();
             new ParameterAlias { Component = id, Parameter = "Width", Alias = "W" }.Create();
 
-            Assert.Equal(1, ComponentsManager.DeleteComponent(id));
-            Assert.Equal(0, ComponentsManager.GetComponentId(name));
+            // DeleteCategories, with the category as the browser lists it.
+            Assert.Equal(1, ComponentsManager.DeleteComponent(category.Id));
+            Assert.DoesNotContain(Rows(ComponentsManager.GetComponents()), r => Convert.ToInt32(r["Components_Id"]) == id);
             Assert.Equal(0, ConditionsManager.GetCondition(condition).Rows.Count);
             Assert.Equal(0, TypeAliasManager.GetTypeAliasesByComponentID(id).Rows.Count);
             Assert.Equal(0, PipelineAliasManager.GetPipelineAliasesByComponentID(id).Rows.Count);
@@ -355,39 +380,45 @@ namespace ZENRERO.Revit.Tests
         {
             var group = new ConditionGroup { Name = Unique("Porch") };
             group.Create();
-            int condition = InsertCondition(Unique("PORCH-KM"), 1, "Type = Porch Wall");
-            ConditionGroupsManager.MapConditionToConditionGroup(condition, group.Id);
+            int condition = SaveFromEditor(NewCondition(Category("Walls"), "Type = Porch Wall", Unique("PORCH-KM"), group)).Id;
 
             // Settings.DeleteSelectedConditionGroups deletes only a group with no conditions.
             Assert.Equal(1, ConditionGroupsManager.GetConditionsCountByConditionGroupId(group.Id));
-            Assert.Equal(1, ConditionGroupsManager.UnmapConditionToConditionGroup(condition, group.Id));
+
+            // EditCondition's Remove unmaps at once; OK then links no group back.
+            Condition edited = Opened(condition);
+            edited.ConditionGroups.Remove(edited.ConditionGroups.Single(cg => cg.Id == group.Id));
+            Assert.Equal(1, ConditionGroupsManager.UnmapConditionToConditionGroup(edited.Id, group.Id));
+            SaveFromEditor(edited);
             Assert.Equal(0, ConditionGroupsManager.GetConditionsCountByConditionGroupId(group.Id));
             Assert.True(group.Delete());
-            ConditionsManager.DeleteCondition(condition);
+            Assert.True(edited.Delete());
         }
 
         [Fact]
         public void RangeLookupsOfACondition()
         {
-            int unmapped = InsertCondition(Unique("PLAIN-KM"), 1, "Type = Plain");
-            // No mapping: the scanner's lookup yields no group and it skips the element.
-            Assert.Equal(0, RangeGroupsManager.GetMappedRangeGroupByConditionId(unmapped));
-            Assert.Null(RangeGroupsManager.GetRangeGroupById(0));
-
             var group = new RangeGroup { Name = Unique("Depths"), TargetParam = "Depth" };
             group.Create();
             new Business.Range { RangeGroupId = group.Id, StartValue = "0", EndValue = "2", KMDisplayValue = "SHALLOW" }.Create();
-            RangeGroupsManager.MapConditionToRangeGroup(unmapped, group.Id);
-            int mapped = RangeGroupsManager.GetMappedRangeGroupByConditionId(unmapped);
-            Assert.Equal("Depth", RangeGroupsManager.GetRangeGroupById(mapped)["RangeGroups_TargetParameter"]);
-            Assert.Equal("SHALLOW", Assert.Single(Rows(RangesManager.GetRangesByRangeGroupId(mapped)))["Ranges_KMDisplayValue"]);
+            Condition cnd = NewCondition(Category("Walls"), "Type = Plain", Unique("PLAIN-KM"));
+            cnd.UseRangeGroup = true;
+            int id = SaveFromEditor(cnd, group).Id;
 
-            // Deleting a group in use: the Settings window unmaps its conditions first.
+            // The scanner finds the range group of a condition using one by its id, then its target
+            // parameter and ranges.
+            int mapped = RangeGroupsManager.GetMappedRangeGroupByConditionId(Assert.Single(Scanned("Walls"), c => c.Id == id && c.UseRangeGroup).Id);
+            Assert.Equal("Depth", new RangeGroup(RangeGroupsManager.GetRangeGroupById(mapped)).TargetParam);
+            Assert.Equal("SHALLOW", new Business.Range(Assert.Single(Rows(RangesManager.GetRangesByRangeGroupId(mapped)))).KMDisplayValue);
+
+            // Deleting a group in use, the Settings window unmaps its conditions first; the scanner
+            // then finds no group for the condition (and skips its elements).
             Assert.Equal(1, RangeGroupsManager.GetMappedConditionsByRangeGroupId(group.Id));
             RangeGroupsManager.UnmapConditionsToRangeGroup(group.Id);
             Assert.True(group.Delete());
-            Assert.Equal(0, RangeGroupsManager.GetMappedRangeGroupByConditionId(unmapped));
-            ConditionsManager.DeleteCondition(unmapped);
+            Assert.False(Assert.Single(Scanned("Walls"), c => c.Id == id).UseRangeGroup);
+            Assert.Null(RangeGroupsManager.GetRangeGroupById(RangeGroupsManager.GetMappedRangeGroupByConditionId(id)));
+            Assert.True(cnd.Delete());
         }
 
         [Fact]
