@@ -26,8 +26,13 @@ namespace ZENRERO.Revit.Properties
             set { this["SQLiteDbDirectory"] = value; }
         }
 
-        [UserScopedSetting]
-        [DefaultSettingValue("")]
+        /// <summary>
+        /// The settings database version this add-in works with (the addin_version row of
+        /// data/ZENRERO.sql); the Settings window offers an upgrade while the database differs.
+        /// Application scope: a user settings file never pins an older add-in's value.
+        /// </summary>
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("2022.2")]
         public string CurrentDatabaseVersion
         {
             get { return (string)this["CurrentDatabaseVersion"]; }
