@@ -15,6 +15,7 @@ using ZENRERO.Revit.DeltaComparison;
 using ZENRERO.Revit.DeltaComparison.Models;
 using ZENRERO.Revit.DeltaComparison.ViewModels;
 using ZENRERO.Revit.External_Event_Handlers;
+using ZENRERO.Revit.PipelineAPI;
 using ZENRERO.Revit.PipelineAPI.DataAccess;
 using Application = Autodesk.Revit.ApplicationServices.Application;
 
@@ -298,12 +299,17 @@ namespace ZENRERO.Revit.Tests
             solved.Dispose();
         }
 
+        private static Document OpenSolved(Document master, string code)
+        {
+            return master.Application.OpenDocumentFile(Path.Combine(Path.GetDirectoryName(master.PathName), "SOLVED SETS", code + ".json"));
+        }
+
         /// <summary>
         /// A pending as-built file (type 4) of a solved option set, queued by the as-built export.
         /// </summary>
-        private static void ExportAsBuilt(Document master, string code, string name, string[] options, params (string name, string quantity, string id)[] products)
+        private static void ExportAsBuilt(Document solved, string name, string[] options, params (string name, string quantity, string id)[] products)
         {
-            Document solved = master.Application.OpenDocumentFile(Path.Combine(Path.GetDirectoryName(master.PathName), "SOLVED SETS", code + ".json"));
+            string code = solved.Title;
             var collector = new ScanningEngine.ElementCollector();
             foreach ((string productName, string quantity, string id) in products)
             {
@@ -316,29 +322,78 @@ namespace ZENRERO.Revit.Tests
             }
         }
 
+        /// <summary>
+        /// Comparison Group Setup: the window's option sets and options, Generate, then OK (the
+        /// command stores the groups in the model).
+        /// </summary>
+        private static ObservableCollection<LocalComparisonGroupModel> GenerateAndSaveGroups(Document doc, string lotspec)
+        {
+            var services = new ComparisonGroupServices();
+            var optSets = new ObservableCollection<OptSet>(services.GetAllOptSets(lotspec));
+            var options = new ObservableCollection<LocalComparisonGroupOptionModel>(services.GetAllLocalComparisonGroupOptions(lotspec));
+            ObservableCollection<LocalComparisonGroupModel> groups = CompGroupTools.GenerateComparisonGroups(optSets, 99, lotspec, "", options);
+            LaunchLocalComparisonGroupSetup.SaveComparisonGroups(doc, groups);
+            return groups;
+        }
+
+        [Fact]
+        public void ComparisonGroupsGeneratedFromTheOptionSetsAreReadBackFromTheModel()
+        {
+            Document doc = NewModelFolder("groups", out string folder);
+            string lotspec = Path.Combine(folder, "lotspec.xml");
+            var services = new ComparisonGroupServices();
+            var optSets = new ObservableCollection<OptSet>(services.GetAllOptSets(lotspec));
+            var options = new ObservableCollection<LocalComparisonGroupOptionModel>(services.GetAllLocalComparisonGroupOptions(lotspec));
+            Assert.DoesNotContain(optSets, o => o.Code == "SITE");
+            // A model without groups opens on one blank group.
+            LocalComparisonGroupModel blank = Assert.Single(services.GetSubComparisonGroups(services.GetLocalComparisonGroups(doc, options, optSets), "", options, optSets));
+            Assert.Equal("", blank.OptSet.Code);
+
+            ObservableCollection<LocalComparisonGroupModel> generated = GenerateAndSaveGroups(doc, lotspec);
+            Assert.Equal(5, generated.Count);
+            Assert.All(generated, g => Assert.True(g.IsChecked && !g.IsOptionUserAttention && !g.IsConditionUserAttention));
+
+            // Opened again, the window reads the groups from the model and builds their tree.
+            optSets = new ObservableCollection<OptSet>(services.GetAllOptSets(lotspec));
+            options = new ObservableCollection<LocalComparisonGroupOptionModel>(services.GetAllLocalComparisonGroupOptions(lotspec));
+            int? maxLevel = 0;
+            IList<LocalComparisonGroupModel> tree = services.GetSubComparisonGroups(services.GetLocalComparisonGroups(doc, options, optSets), "", options, optSets, ref maxLevel);
+            string Describe(LocalComparisonGroupModel g) => $"{g.LevelNum} {g.OptSet.Code} {g.Option.Code} {g.CompToOptName} {g.Condition}".TrimEnd() + (g.SubComparisonGroups.Count > 0 ? " [" + string.Join(", ", g.SubComparisonGroups.Select(Describe)) + "]" : "");
+            Assert.Equal("1 EA A [2 EB B A [3 EB-PAT PAT B B], 2 EA-PAT PAT A A, 2 EA-FP FP A]", Describe(Assert.Single(tree)));
+            Assert.Equal(3, maxLevel);
+            Assert.Equal(generated.Select(g => g.Id).OrderBy(i => i), services.GetLocalComparisonGroups(doc, options, optSets).Select(g => g.Id).OrderBy(i => i));
+        }
+
         [Fact]
         public void ComparisonOfTwoPendingAsBuiltFilesGivesTheDeltaQuantitiesAsAProcessedFile()
         {
             Document doc = NewModelFolder("comparison", out string folder);
             string lotspec = Path.Combine(folder, "lotspec.xml");
-            ExportAsBuilt(doc, "EA", "Elev A", new[] { "A" }, ("KM-W", "100", "100"), ("KM-F", "50", "101"), ("KM-T", "12", "102"), ("KM-T", "8", "103"));
-            ExportAsBuilt(doc, "EA-PAT", "Elev A patio", new[] { "A", "PAT" }, ("KM-W", "60", "100"), ("KM-W", "50", "104"), ("KM-F", "50", "101"), ("KM-P", "30", "105"));
+            GenerateAndSaveGroups(doc, lotspec);
+            ExportAsBuilt(OpenSolved(doc, "EA"), "Elev A", new[] { "A" }, ("KM-W", "100", "100"), ("KM-F", "50", "101"), ("KM-T", "12", "102"), ("KM-T", "8", "103"));
+            ExportAsBuilt(OpenSolved(doc, "EA-PAT"), "Elev A patio", new[] { "A", "PAT" }, ("KM-W", "60", "100"), ("KM-W", "50", "104"), ("KM-F", "50", "101"), ("KM-P", "30", "105"));
 
-            // The groups the model holds: Elev A patio compared to Elev A.
+            // RefreshComparisonGroups reads the groups from the model; in the Initiate Comparisons
+            // dialog only Elev A patio is ticked, and MarkNeededComparisonGroups adds its parent.
             var services = new ComparisonGroupServices();
-            var optSets = new ObservableCollection<OptSet>(services.GetAllOptSets(lotspec));
-            var options = new ObservableCollection<LocalComparisonGroupOptionModel>(services.GetAllLocalComparisonGroupOptions(lotspec));
-            ObservableCollection<LocalComparisonGroupModel> groups = CompGroupTools.GenerateComparisonGroups(optSets, 99, lotspec, "", options);
-            LocalComparisonGroupModel patio = groups.Single(g => g.OptSet.Code == "EA-PAT");
+            var groups = services.GetLocalComparisonGroups(doc, new ObservableCollection<LocalComparisonGroupOptionModel>(services.GetAllLocalComparisonGroupOptions(lotspec)), LotSpecCommon.LotSpecCommon.GetLotSpecOptionSets(lotspec));
+            groups.ToList().ForEach(g => { g.IsChecked = g.OptSet.Code == "EA-PAT"; g.IsNeeded = false; });
+            for (int i = groups.Count - 1; i >= 0; i--)
+            {
+                if (groups[i].IsChecked || groups[i].IsNeeded)
+                {
+                    groups[i].IsNeeded = true;
+                    groups.Where(g => g.Id == groups[i].CompareToId).ToList().ForEach(g => g.IsNeeded = true);
+                }
+            }
+            List<LocalComparisonGroupModel> needed = groups.Where(g => g.IsNeeded).ToList();
+            Assert.Equal(new[] { "EA", "EA-PAT" }, needed.Select(g => g.OptSet.Code));
+            Assert.All(needed, g => Assert.Contains(g.OptSet.OptSels, o => o.Code == g.OptionName));
 
-            // InitiateComparison: the group ticked in the dialog, its parent marked as needed, the
-            // pending files of their option sets compared level by level, the ticked one stored.
-            groups.ToList().ForEach(g => { g.IsChecked = g == patio; g.IsNeeded = false; });
-            patio.IsNeeded = patio.ParentLCGM.IsNeeded = true;
+            // ProcessComparisonGroups: the pending files of the needed groups' option sets compared
+            // level by level, the ticked group's result stored as a processed file.
             var handler = new DeltaComparisonHandler();
             ObservableCollection<BIMImportFileModel> pendingImports = DeltaComparisonHandler.GetPendingBimImports(4);
-            List<LocalComparisonGroupModel> needed = groups.Where(g => g.IsNeeded).ToList();
-            Assert.All(needed, g => Assert.Contains(g.OptSet.OptSels, o => o.Code == g.OptionName));
             var neededCompGroups = new ObservableCollection<LocalComparisonGroupModel>();
             object[] assignArgs = { needed, pendingImports, neededCompGroups, 0 };
             Assert.Equal(0, Call(handler, "AssignPendingImportsToComparisonGroups", assignArgs));
@@ -371,6 +426,33 @@ namespace ZENRERO.Revit.Tests
             Assert.Equal(-20m, delta["KM-T"].Quantity);
             Assert.Equal(new[] { "102", "103" }, delta["KM-T"].ElementIds.Select(e => e.Value));
             Assert.Equal("Level 1", delta["KM-P"].Level);
+        }
+
+        [Fact]
+        public void MultiHouseSetupPicksTheHouseOfEachSolvedOptionSetInTheAsBuiltExport()
+        {
+            Document doc = NewModelFolder("comparison-multihouse", out string folder);
+            // The export reads lotspec.xml above "\\SOLVED SETS", which on this system is SOLVED SETS.
+            File.Copy(Path.Combine(folder, "lotspec.xml"), Path.Combine(folder, "SOLVED SETS", "lotspec.xml"));
+            HouseModel[] houses =
+            {
+                new HouseModel { HouseId = 501, Code = "H-A", Name = "Aspen A", OptSet = LotSpecCommon.LotSpecCommon.GetOptSetByCode(Path.Combine(folder, "lotspec.xml"), "EA") },
+                new HouseModel { HouseId = 502, Code = "H-B", Name = "Aspen B", OptSet = LotSpecCommon.LotSpecCommon.GetOptSetByCode(Path.Combine(folder, "lotspec.xml"), "EB") },
+            };
+            // Each solved model is a copy of the master, with its entities.
+            foreach ((string code, string name, string[] options) in new[] { ("EA-PAT", "Elev A patio", new[] { "A", "PAT" }), ("EB-PAT", "Elev B patio", new[] { "B", "PAT" }) })
+            {
+                File.Copy(doc.PathName, Path.Combine(folder, "SOLVED SETS", code + ".json"), true);
+                Document solved = OpenSolved(doc, code);
+                LaunchPipelineMultiHouseSetup.SavePipelineMultiHouses(solved, houses);
+                ExportAsBuilt(solved, name, options, ("KM-W", "100", "100"));
+            }
+
+            Assert.Equal("EA-PAT", ConfigCode(BIMImportManager.GetBIMImportByHouseId(501)));
+            Assert.Equal("EB-PAT", ConfigCode(BIMImportManager.GetBIMImportByHouseId(502)));
+            Assert.False(File.Exists(Path.Combine(folder, "SOLVED SETS") + "\\ErrorLog.txt"));
+
+            static string ConfigCode(DataTable imports) => (string)BIMImportConfigManager.GetBIMImportConfigByImportId(Convert.ToInt32(imports.Rows.Cast<DataRow>().Single()["BIMImport_Id"])).Rows[0]["BIMImportConfig_Code"];
         }
     }
 }
