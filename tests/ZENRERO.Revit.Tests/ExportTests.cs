@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using System.Text;
+using Autodesk.Revit.DB;
+using Xunit;
+using Xunit.Abstractions;
+using static ZENRERO.Revit.Tests.TestModels;
+using ApiCollector = ZENRERO.Revit.API.ScanningEngine.ElementCollector;
+
+namespace ZENRERO.Revit.Tests
+{
+    public class ExportTests
+    {
+        private readonly ITestOutputHelper output;
+        public ExportTests(ITestOutputHelper output) { this.output = output; }
+
+        static object Wall(int id, int level, double length, double area, object[] extra = null, int option = -1, object[] materials = null)
+        {
+            var ps = new System.Collections.Generic.List<object> { P("Area", area, "area"), P("Length", length, "length"), P("Base Constraint", level == 10 ? "Z7 Ground" : "Z7 Upper") };
+            if (extra != null) ps.AddRange(extra);
+            return new { id, @class = "Wall", category = "OST_Walls", name = "Z7 Exterior 8", typeId = 30, levelId = level, designOptionId = option, workset = option < 0 ? null : "Options",
+                curve = new[] { new[] { 0.0, 0, 0 }, new[] { length, 0, 0 } }, parameters = ps, materials = materials ?? new object[0] };
+        }
+
+        internal static Document House(string folder)
+        {
+            return Open(folder, "House",
+                new { id = 1, @class = "ProjectInfo", category = "OST_ProjectInformation", name = "Project Information" },
+                new { id = 10, @class = "Level", category = "OST_Levels", name = "Z7 Ground", parameters = new[] { P("Elevation", 0.0, "length") } },
+                new { id = 11, @class = "Level", category = "OST_Levels", name = "Z7 Upper", parameters = new[] { P("Elevation", 10.0, "length") } },
+                new { id = 20, @class = "Material", category = "OST_Materials", name = "Z7 Brick" },
+                new { id = 21, @class = "Material", category = "OST_Materials", name = "Z7 Gypsum" },
+                new { id = 60, @class = "DesignOption", category = "OST_DesignOptions", name = "B2 - Bonus Room [A1] (primary)", isPrimary = true },
+                new { id = 61, @class = "DesignOption", category = "OST_DesignOptions", name = "B3 - Loft" },
+                new { id = 30, @class = "ElementType", category = "OST_Walls", name = "Z7 Exterior 8", parameters = new[] { P("Fire Rating", "1 HR") } },
+                Wall(100, 10, 20, 200, materials: new object[] { new { id = 20, area = 200.0, volume = 66.7 }, new { id = 21, area = 180.0, volume = 10.0 } }),
+                Wall(101, 11, 12.5, 112.5, materials: new object[] { new { id = 20, area = 112.5, volume = 37.5 } }),
+                Wall(102, 11, 8, 80, new[] { P("Design Option", "Bonus : B2 - Bonus Room [A1] (primary)") }, 60),
+                Wall(103, 11, 9, 90, new[] { P("Design Option", "Bonus : B3 - Loft") }, 61),
+                new { id = 40, @class = "Family", name = "Z7 Single Flush", familyCategory = "OST_Doors" },
+                new { id = 41, @class = "FamilySymbol", category = "OST_Doors", name = "Z7 36x80", familyId = 40, parameters = new[] { P("Width", 3.0, "length") } },
+                new { id = 42, @class = "FamilySymbol", category = "OST_Doors", name = "Z7 30x80", familyId = 40, parameters = new[] { P("Width", 2.5, "length") } },
+                new { id = 50, @class = "Room", category = "OST_Rooms", name = "Z7 Galley 101", levelId = 10, point = new[] { 5.0, 5, 0 },
+                    parameters = new[] { P("Number", "101"), P("Area", 150.0, "area"), P("Name", "Z7 Galley") } },
+                new { id = 51, @class = "Room", category = "OST_Rooms", name = "Z7 Den 102", levelId = 10, point = new[] { 15.0, 5, 0 },
+                    parameters = new[] { P("Number", "102"), P("Area", 0.0, "area"), P("Name", "Z7 Den") } },
+                new { id = 200, @class = "FamilyInstance", category = "OST_Doors", name = "Z7 36x80", typeId = 41, levelId = 10, hostId = 100, roomId = 50, point = new[] { 5.0, 0, 0 }, handFlipped = true,
+                    parameters = new[] { P("Host", "Wall", builtIn: "PARAM_1002108"), P("Swing", ""), P("Level", "Z7 Ground") } },
+                new { id = 201, @class = "FamilyInstance", category = "OST_Doors", name = "Z7 36x80", typeId = 41, levelId = 10, hostId = 100, point = new[] { 15.0, 0, 0 },
+                    parameters = new[] { P("Host", "Wall", builtIn: "PARAM_1002108"), P("Swing", ""), P("Level", "Z7 Ground") } },
+                new { id = 202, @class = "FamilyInstance", category = "OST_Doors", name = "Z7 30x80", typeId = 42, levelId = 10, hostId = 100, toRoomId = 51, point = new[] { 10.0, 0, 0 },
+                    parameters = new[] { P("Host", "Wall", builtIn: "PARAM_1002108"), P("Swing", ""), P("Level", "Z7 Ground") } });
+        }
+
+        [Fact]
+        public void Explore()
+        {
+            string folder = TestEnvironment.NewFolder("explore");
+            Document doc = House(folder);
+            LinkHouse(doc, 7, "H7", "Z7 House");
+            using (var rows = new TestRows())
+            {
+                rows.Condition("Walls", "type = z7 exterior*", "\"Z7W-\" & Fire Rating", "'Area'", "SF", desc: "\"Wall \" & Fire Rating");
+                rows.Condition("Walls", "Material = Z7 Brick", "\"Z7M-\" & name", "'Area'", "SF");
+                rows.Condition("Doors", "width >= 3", "\"Z7D-\" & name", "1", "EA", parameterName: "LEVEL", parameterValue: "Level");
+                rows.Condition("Doors", "room name = z7 galley", "\"Z7DG\"", "1", "EA");
+                rows.Condition("Doors", "type = z7-std", "\"Z7DA\"", "1", "EA");
+                rows.TypeAlias("Doors", "Z7 36*", "Z7-STD");
+                rows.Condition("Rooms", "name = z7*", "\"Z7R-\" & Room Abbreviation", "'Area'", "SF");
+                rows.RoomAbbreviation("Z7 Galley", "GAL");
+                rows.Handing("Doors", "Swing", "LH", "RH");
+                rows.LevelAlias("Z7 Ground", "L1");
+                var stream = new MemoryStream();
+                new ApiCollector().Collect_AsBIMPipelineXML(doc, stream, ApiCollector.OptionSupport.revitDesignOptions, false);
+                output.WriteLine(Encoding.UTF8.GetString(stream.ToArray()).Replace("<product ", "\n<product ").Replace("<option ", "\n<option "));
+            }
+        }
+    }
+}
