@@ -1,7 +1,15 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
 using Autodesk.Revit.DB;
+using ZENRERO.Revit.API.Models;
+using ZENRERO.Revit.Business;
+using ZENRERO.Revit.DataAccess;
+using ZENRERO.Revit.Helpers;
+using Engine = ZENRERO.Revit.ScanningEngine.ElementCollector;
 using Xunit;
 using Xunit.Abstractions;
 using static ZENRERO.Revit.Tests.TestModels;
@@ -73,6 +81,52 @@ namespace ZENRERO.Revit.Tests
                 var stream = new MemoryStream();
                 new ApiCollector().Collect_AsBIMPipelineXML(doc, stream, ApiCollector.OptionSupport.revitDesignOptions, false);
                 output.WriteLine(Encoding.UTF8.GetString(stream.ToArray()).Replace("<product ", "\n<product ").Replace("<option ", "\n<option "));
+            }
+        }
+    
+        static Engine Preview(Document doc, bool job)
+        {
+            Utils.UpdateHanding(doc);
+            var c = new Engine { CollectConditionedData = true, Job = job };
+            var groups = ConditionGroupsManager.GetAll().Rows.Cast<DataRow>().Select(r => new ConditionGroup(r)).ToList();
+            groups.Add(new ConditionGroup());
+            foreach (DataRow r in ComponentsManager.GetComponents().Rows) c.CollectTheConditionedData(new Component(r), doc, groups);
+            c.SumProducts(ref doc);
+            return c;
+        }
+
+        [Fact]
+        public void Explore2()
+        {
+            string folder = TestEnvironment.NewFolder("explore2");
+            Document doc = House(folder);
+            LinkHouse(doc, 7, "H7", "Z7 House");
+            using (var rows = new TestRows())
+            {
+                rows.Condition("Walls", "type = z7 exterior*", "\"Z7W-\" & Fire Rating", "'Area'", "SF", desc: "\"Wall \" & Fire Rating");
+                rows.Condition("Doors", "width >= 3", "\"Z7D-\" & name", "1", "EA", parameterName: "LEVEL", parameterValue: "Level");
+                rows.Handing("Doors", "Swing", "LH", "RH");
+                rows.LevelAlias("Z7 Ground", "L1");
+                Engine c = Preview(doc, true);
+                c.JobToXML(folder, out string jf, ref doc);
+                output.WriteLine(File.ReadAllText(folder + "\\" + jf));
+                c.BaseToXML(folder, "Main Model", out string bf, ref doc);
+                output.WriteLine(File.ReadAllText(folder + "\\" + bf));
+                c = Preview(doc, false);
+                c.ToXML(folder, "Main Model", out string pf, ref doc);
+                output.WriteLine(File.ReadAllText(folder + "\\" + pf));
+                output.WriteLine(string.Join(",", new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Doors).OfClass(typeof(FamilyInstance)).Select(e => e.LookupParameter("Swing").AsString())));
+
+                string dataDir = Path.GetDirectoryName(typeof(App).Assembly.Location);
+                File.Copy(Path.Combine(dataDir, "data", "batchupload_2021.2.sql"), dataDir + "\\data\\batchupload_2021.2.sql", true);
+                var config = new Configuration { name = "Z7 Set A", code = "A", description = "Set A", options = new List<OptionInformation> { new OptionInformation { code = "B2", description = "Bonus" } } };
+                string xml = Path.Combine(folder, "Z7 Set A.xml");
+                using (var fs = new FileStream(xml, FileMode.Create))
+                    new ApiCollector().Collect_AsBuilt_AsXML(doc, fs, ApiCollector.OptionSupport.revitDesignOptions, config);
+                output.WriteLine(File.ReadAllText(xml));
+                output.WriteLine(Properties.Settings.Default.BatchUploadDBDirectory);
+                foreach (var f in Directory.GetFiles(Path.GetDirectoryName(folder))) output.WriteLine(f);
+                foreach (var f in Directory.GetFiles(folder)) output.WriteLine(f);
             }
         }
     }

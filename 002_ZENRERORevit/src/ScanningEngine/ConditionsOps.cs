@@ -481,7 +481,8 @@ namespace ZENRERO.Revit.ScanningEngine
 			ref LL_PrimeDiscard ToDiscard)
 		{
 			Logger.LogDebug("ConditionsOps.Scan_NotTypeOrNameOrMaterial");
-			if (Parameters.ParameterName == "type" || Parameters.ParameterName == "name" || Parameters.ParameterName == "material")
+			// Room keys ("room name", ...) are left to the room scan.
+			if (Parameters.ParameterName == "type" || Parameters.ParameterName == "name" || Parameters.ParameterName == "material" || RoomSupport.roomAvailableKeys.Select(x => x.Key.ToLower()).Contains(Parameters.ParameterName))
 			{
 				return;
 			}
@@ -947,9 +948,7 @@ namespace ZENRERO.Revit.ScanningEngine
                         LL_PrimeKeep ToKeep = null;
                         LL_PrimeDiscard ToDiscard = null;
                         
-                        // Scan_Rooms runs for every parameter in the list, whatever its name.
-                        // Names that match no room key are still compared through the room
-                        // extensions.
+                        // Scan_Rooms acts only on the room keys ("room name", "room number", ...).
                         ConditionsOps.Scan_Rooms(
                             _category,
                             _doc,
@@ -1391,8 +1390,13 @@ namespace ZENRERO.Revit.ScanningEngine
 			ref LL_PrimeDiscard ToDiscard)
 		{
 			Logger.LogDebug("ConditionsOps.Scan_Rooms");
+			if (!RoomSupport.roomAvailableKeys.Select(x => x.Key.ToLower()).Contains(Parameters.ParameterName))
+			{
+				return;
+			}
 			bool ParameterFoundInInstanceParameters = false;
 			Process_BoltOnExtensions(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
+			KeepPrimes(ref ConditionsWithCompositeIndex, ref ShouldContinue, ref ToKeep, ref ToDiscard);
 		}
 
 		/// <summary>
