@@ -89,6 +89,13 @@ namespace ZENRERO.Revit.Tests
             undo.Add("DELETE FROM RangeGroups WHERE RangeGroups_Id = " + group);
         }
 
+        public void ComponentRound(string component, int round)
+        {
+            int id = ComponentId(component);
+            undo.Add("UPDATE Components SET Components_Round = " + ComponentsManager.GetComponentRoundingValue(id) + " WHERE Components_Id = " + id);
+            ComponentsManager.UpdateComponentRound(id, round);
+        }
+
         public void TypeAlias(string component, string type, string alias)
         {
             TypeAliasManager.InsertAlias(ComponentId(component), type, alias);
@@ -123,7 +130,7 @@ namespace ZENRERO.Revit.Tests
         {
             foreach (string sql in undo)
             {
-                EasyData.Delete(sql);
+                EasyData.Update(sql);
             }
         }
     }

@@ -76,6 +76,11 @@ namespace Autodesk.Revit.DB
             elements.RemoveAt(index);
             byId.Remove(element.ElementIdValue);
             element.Deleted = true;
+            if (element is FamilyInstance insert && insert.OpeningArea > 0)
+            {
+                Parameter area = GetElement(new ElementId(insert.HostIdValue))?.LookupParameter("Area");
+                area?.Set(area.AsDouble() + insert.OpeningArea);
+            }
             Undo?.Add(() =>
             {
                 elements.Insert(index, element);

@@ -162,6 +162,8 @@ namespace Autodesk.Revit.DB
         internal long FromRoomIdValue = -1;
         internal long ToRoomIdValue = -1;
         internal long SuperComponentIdValue = -1;
+        // The area this insert cuts from its host's Area; deleting the insert gives it back.
+        internal double OpeningArea;
 
         public bool FacingFlipped { get; internal set; }
         public bool HandFlipped { get; internal set; }

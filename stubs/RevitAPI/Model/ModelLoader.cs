@@ -47,6 +47,7 @@ namespace RevitAPI.Model
         public long SuperComponentId { get; set; } = -1;
         public bool FacingFlipped { get; set; }
         public bool HandFlipped { get; set; }
+        public double OpeningArea { get; set; }
         public bool Flipped { get; set; }
         public bool IsPrimary { get; set; }
         public bool IsTemplate { get; set; }
@@ -248,6 +249,7 @@ namespace RevitAPI.Model
                     instance.FromRoomIdValue = data.FromRoomId;
                     instance.ToRoomIdValue = data.ToRoomId;
                     instance.SuperComponentIdValue = data.SuperComponentId;
+                    instance.OpeningArea = data.OpeningArea;
                     break;
                 case Wall wall:
                     wall.Flipped = data.Flipped;
