@@ -134,9 +134,7 @@ internal class ConditionsManager
       }
       inStatement += ")";
 
-      // Active is tested as the text 'TRUE' here, while GetActiveConditions tests '1'. A row
-      // matches only the form its column actually stores.
-      conditionsTable = EasyData.FillTable("SELECT Conditions_Id, Components.Components_Type FROM Conditions INNER JOIN Components ON Conditions.Components_Id = Components.Components_Id WHERE Components.Components_Type IN " + inStatement + " AND Conditions.Conditions_Active = 'TRUE' ORDER BY Components.Components_Type, Conditions_Id;");
+      conditionsTable = EasyData.FillTable("SELECT Conditions_Id, Components.Components_Type FROM Conditions INNER JOIN Components ON Conditions.Components_Id = Components.Components_Id WHERE Components.Components_Type IN " + inStatement + " AND Conditions.Conditions_Active = '1' ORDER BY Components.Components_Type, Conditions_Id;");
     }
     catch (Exception ex)
     {
@@ -318,8 +316,8 @@ internal class ConditionsManager
   }
 
   /// <summary>
-  /// Deletes the condition and then its group and scanning-option links. Only the count from the
-  /// last delete is returned.
+  /// Deletes the condition and then its group and scanning-option links. Returns the number of
+  /// condition rows deleted.
   /// </summary>
   internal static int DeleteCondition(int Conditions_Id)
   {
@@ -327,11 +325,12 @@ internal class ConditionsManager
     try
     {
       string SQL = "DELETE FROM Conditions WHERE Conditions_Id = " + Conditions_Id.ToString();
-      EasyData.Delete(SQL);
+      int count = EasyData.Delete(SQL);
       SQL = "DELETE FROM ConditionsToConditionGroups WHERE Conditions_Id = " + Conditions_Id.ToString();
       EasyData.Delete(SQL);
       SQL = "DELETE FROM ConditionsToScanningOptions WHERE Conditions_Id = " + Conditions_Id.ToString();
-      return EasyData.Delete(SQL);
+      EasyData.Delete(SQL);
+      return count;
     }
     catch (Exception ex)
     {
