@@ -1,26 +1,26 @@
 using System.Security;
+using System.Windows;
 
 namespace ZENRERO.Revit.Business.Model
 {
     /// <summary>
-    /// Pairs a label with a number so enumeration choices can be bound in lists; change notices let
-    /// WPF track changes to Name and Value. Every Component holds one, so this must not be a WPF
-    /// type (the scanner builds Components where WPF is not loaded).
+    /// Pairs a label with a number so enumeration choices can be bound in lists; DependencyObject
+    /// lets WPF track changes to Name and Value.
     /// </summary>
-    public class EnumModel : ObjectBase
+    public class EnumModel:DependencyObject
     {
-        private string _name;
+        public static DependencyProperty NameProperty = DependencyProperty.Register(nameof(Name), typeof(string), typeof(EnumModel));
         public string Name
         {
-            get { return _name; }
-            set { _name = value; RaisePropertyChanged(nameof(Name)); }
+            get { return (string)GetValue(NameProperty); }
+            set { SetValue(NameProperty, value); }
         }
 
-        private int _value;
+        public static DependencyProperty ValueProperty = DependencyProperty.Register(nameof(Value), typeof(int), typeof(EnumModel));
         public int Value
         {
-            get { return _value; }
-            set { _value = value; RaisePropertyChanged(nameof(Value)); }
+            get { return (int)GetValue(ValueProperty); }
+            set { SetValue(ValueProperty, value); }
         }
 
         /// <summary>
