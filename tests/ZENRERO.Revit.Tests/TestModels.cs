@@ -42,7 +42,30 @@ namespace ZENRERO.Revit.Tests
             entity.Set("PipelineAssetID", id);
             entity.Set("PipelineAssetCode", code);
             entity.Set("PipelineAssetName", name);
-            new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_ProjectInformation).FirstElement().SetEntity(entity);
+            ProjectInformation(doc).SetEntity(entity);
+        }
+
+        /// <summary>
+        /// The model's generated file types, as the Settings window stores them.
+        /// </summary>
+        public static void FileTypes(Document doc, bool xml, bool excel)
+        {
+            var types = new List<Entity>();
+            foreach (var (type, isChecked) in new[] { ("XML", xml), ("Excel", excel) })
+            {
+                Entity fileType = new Entity(MySchemas.FileTypeSchema());
+                fileType.Set("FileType", type);
+                fileType.Set("IsChecked", isChecked);
+                types.Add(fileType);
+            }
+            Entity entity = new Entity(MySchemas.FileGenerationTypesSchema());
+            entity.Set<IList<Entity>>("FileTypes", types);
+            ProjectInformation(doc).SetEntity(entity);
+        }
+
+        private static Element ProjectInformation(Document doc)
+        {
+            return new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_ProjectInformation).FirstElement();
         }
     }
 
