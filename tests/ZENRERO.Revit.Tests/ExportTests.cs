@@ -76,14 +76,13 @@ namespace ZENRERO.Revit.Tests
 
         /// <summary>
         /// What the Export window's Preview runs (ExportHandler: UpdateHanding, then DoExport over the
-        /// categories with every condition group checked, then SumProducts).
+        /// categories with the checked condition groups, by default all of them and "Unassigned", then SumProducts).
         /// </summary>
-        internal static Engine Preview(Document doc, bool job)
+        internal static Engine Preview(Document doc, bool job, List<ConditionGroup> groups = null)
         {
             Utils.UpdateHanding(doc);
             Engine collector = new Engine { CollectConditionedData = true, Job = job };
-            List<ConditionGroup> groups = ConditionGroupsManager.GetAll().Rows.Cast<DataRow>().Select(r => new ConditionGroup(r)).ToList();
-            groups.Add(new ConditionGroup());
+            groups = groups ?? ConditionGroupsManager.GetAll().Rows.Cast<DataRow>().Select(r => new ConditionGroup(r)).Append(new ConditionGroup()).ToList();
             foreach (DataRow row in ComponentsManager.GetComponents().Rows)
             {
                 collector.CollectTheConditionedData(new Component(row), doc, groups);

@@ -54,6 +54,21 @@ namespace ZENRERO.Revit.Tests
         }
 
         [Fact]
+        public void OnlyConditionsOfTheCheckedGroupsAreScanned()
+        {
+            Document doc = House(TestEnvironment.NewFolder("groups"));
+            using (var rows = new TestRows())
+            {
+                int group = rows.Group(rows.Condition("Doors", "Type = Z7 36x80", "\"Z7 grouped\"", "1"), "Z7 Group");
+                rows.Condition("Doors", "Type = Z7 36x80", "\"Z7 unassigned\"", "1");
+                string Scanned(params ConditionGroup[] groups) => string.Join(",", Preview(doc, false, groups.ToList()).Products.Select(p => p.Name).Where(n => n.StartsWith("Z7")).OrderBy(n => n));
+                Assert.Equal("Z7 grouped", Scanned(new ConditionGroup { Id = group }));
+                Assert.Equal("Z7 unassigned", Scanned(new ConditionGroup()));
+                Assert.Equal("Z7 grouped,Z7 unassigned", Scanned(new ConditionGroup { Id = group }, new ConditionGroup()));
+            }
+        }
+
+        [Fact]
         public void AndOrOverTypeInstanceMaterialRoomAndAliasedParameters()
         {
             Document doc = House(TestEnvironment.NewFolder("andor"));
@@ -93,12 +108,14 @@ namespace ZENRERO.Revit.Tests
                 rows.ParameterAlias("Doors", "Width", "Z7qw");
                 rows.Condition("Doors", "Type = Z7 30x80", "\"Z7 missing\"", "'No Such Parameter' * 5");
                 rows.Condition("Walls", "Material = Z7 Brick", "\"Z7 brick\"", "'Area'", "SF");
+                rows.Condition("Walls", "Material = Z7 Gypsum", "\"Z7 gypsum missing\"", "'No Such Parameter' * 5");
                 var products = Scan(doc);
                 Assert.Equal(("12", "LF"), (products["Z7 twice width"].Quantity, products["Z7 twice width"].Unit));
                 // No unit given: EA.
                 Assert.Equal(("3.5", "EA"), (products["Z7 alias plus one"].Quantity, products["Z7 alias plus one"].Unit));
-                // A formula that cannot be evaluated counts 1 per element.
+                // A formula that cannot be evaluated counts 1 per element, and 1 per material.
                 Assert.Equal("2", products["Z7 missing"].Quantity);
+                Assert.Equal("1", products["Z7 gypsum missing"].Quantity);
                 // The brick area of walls 100 and 101, not their whole areas.
                 Assert.Equal("302.5", products["Z7 brick"].Quantity);
             }

@@ -90,6 +90,18 @@ namespace ZENRERO.Revit.Tests
             return id;
         }
 
+        /// <summary>
+        /// A new condition group holding the condition; returns the group's id.
+        /// </summary>
+        public int Group(int conditionId, string name)
+        {
+            int group = ConditionGroupsManager.InsertConditionGroup(name);
+            ConditionGroupsManager.MapConditionToConditionGroup(conditionId, group);
+            undo.Add("DELETE FROM ConditionsToConditionGroups WHERE ConditionGroups_Id = " + group);
+            undo.Add("DELETE FROM ConditionGroups WHERE ConditionGroups_Id = " + group);
+            return group;
+        }
+
         public void GrossArea(int conditionId)
         {
             ScanningOptionsManager.MapConditionToScanningOption(1, conditionId);

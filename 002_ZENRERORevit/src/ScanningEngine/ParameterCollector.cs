@@ -380,8 +380,18 @@ namespace ZENRERO.Revit.ScanningEngine
                     }
                 }
                 var expr = new NCalc.Expression(LookUpVal);
-                // Material quantities are rounded to two decimals; for example, 4.567 gives 4.57.
-                p.Quantity = Formatting.myCStr(Math.Round(Formatting.myCDec(expr.Evaluate()), 2));
+                try
+                {
+                    // Material quantities are rounded to two decimals; for example, 4.567 gives 4.57.
+                    p.Quantity = Formatting.myCStr(Math.Round(Formatting.myCDec(expr.Evaluate()), 2));
+                }
+                catch (Exception ex)
+                {
+                    // As on the element path: a formula left unevaluable (a parameter the element
+                    // lacks gives empty text) counts 1 instead of stopping the whole scan.
+                    Logger.LogWarning(ex);
+                    p.Quantity = "1";
+                }
                 if (LookUpUnit != "")
                 {
                     p.Unit = LookUpUnit;
