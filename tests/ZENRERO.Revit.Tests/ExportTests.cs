@@ -41,10 +41,9 @@ namespace ZENRERO.Revit.Tests
             {
                 id, @class = "FamilyInstance", category = "OST_Doors", name = type == 41 ? "Z7 36x80" : "Z7 30x80", typeId = type, levelId = 10, hostId = 100,
                 point = new[] { id - 195.0, 0, 0 }, handFlipped = hand, facingFlipped = facing, roomId = room, toRoomId = toRoom, openingArea = opening,
-                parameters = swing ? new[] { P("Host", "Wall", builtIn: "PARAM_1002108"), P("Swing", ""), P("Level", "Z7 Ground") } : new[] { P("Host", "Wall", builtIn: "PARAM_1002108") },
+                parameters = swing ? new[] { P("Host", "Wall", builtIn: "PARAM_1002108"), P("Z7 Swing", ""), P("Level", "Z7 Ground") } : new[] { P("Host", "Wall", builtIn: "PARAM_1002108") },
             };
-            string json = Newtonsoft.Json.JsonConvert.SerializeObject(new object[]
-            {
+            return Open(folder, "House", units,
                 new { id = 1, @class = "ProjectInfo", category = "OST_ProjectInformation", name = "Project Information" },
                 new { id = 10, @class = "Level", category = "OST_Levels", name = "Z7 Ground" },
                 new { id = 11, @class = "Level", category = "OST_Levels", name = "Z7 Upper" },
@@ -67,11 +66,7 @@ namespace ZENRERO.Revit.Tests
                 Door(200, 41, hand: true, room: 50, opening: 20),
                 Door(201, 41, hand: true, facing: true),
                 Door(202, 42, facing: true, toRoom: 51),
-                Door(203, 42, swing: false),
-            });
-            string path = Path.Combine(folder, "House.json");
-            File.WriteAllText(path, "{\"units\":\"" + units + "\",\"elements\":" + json + "}");
-            return new Autodesk.Revit.ApplicationServices.Application().OpenDocumentFile(path);
+                Door(203, 42, swing: false));
         }
 
         /// <summary>
@@ -105,7 +100,7 @@ namespace ZENRERO.Revit.Tests
             rows.Condition("Doors", "Type = Z7-STD", "\"Z7D-\" & name", "1", "EA", parameterName: "LEVEL", parameterValue: "Level");
             rows.TypeAlias("Doors", "Z7 36*", "Z7-STD");
             rows.LevelAlias("Z7 Ground", "L1");
-            rows.Handing("Doors", "Swing", "LH", "RH");
+            rows.Handing("Doors", "Z7 Swing", "LH", "RH");
             return rows;
         }
 
@@ -149,7 +144,7 @@ namespace ZENRERO.Revit.Tests
                 Assert.Equal("L1", (string)door.Element(ns + "parameters").Element(ns + "parameter").Attribute("value"));
                 Assert.Equal("Wall 1 HR", (string)root.Descendants(ns + "product").First(p => (string)p.Attribute("name") == "Z7W-1 HR").Element(ns + "product_description"));
                 // UpdateHanding ran before the scan.
-                Assert.Equal("LH", doc.GetElement(new ElementId(200)).LookupParameter("Swing").AsString());
+                Assert.Equal("LH", doc.GetElement(new ElementId(200)).LookupParameter("Z7 Swing").AsString());
             }
         }
 
@@ -245,12 +240,12 @@ namespace ZENRERO.Revit.Tests
             Document doc = House(TestEnvironment.NewFolder("handing"));
             using (var rows = new TestRows())
             {
-                rows.Handing("Doors", "Swing", "LH", "RH");
+                rows.Handing("Doors", "Z7 Swing", "LH", "RH");
                 Utils.UpdateHanding(doc);
             }
             // Hand flipped (200) or facing flipped (202) alone is left; both (201) or neither is right.
-            Assert.Equal(new[] { "LH", "RH", "LH" }, new[] { 200, 201, 202 }.Select(id => doc.GetElement(new ElementId(id)).LookupParameter("Swing").AsString()));
-            // Door 203 has no Swing parameter and is skipped; the transaction was committed.
+            Assert.Equal(new[] { "LH", "RH", "LH" }, new[] { 200, 201, 202 }.Select(id => doc.GetElement(new ElementId(id)).LookupParameter("Z7 Swing").AsString()));
+            // Door 203 has no Z7 Swing parameter and is skipped; the transaction was committed.
             using (var transaction = new Transaction(doc, "next"))
             {
                 Assert.Equal(TransactionStatus.Started, transaction.Start());

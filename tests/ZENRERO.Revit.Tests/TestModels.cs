@@ -15,12 +15,13 @@ namespace ZENRERO.Revit.Tests
     public static class TestModels
     {
         /// <summary>
-        /// Writes the elements (anonymous objects named as in the model format) to folder/name.json and opens it.
+        /// Writes the elements (anonymous objects named as in the model format) to folder/name.json and opens it;
+        /// units "imperial" or "metric".
         /// </summary>
-        public static Document Open(string folder, string name, params object[] elements)
+        public static Document Open(string folder, string name, string units, params object[] elements)
         {
             string path = Path.Combine(folder, name + ".json");
-            File.WriteAllText(path, JsonConvert.SerializeObject(new { units = "imperial", elements }));
+            File.WriteAllText(path, JsonConvert.SerializeObject(new { units, elements }));
             return new Autodesk.Revit.ApplicationServices.Application().OpenDocumentFile(path);
         }
 
