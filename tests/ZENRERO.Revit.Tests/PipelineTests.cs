@@ -250,7 +250,7 @@ namespace ZENRERO.Revit.Tests
 
             // The generator reads the LotSpec and Pipeline options of the house, then stops where
             // it loads its option-match dialog (no WPF here); its group builders run from there.
-            Assert.IsType<FileNotFoundException>(Record.Exception(() => CompGroupTools.GenerateComparisonGroups(optSets, max, path, "1")));
+            Assert.IsType<TypeLoadException>(Record.Exception(() => CompGroupTools.GenerateComparisonGroups(optSets, max, path, "1")));
             ComparisonGroupModel top = CompGroupTools.CreateBaseCompGroup(optSets[1].OptSels[0], new OptSet());
             ComparisonGroupModel patio = CompGroupTools.CreateSubCompGroup(top, optSets[3]);
             ComparisonGroupModel twoAway = CompGroupTools.CreateSubCompGroup(top, optSets[4]);

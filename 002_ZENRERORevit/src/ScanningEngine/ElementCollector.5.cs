@@ -340,7 +340,7 @@ namespace ZENRERO.Revit.ScanningEngine
                         catch (Exception ex)
                         {
                             Logger.LogWarning(ex);
-                            TaskDialog.Show("Warning", "Unable to get root path with cloud model.");
+                            System.Windows.MessageBox.Show("Unable to get root path with cloud model.", "Warning", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
                         }
                     }
                     else
@@ -460,7 +460,7 @@ namespace ZENRERO.Revit.ScanningEngine
                             catch (Exception ex)
                             {
                                 Logger.LogWarning(ex);
-                                TaskDialog.Show("Warning", "Unable to get root path with cloud model.");
+                                System.Windows.MessageBox.Show("Unable to get root path with cloud model.", "Warning", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
                             }
                         }
                         else

@@ -297,6 +297,7 @@ namespace ZENRERO.Revit.ScanningEngine
                     switch (check)
                     {
                         case "'Area'":
+                            System.Windows.MessageBox.Show(e.GetMaterialArea(id, false).ToString());
                             LookUpVal = LookUpVal.Replace("'" + check + "'", e.GetMaterialArea(id, false).ToString());
                             p.Source = ScanResult.material;
                             break;
