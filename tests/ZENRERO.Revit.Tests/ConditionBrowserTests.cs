@@ -1,142 +1,131 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.UI;
 using Xunit;
+using ZENRERO.Revit.Business;
 using ZENRERO.Revit.DataAccess;
+using ZENRERO.Revit.External_Event_Handlers;
 using ZENRERO.Revit.Helpers;
-using Component = ZENRERO.Revit.Business.Component;
-using Condition = ZENRERO.Revit.Business.Condition;
-using Product = ZENRERO.Revit.Business.Product;
+using ZENRERO.Revit.ScanningEngine;
+using static ZENRERO.Revit.Tests.TestModels;
 
 namespace ZENRERO.Revit.Tests
 {
     /// <summary>
-    /// The Condition Browser pane's jobs (ConditionBrowserHandler, Utils.ConditionsFromModel,
-    /// Utils.ViewObjectParameters). The pane is a WPF Page and the handler's Execute cannot even be
-    /// compiled here (it names the page and WinForms), so each test makes the calls the handler makes,
-    /// in its order, on a model file. Component's constructor builds a WPF EnumModel, which Linux .NET
-    /// cannot load, so components and conditions are made without their constructors and filled from
-    /// the database rows the way the pane fills them.
+    /// The Condition Browser pane's jobs (ConditionBrowserHandler and Utils). Every handler method that
+    /// names the pane (Views.ConditionBrowser, a WPF Page), a WPF window (SelectCategories, StringViewer,
+    /// CreateBulkConditions, EditCondition) or a WinForms message box cannot be compiled here, and so are
+    /// Utils.ViewObjectParameters, ConditionsFromModel and ConditionFromElement; each test runs the calls
+    /// beneath them, in their order, on a model file. What the handler reaches without the page
+    /// (AddMissingCategoryIfNeeded, Utils.ListOtherRoomData) is called as it is.
     /// </summary>
     public class ConditionBrowserTests
     {
-        // Walls of three types in the main model (the model has a primary design option, as a house
-        // model does), a door between two rooms, a piece of specialty equipment.
-        const string Model = @"{ ""units"": ""imperial"", ""elements"": [
- { ""id"": 1, ""class"": ""ProjectInfo"", ""category"": ""OST_ProjectInformation"", ""name"": ""Project Information"" },
- { ""id"": 5, ""class"": ""DesignOption"", ""category"": ""OST_DesignOptions"", ""name"": ""Option 1"", ""isPrimary"": true },
- { ""id"": 10, ""class"": ""Level"", ""category"": ""OST_Levels"", ""name"": ""Level 1"", ""parameters"": [ { ""name"": ""Elevation"", ""spec"": ""length"", ""value"": 0.0 } ] },
- { ""id"": 20, ""class"": ""Material"", ""category"": ""OST_Materials"", ""name"": ""CB Oak"", ""parameters"": [ { ""name"": ""Description"", ""value"": ""Red oak"" } ] },
- { ""id"": 30, ""class"": ""ElementType"", ""category"": ""OST_Walls"", ""name"": ""CB Wall A"" },
- { ""id"": 31, ""class"": ""ElementType"", ""category"": ""OST_Walls"", ""name"": ""CB Wall B"" },
- { ""id"": 100, ""class"": ""Wall"", ""category"": ""OST_Walls"", ""name"": ""CB Wall A"", ""typeId"": 30, ""levelId"": 10, ""curve"": [[0,0,0],[20,0,0]],
-   ""parameters"": [ { ""name"": ""Area"", ""spec"": ""area"", ""value"": 200.0 } ] },
- { ""id"": 101, ""class"": ""Wall"", ""category"": ""OST_Walls"", ""name"": ""CB Wall A"", ""typeId"": 30, ""levelId"": 10, ""curve"": [[0,0,0],[0,10,0]],
-   ""parameters"": [ { ""name"": ""Area"", ""spec"": ""area"", ""value"": 100.0 } ] },
- { ""id"": 102, ""class"": ""Wall"", ""category"": ""OST_Walls"", ""name"": ""CB Wall B"", ""typeId"": 31, ""levelId"": 10, ""curve"": [[0,10,0],[20,10,0]],
-   ""parameters"": [ { ""name"": ""Area"", ""spec"": ""area"", ""value"": 50.0 } ] },
- { ""id"": 32, ""class"": ""ElementType"", ""category"": ""OST_Walls"", ""name"": ""CB 8\"" O'Neil"" },
- { ""id"": 103, ""class"": ""Wall"", ""category"": ""OST_Walls"", ""name"": ""CB 8\"" O'Neil"", ""typeId"": 32, ""levelId"": 10, ""curve"": [[20,0,0],[20,10,0]],
-   ""parameters"": [ { ""name"": ""Area"", ""spec"": ""area"", ""value"": 100.0 } ], ""materials"": [ { ""id"": 20, ""area"": 100.0, ""volume"": 5.0 } ] },
- { ""id"": 40, ""class"": ""Family"", ""name"": ""CB Single"", ""familyCategory"": ""OST_Doors"" },
- { ""id"": 41, ""class"": ""FamilySymbol"", ""category"": ""OST_Doors"", ""name"": ""CB Door 36"", ""familyId"": 40,
-   ""parameters"": [ { ""name"": ""Width"", ""spec"": ""length"", ""value"": 3.0 } ] },
- { ""id"": 50, ""class"": ""Room"", ""category"": ""OST_Rooms"", ""name"": ""CB Pantry 101"", ""levelId"": 10, ""point"": [5,5,0],
-   ""parameters"": [ { ""name"": ""Number"", ""value"": ""101"" }, { ""name"": ""Area"", ""spec"": ""area"", ""value"": 150.256 } ] },
- { ""id"": 51, ""class"": ""Room"", ""category"": ""OST_Rooms"", ""name"": ""CB Hall 102"", ""levelId"": 10, ""point"": [5,15,0],
-   ""parameters"": [ { ""name"": ""Number"", ""value"": ""102"" } ] },
- { ""id"": 200, ""class"": ""FamilyInstance"", ""category"": ""OST_Doors"", ""name"": ""CB Door 36"", ""typeId"": 41, ""levelId"": 10, ""hostId"": 100,
-   ""roomId"": 50, ""fromRoomId"": 51, ""toRoomId"": 50, ""point"": [10,0,0],
-   ""parameters"": [ { ""name"": ""Mark"", ""value"": ""D7"" } ], ""materials"": [ { ""id"": 20, ""area"": 20.0, ""volume"": 1.0 } ] },
- { ""id"": 300, ""class"": ""Element"", ""category"": ""OST_SpecialityEquipment"", ""name"": ""CB Range"", ""levelId"": 10, ""point"": [1,1,0] } ] }";
-
+        // Walls of three types (one with a material), a door between two rooms, a piece of specialty
+        // equipment; the model has a primary design option, as a house model does.
         static Document OpenModel()
         {
             Assert.NotNull(TestEnvironment.App);
-            string path = Path.Combine(TestEnvironment.NewFolder("condition-browser"), "house.json");
-            File.WriteAllText(path, Model);
-            return new Autodesk.Revit.ApplicationServices.Application().OpenDocumentFile(path);
+            object Wall(int id, int type, string name, double area, params object[] materials) => new
+            {
+                id, @class = "Wall", category = "OST_Walls", name, typeId = type, levelId = 10,
+                curve = new[] { new[] { 0.0, id, 0 }, new[] { 20.0, id, 0 } }, parameters = new[] { P("Area", area, "area") }, materials,
+            };
+            return Open(TestEnvironment.NewFolder("condition-browser"), "house", "imperial",
+                new { id = 1, @class = "ProjectInfo", category = "OST_ProjectInformation", name = "Project Information" },
+                new { id = 5, @class = "DesignOption", category = "OST_DesignOptions", name = "Option 1", isPrimary = true },
+                new { id = 10, @class = "Level", category = "OST_Levels", name = "Level 1", parameters = new[] { P("Elevation", 0.0, "length") } },
+                new { id = 20, @class = "Material", category = "OST_Materials", name = "CB Oak", parameters = new[] { P("Description", "Red oak") } },
+                new { id = 30, @class = "ElementType", category = "OST_Walls", name = "CB Wall A" },
+                new { id = 31, @class = "ElementType", category = "OST_Walls", name = "CB Wall B" },
+                new { id = 32, @class = "ElementType", category = "OST_Walls", name = "CB 8\" O'Neil" },
+                Wall(100, 30, "CB Wall A", 200), Wall(101, 30, "CB Wall A", 100), Wall(102, 31, "CB Wall B", 50),
+                Wall(103, 32, "CB 8\" O'Neil", 100, new { id = 20, area = 100.0, volume = 5.0 }),
+                new { id = 40, @class = "Family", name = "CB Single", familyCategory = "OST_Doors" },
+                new { id = 41, @class = "FamilySymbol", category = "OST_Doors", name = "CB Door 36", familyId = 40, parameters = new[] { P("Width", 3.0, "length") } },
+                new { id = 50, @class = "Room", category = "OST_Rooms", name = "CB Pantry 101", levelId = 10, point = new[] { 5.0, 5, 0 },
+                    parameters = new[] { P("Number", "101"), P("Area", 150.256, "area"), P("Perimeter", 49.004, "length"), P("Volume", 1202.0481, "volume") } },
+                new { id = 51, @class = "Room", category = "OST_Rooms", name = "CB Hall 102", levelId = 10, point = new[] { 5.0, 15, 0 }, parameters = new[] { P("Number", "102"), P("Area", 0.0, "area") } },
+                new { id = 200, @class = "FamilyInstance", category = "OST_Doors", name = "CB Door 36", typeId = 41, levelId = 10, hostId = 100,
+                    roomId = 50, fromRoomId = 51, toRoomId = 50, point = new[] { 10.0, 0, 0 }, parameters = new[] { P("Mark", "D7"), P("Host", "Wall", builtIn: "PARAM_1002108") },
+                    materials = new[] { new { id = 20, area = 20.0, volume = 1.0 } } },
+                new { id = 300, @class = "Element", category = "OST_SpecialityEquipment", name = "CB Range", levelId = 10, point = new[] { 1.0, 1, 0 } });
         }
 
-        static T Bare<T>() => (T)RuntimeHelpers.GetUninitializedObject(typeof(T));
-
         /// <summary>
-        /// A category as the pane lists it (new Component(row)).
+        /// A stored condition as the pane and the editor load it: new Condition(row), new Component(row).
         /// </summary>
-        static Component Category(string name)
-        {
-            DataRow row = ComponentsManager.GetComponents().Rows.Cast<DataRow>().Single(r => (string)r["Components_Type"] == name);
-            Component cmp = Bare<Component>();
-            cmp.Id = Convert.ToInt32(row["Components_Id"]);
-            cmp.Name = name;
-            cmp.BuiltInCategory = Convert.ToString(row["Components_OST"]);
-            cmp.Rounding = Convert.ToString(row["Components_Round"]);
-            return cmp;
-        }
-
-        /// <summary>
-        /// A condition as the pane loads it: new Condition(row) (its own row mapping), then the
-        /// category.
-        /// </summary>
-        static Condition StoredCondition(int id)
+        static Condition Stored(int id)
         {
             DataRow row = ConditionsManager.GetCondition(id).Rows[0];
-            Condition cnd = Bare<Condition>();
-            typeof(Condition).GetMethod("_setData", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(DataRow) }, null).Invoke(cnd, new object[] { row });
-            cnd.Component = Category(Convert.ToString(row["Components_Type"]));
-            return cnd;
+            return new Condition(row) { Component = new Component(row) };
         }
 
         /// <summary>
-        /// ConditionBrowserHandler.CollectProductsForCondition: one collector per selected condition.
+        /// ConditionBrowserHandler.CollectProductsForCondition (selected conditions) or, with no condition,
+        /// CollectProductsForCategory(cmp, doc, null): the category's active conditions.
         /// </summary>
-        static List<Product> Preview(Condition cnd, Document doc)
+        static List<Product> Preview(Document doc, Condition cnd, Component cmp = null)
         {
-            var ec = new ScanningEngine.ElementCollector { CollectConditionedData = true, Condition = cnd };
-            if (Properties.Settings.Default.OptionsSupport == "Revit") ec.CollectPreview(cnd.Component, doc, null);
+            var ec = new ElementCollector { CollectConditionedData = true, Condition = cnd };
+            if (Properties.Settings.Default.OptionsSupport == "Revit") ec.CollectPreview(cnd?.Component ?? cmp, doc, null);
             return ec.Products.ToList();
         }
 
-        static int WallCondition(string type, string name) =>
-            ConditionsManager.InsertCondition(ComponentsManager.GetComponentId("Walls"), 1, "Type = " + type, "\"" + name + "\"", name, 0, "'Area'", "SF", 0, "LEVEL", "", 0);
+        static string Listed(IEnumerable<Product> products) =>
+            string.Join(",", products.Where(p => p.Name.StartsWith("CB-")).Select(p => p.Name + ":" + p.UniqueId + ":" + p.Quantity).OrderBy(s => s));
 
         [Fact]
-        public void PreviewListsTheProductsOfTheSelectedCondition()
+        public void PreviewListsTheProductsOfTheSelectedConditionsOrOfTheModelsCategories()
         {
             Document doc = OpenModel();
-            Condition cnd = StoredCondition(WallCondition("CB Wall A", "CB-WA"));
+            using (var rows = new TestRows())
+            {
+                var selected = new[] { Stored(rows.Condition("Walls", "Type = CB Wall A", "\"CB-WA\"", "'Area'", "SF")),
+                    Stored(rows.Condition("Walls", "Type = CB Wall B", "\"CB-WB\"", "'Area'", "SF")) };
+                rows.Condition("Doors", "Type = CB Door 36", "\"CB-D\"", "1", "EA");
 
-            List<Product> products = Preview(cnd, doc);
+                // RefreshConditionProducts, two conditions selected: one collector per condition.
+                List<Product> products = selected.SelectMany(cnd => Preview(doc, cnd)).ToList();
+                Assert.Equal("CB-WA:100:200,CB-WA:101:100,CB-WB:102:50", Listed(products));
+                Assert.All(products, p => Assert.Equal(("SF", "Walls"), (p.Unit, p.ProductCondition.Component.Name)));
 
-            Assert.Equal(new[] { "100:200", "101:100" }, products.Select(p => p.UniqueId + ":" + p.Quantity).OrderBy(s => s));
-            Assert.All(products, p => Assert.Equal(("CB-WA", "SF", cnd.Id), (p.Name, p.Unit, p.ProductCondition.Id)));
+                // None selected: FilterCategories (the pane's categories with an instance in the model),
+                // then each category's active conditions (GetActiveConditions_LL).
+                List<Component> categories = ComponentsManager.GetComponents().Rows.Cast<DataRow>().Select(r => new Component(r)).ToList();
+                var present = new List<Component>();
+                foreach (Element e in new FilteredElementCollector(doc).WhereElementIsNotElementType())
+                {
+                    Component cmp = categories.FirstOrDefault(c => e.Category != null && e.Category.Name == c.Name);
+                    if (cmp != null && !present.Contains(cmp)) present.Add(cmp);
+                }
+                Assert.Equal("CB-D:200:1,CB-WA:100:200,CB-WA:101:100,CB-WB:102:50", Listed(present.SelectMany(cmp => Preview(doc, null, cmp))));
+            }
         }
 
         [Fact]
         public void SelectAndIsolateTakeTheElementsOfTheSelectedProducts()
         {
             Document doc = OpenModel();
-            List<Product> selProducts = Preview(StoredCondition(WallCondition("CB Wall A", "CB-WA2")), doc);
-            selProducts.Add(new Product { UniqueId = "not an id" });
             var uidoc = new UIDocument(doc);
+            List<Product> selProducts;
+            using (var rows = new TestRows())
+            {
+                selProducts = Preview(doc, Stored(rows.Condition("Walls", "Type = CB Wall A", "\"CB-WA\"", "'Area'")));
+            }
+            selProducts.Add(new Product { UniqueId = "not an id" });
 
-            // SelectElements and IsolateElements: the product's UniqueId holds the element id; a
-            // product that does not resolve is skipped.
+            // SelectElements and IsolateElements: the product's UniqueId holds the element id; a product
+            // that does not resolve is skipped.
             var elemIds = new List<ElementId>();
             foreach (Product prd in selProducts)
             {
-                try
-                {
-                    Element elem = doc.GetElement(new ElementId(Convert.ToInt64(prd.UniqueId)));
-                    if (elem.IsValidObject) elemIds.Add(elem.Id);
-                }
+                try { elemIds.Add(doc.GetElement(new ElementId(Convert.ToInt64(prd.UniqueId))).Id); }
                 catch (FormatException) { }
             }
             uidoc.Selection.SetElementIds(elemIds);
@@ -147,7 +136,6 @@ namespace ZENRERO.Revit.Tests
                 doc.ActiveView.IsolateElementsTemporary(elemIds);
                 t.Commit();
             }
-
             long[] walls = { 100, 101 };
             Assert.Equal(walls, uidoc.Selection.GetElementIds().Select(id => id.Value).OrderBy(v => v));
             Assert.Equal(walls, doc.ActiveView.TemporaryIsolatedElementIds.Select(id => id.Value).OrderBy(v => v));
@@ -163,32 +151,70 @@ namespace ZENRERO.Revit.Tests
         }
 
         [Fact]
+        public void FilterBySelectionListsTheConditionsOfTheSelectedElements()
+        {
+            Document doc = OpenModel();
+            var uidoc = new UIDocument(doc);
+            using (var rows = new TestRows())
+            {
+                int wallA = rows.Condition("Walls", "Type = CB Wall A", "\"CB-FA\"", "'Area'", "SF");
+                rows.Condition("Walls", "Type = CB Wall B", "\"CB-FB\"", "'Area'", "SF");
+                int door = rows.Condition("Doors", "Type = CB Door 36", "\"CB-FD\"", "1", "EA");
+                uidoc.Selection.SetElementIds(new List<ElementId> { new ElementId(100L), new ElementId(101L), new ElementId(200L) });
+
+                // FilterBySelection: the selected elements through the active conditions, each condition
+                // once with its category from App.dtActiveConditions, sorted by category then value.
+                ICollection<ElementId> selElemIds = uidoc.Selection.GetElementIds();
+                var ec = new ElementCollector { CollectConditionedData = true };
+                ec.CollectTheConditionedData(selElemIds.Select(id => doc.GetElement(id)).ToArray(), doc);
+                var conditions = new List<Condition>();
+                foreach (Product prd in ec.Products.Where(p => p.ProductCondition != null))
+                {
+                    if (conditions.Any(c => c.Id == prd.ProductCondition.Id)) continue;
+                    DataRow dr = App.thisApp.dtActiveConditions.Rows.Cast<DataRow>().FirstOrDefault(r => Convert.ToInt32(r["Conditions_Id"]) == prd.ProductCondition.Id);
+                    if (dr != null) prd.ProductCondition.Component = new Component(dr);
+                    conditions.Add(prd.ProductCondition);
+                }
+                var listed = conditions.OrderBy(c => c.Component.Name).ThenBy(c => c.Value).Where(c => c.Name.StartsWith("\"CB-F")).ToList();
+                uidoc.Selection.SetElementIds(selElemIds);
+
+                Assert.Equal(new[] { (door, "Doors"), (wallA, "Walls") }, listed.Select(c => (c.Id, c.Component.Name)));
+                Assert.Equal(3, uidoc.Selection.GetElementIds().Count);
+            }
+        }
+
+        [Fact]
         public void CategoryAddedFromTheModelTakesConditionsAndIsDeletedWithThem()
         {
             Document doc = OpenModel();
 
-            // AddCategories / AddMissingCategoryIfNeeded: the model's categories that take bound
-            // parameters and whose BuiltInCategory name is not stored yet.
-            var stored = ComponentsManager.GetComponents().Rows.Cast<DataRow>().Select(r => Convert.ToString(r["Components_OST"])).ToList();
-            var missing = new Dictionary<string, string>();
+            // AddCategories: the stored categories, then AddMissingCategoryIfNeeded over the model's
+            // categories and their subcategories; the dialog comes back with one of them checked.
+            List<Component> existing = ComponentsManager.GetComponents().Rows.Cast<DataRow>().Select(r => new Component(r)).ToList();
+            var missing = new List<Component>();
+            MethodInfo addIfMissing = typeof(ConditionBrowserHandler).GetMethod("AddMissingCategoryIfNeeded", BindingFlags.NonPublic | BindingFlags.Instance);
+            var handler = new ConditionBrowserHandler();
             foreach (Category category in doc.Settings.Categories)
             {
-                BuiltInCategory bic = (BuiltInCategory)category.Id.Value();
-                if (category.AllowsBoundParameters && !stored.Contains(bic.ToString())) missing[bic.ToString()] = category.Name;
+                addIfMissing.Invoke(handler, new object[] { category, existing, missing });
+                foreach (Category sub in category.SubCategories) addIfMissing.Invoke(handler, new object[] { sub, existing, missing });
             }
-            Assert.DoesNotContain("OST_Walls", missing.Keys);
-            Assert.DoesNotContain("OST_DesignOptions", missing.Keys);
-            int id = ComponentsManager.CreateComponent(missing["OST_SpecialityEquipment"], "OST_SpecialityEquipment");
+            Assert.DoesNotContain(missing, c => c.BuiltInCategory == "OST_Walls" || c.BuiltInCategory == "OST_DesignOptions");
+            Assert.Equal(missing.Count, missing.Select(c => c.BuiltInCategory).Distinct().Count());
+            Component equipment = missing.Single(c => c.BuiltInCategory == "OST_SpecialityEquipment");
+            Assert.Equal(("0", false), (equipment.Rounding, equipment.IsChecked));
+            equipment.IsChecked = true;
+            foreach (Component cat in missing.Where(c => c.IsChecked)) ComponentsManager.CreateComponent(cat.Name, cat.BuiltInCategory);
 
             // The new category's conditions preview its elements.
-            int cndId = ConditionsManager.InsertCondition(id, 1, "Type = CB Range", "\"CB-RANGE\"", "", 0, "", "EA", 0, "", "", 0);
-            Assert.Equal("300", Assert.Single(Preview(StoredCondition(cndId), doc)).UniqueId);
+            int id = ComponentsManager.GetComponentIdByOST("OST_SpecialityEquipment");
+            int cndId = ConditionsManager.InsertCondition(id, 1, "Type = CB Range", "\"CB-RANGE\"", "", 0, "1", "EA", 0, "", "", 0);
+            Assert.Equal("CB-RANGE:300:1", Listed(Preview(doc, Stored(cndId))));
 
-            // DeleteCategories (after its backup copy of the database): the category goes with its
+            // DeleteCheckedCategoriesWithConfirmation, both answers Yes: the category goes with its
             // conditions and aliases.
             TypeAliasManager.InsertAlias(id, "CB Range", "Range");
             ComponentsManager.DeleteComponent(id);
-
             Assert.Empty(ConditionsManager.GetCondition(cndId).Rows);
             Assert.Empty(TypeAliasManager.GetTypeAliasesByComponentID(id).Rows);
             Assert.Equal(0, ComponentsManager.GetComponentIdByOST("OST_SpecialityEquipment"));
@@ -199,75 +225,84 @@ namespace ZENRERO.Revit.Tests
         {
             Document doc = OpenModel();
 
-            // Utils.ConditionsFromModel: one row per type name among the elements of categories with
-            // material quantities (CreateBulkConditions), then one per material of the rows ticked
-            // for materials (BulkConditionMaterials).
-            List<Element> types = new FilteredElementCollector(doc).WhereElementIsNotElementType()
+            // Utils.ConditionsFromModel: the first element of each name among the categories with
+            // material quantities goes to CreateBulkConditions as an ElementModel row.
+            List<Element> offered = new FilteredElementCollector(doc).WhereElementIsNotElementType()
                 .Where(e => e.Category != null && e.Category.HasMaterialQuantities).GroupBy(e => e.Name).Select(g => g.First()).ToList();
-            Assert.Equal(new[] { "CB 8\" O'Neil", "CB Door 36", "CB Range", "CB Wall A", "CB Wall B" }, types.Select(e => e.Name).OrderBy(n => n, StringComparer.Ordinal));
-            Element oneil = types.Single(e => e.Name.StartsWith("CB 8"));
-            Element material = doc.GetElement(oneil.GetMaterialIds(false).Single());
+            Assert.Equal(new[] { "CB 8\" O'Neil", "CB Door 36", "CB Range", "CB Wall A", "CB Wall B" }, offered.Select(e => e.Name).OrderBy(n => n, StringComparer.Ordinal));
 
-            // The loop's duplicate test reads the stored conditions back (new Condition(row)) and
-            // compares their Value with the new one; a value it does not find is created.
-            int Bulk(string value, Element host)
+            // The loop beneath the dialogs: existing conditions as new Condition(row); a row's condition
+            // is active when key measure, quantity, unit and a description (or the item's) are set.
+            var conditionList = ConditionsManager.GetConditions().Rows.Cast<DataRow>().Select(r => new Condition(r)).ToList();
+            Condition Bulk(ElementModel em, string value, Component component)
             {
-                var existing = ConditionsManager.GetConditions().Rows.Cast<DataRow>().Select(r => StoredCondition(Convert.ToInt32(r["Conditions_Id"])));
-                if (existing.Any(c => c.Value == value)) return 0;
-                Condition cnd = Bare<Condition>();
-                cnd.Component = Category(host.Category.Name);
-                (cnd.Active, cnd.DescSrc, cnd.Desc, cnd.Name, cnd.Value, cnd.Quantity, cnd.Unit, cnd.ParameterValue, cnd.ParameterName)
-                    = (1, 1, "", "\"CB-ON\"", value, "'Area'", "SF", "Level", "LEVEL");
-                return cnd.Create();
+                if (em.UseItemDescription == 1) em.Description = "";
+                int active = new[] { em.KeyMeasureID, em.Quantity, em.Unit }.All(s => !string.IsNullOrWhiteSpace(s))
+                    && (!string.IsNullOrWhiteSpace(em.Description) || em.UseItemDescription == 1) ? 1 : 0;
+                var condition = new Condition { Active = active, DescSrc = em.UseItemDescription, Desc = em.Description, Name = em.KeyMeasureID, Value = value,
+                    Component = component, Quantity = em.Quantity, Unit = em.Unit, ParameterValue = em.LevelParam, ParameterName = "LEVEL" };
+                if (conditionList.Any(c => c.Value == condition.Value)) return null;
+                condition.Id = condition.Create();
+                conditionList.Add(condition);
+                return condition;
             }
+            Element oneil = offered.Single(e => e.Name.StartsWith("CB 8"));
+            var walls = new Component(ComponentsManager.GetComponents().Rows.Cast<DataRow>().Single(r => (string)r["Components_Type"] == oneil.Category.Name));
+            var typeRow = new ElementModel { Elem = oneil, IsTypeChecked = true, IsMaterialChecked = true, KeyMeasureID = "\"CB-ON\"", Quantity = "'Area'", Unit = "SF", LevelParam = "Level" };
+            Condition type = Bulk(typeRow, "Type = " + oneil.Name, walls);
 
-            int typeId = Bulk("Type = " + oneil.Name, oneil);
-            int materialId = Bulk("Material = " + material.Name, oneil);
-            Assert.True(typeId > 0 && materialId > 0);
-            Assert.Equal((0, 0), (Bulk("Type = " + oneil.Name, oneil), Bulk("Material = " + material.Name, oneil)));
+            // BulkConditionMaterials: the row's materials, with the host's category, one left unfinished.
+            var materialRow = new ElementModel { Elem = doc.GetElement(oneil.GetMaterialIds(false).Single()), Component = walls, IsMaterialChecked = true, KeyMeasureID = "\"CB-OAK\"" };
+            Condition material = Bulk(materialRow, "Material = " + materialRow.Elem.Name, materialRow.Component);
 
-            Condition stored = StoredCondition(materialId);
-            Assert.Equal(("Material = CB Oak", "Walls", "LEVEL", "Level", 1), (stored.Value, stored.Component.Name, stored.ParameterName, stored.ParameterValue, stored.Active));
-            Assert.Equal("CB-ON:100", string.Join(",", Preview(StoredCondition(typeId), doc).Select(p => p.Name + ":" + p.Quantity)));
+            Assert.Null(Bulk(typeRow, "Type = " + oneil.Name, walls));
+            Condition stored = Stored(material.Id);
+            Assert.Equal(("Material = CB Oak", "Walls", "LEVEL", 0), (stored.Value, stored.Component.Name, stored.ParameterName, stored.Active));
+            Assert.Equal(("Type = CB 8\" O'Neil", 1, 1, ""), (Stored(type.Id).Value, Stored(type.Id).Active, Stored(type.Id).DescSrc, Stored(type.Id).Desc));
+            Assert.Equal("CB-ON:103:100", Listed(Preview(doc, Stored(type.Id))));
+            stored.Delete();
+            Stored(type.Id).Delete();
         }
 
         [Fact]
         public void ObjectParametersTextOfTheSelectedElement()
         {
             Document doc = OpenModel();
-            RoomAbbreviationsManager.InsertRoom("CB Pantry", "CBP");
             var uidoc = new UIDocument(doc);
             uidoc.Selection.SetElementIds(new List<ElementId> { new ElementId(200L) });
-
-            // Utils.ViewObjectParameters builds the text and shows it in a StringViewer window: the
-            // calls beneath it, in its order, for the one selected element.
-            Element element = doc.GetElement(uidoc.Selection.GetElementIds().Single());
-            Condition repl = Bare<Condition>();
-            repl.Value = "repl";
-            string Lines(string tag, Element e) => string.Concat(e.Parameters.Cast<Parameter>().OrderBy(p => p.Definition.Name)
-                .Select(p => tag + p.Definition.Name + ": " + ScanningEngine.ParameterCollector.GetParameterInformation(p, doc, "", repl).Item1 + "\n"));
-            string Label(Utils.RoomSupport.ScanType type) => "R: " + Utils.RoomSupport.roomAvailableKeys.First(x => x.Value == type).Key + ": ";
-            string RoomLine(Utils.RoomSupport.ScanType type, Room room) => Label(type) + (room?.Name == null ? "" : Utils.RoomSupport.revealNewlinesFriendly(Utils.RoomSupport.stripNumberFromName(room))) + "\n";
-
-            string text = Lines("I: ", element) + Lines("T: ", doc.GetElement(element.GetTypeId()));
-            foreach (ElementId matId in element.GetMaterialIds(false))
+            using (var rows = new TestRows())
             {
-                Material mat = doc.GetElement(matId) as Material;
-                text += "Material: " + mat.Name + "\n" + Lines("M: ", mat);
-            }
-            Room unified = Utils.RoomSupport.GetUnifiedRoomForElement(ref element, doc);
-            text += RoomLine(Utils.RoomSupport.ScanType.anyRoomName, unified)
-                + RoomLine(Utils.RoomSupport.ScanType.explicitRoomName, Utils.RoomSupport.GetAssociatedRoomForElement(ref element, doc))
-                + RoomLine(Utils.RoomSupport.ScanType.toRoomName, Utils.RoomSupport.GetAssociatedToRoomForElement(ref element, doc))
-                + RoomLine(Utils.RoomSupport.ScanType.fromRoomName, Utils.RoomSupport.GetAssociatedFromRoomForElement(ref element, doc))
-                // ListOtherRoomData (abbreviation, number, area rounded to GlobalRoundingValue = 2).
-                + Label(Utils.RoomSupport.ScanType.roomAbbreviation) + Utils.RoomSupport.GetRoomAbbreviation(unified) + "\n"
-                + Label(Utils.RoomSupport.ScanType.roomNumber) + unified.Number + "\n"
-                + Label(Utils.RoomSupport.ScanType.roomArea) + Math.Round(unified.Area, Properties.Settings.Default.GlobalRoundingValue) + "\n";
+                rows.RoomAbbreviation("CB Pantry", "CBP");
 
-            Assert.Equal("I: Mark: D7\nI: Workset: Main Model\nT: Width: 3\nMaterial: CB Oak\nM: Description: Red oak\nM: Workset: Main Model\n"
-                + "R: Room Name: CB Pantry\nR: Explicit Room Name: CB Pantry\nR: To Room Name: CB Pantry\nR: From Room Name: CB Hall\n"
-                + "R: Room Abbreviation: CBP\nR: Room Number: 101\nR: Room Area: 150.26\n", text);
+                // Utils.ViewObjectParameters for the one selected element, up to its StringViewer window.
+                string nl = Environment.NewLine;
+                string Lines(string tag, Element e) => string.Concat(e.Parameters.Cast<Parameter>().OrderBy(p => p.Definition.Name)
+                    .Select(p => tag + p.Definition.Name + ": " + ParameterCollector.GetParameterInformation(p, doc, "", new Condition { Value = "repl" }).Item1 + nl));
+                string RoomLine(Utils.RoomSupport.ScanType type, Room room) => "R: " + Utils.RoomSupport.roomAvailableKeys.First(x => x.Value == type).Key + ": "
+                    + (room != null && room.Name != null ? Utils.RoomSupport.revealNewlinesFriendly(Utils.RoomSupport.stripNumberFromName(room)) : "") + nl;
+
+                Element element = doc.GetElement(uidoc.Selection.GetElementIds().Single());
+                string data = "Type: " + element.Name + nl + "Category: " + element.Category.Name + nl + nl + Lines("I: ", element) + nl + nl;
+                Assert.True(element.GetTypeId().Value > 0);
+                data += Lines("T: ", doc.GetElement(element.GetTypeId())) + nl + nl;
+                foreach (ElementId matId in element.GetMaterialIds(false))
+                {
+                    Material mat = doc.GetElement(matId) as Material;
+                    data += "Material: " + mat.Name + nl + Lines("M: ", mat) + nl;
+                }
+                Room room = Utils.RoomSupport.GetAssociatedRoomForElement(ref element, doc);
+                Room unified = Utils.RoomSupport.GetUnifiedRoomForElement(ref element, doc);
+                data += RoomLine(Utils.RoomSupport.ScanType.anyRoomName, unified) + RoomLine(Utils.RoomSupport.ScanType.explicitRoomName, room)
+                    + RoomLine(Utils.RoomSupport.ScanType.toRoomName, Utils.RoomSupport.GetAssociatedToRoomForElement(ref element, doc))
+                    + RoomLine(Utils.RoomSupport.ScanType.fromRoomName, Utils.RoomSupport.GetAssociatedFromRoomForElement(ref element, doc));
+                data += (string)typeof(Utils).GetMethod("ListOtherRoomData", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { unified });
+
+                Assert.Equal(string.Join(nl, "Type: CB Door 36", "Category: Doors", "", "I: Host: Wall", "I: Mark: D7", "I: Workset: Main Model", "", "",
+                    "T: Width: 3", "", "", "Material: CB Oak", "M: Description: Red oak", "M: Workset: Main Model", "",
+                    "R: Room Name: CB Pantry", "R: Explicit Room Name: CB Pantry", "R: To Room Name: CB Pantry", "R: From Room Name: CB Hall",
+                    "R: Room Abbreviation: CBP", "R: Room Number: 101", "R: Room UniqueId: " + doc.GetElement(new ElementId(50L)).UniqueId,
+                    "R: Room Area: 150.26", "R: Room Perimeter: 49", "R: Room Volume: 1202.05", ""), data);
+            }
         }
     }
 }
