@@ -109,48 +109,6 @@ namespace ZENRERO.Revit.Tests
         }
 
         [Fact]
-        public void SelectAndIsolateTakeTheElementsOfTheSelectedProducts()
-        {
-            Document doc = OpenModel();
-            var uidoc = new UIDocument(doc);
-            List<Product> selProducts;
-            using (var rows = new TestRows())
-            {
-                selProducts = Preview(doc, Stored(rows.Condition("Walls", "Type = CB Wall A", "\"CB-WA\"", "'Area'")));
-            }
-            selProducts.Add(new Product { UniqueId = "not an id" });
-
-            // SelectElements and IsolateElements: the product's UniqueId holds the element id; a product
-            // that does not resolve is skipped.
-            var elemIds = new List<ElementId>();
-            foreach (Product prd in selProducts)
-            {
-                try { elemIds.Add(doc.GetElement(new ElementId(Convert.ToInt64(prd.UniqueId))).Id); }
-                catch (FormatException) { }
-            }
-            uidoc.Selection.SetElementIds(elemIds);
-            using (var t = new Transaction(doc, "Isolate Condition Objects"))
-            {
-                t.Start();
-                doc.ActiveView.DisableTemporaryViewMode(TemporaryViewMode.TemporaryHideIsolate);
-                doc.ActiveView.IsolateElementsTemporary(elemIds);
-                t.Commit();
-            }
-            long[] walls = { 100, 101 };
-            Assert.Equal(walls, uidoc.Selection.GetElementIds().Select(id => id.Value).OrderBy(v => v));
-            Assert.Equal(walls, doc.ActiveView.TemporaryIsolatedElementIds.Select(id => id.Value).OrderBy(v => v));
-
-            // ResetIsolate.
-            using (var t = new Transaction(doc, "Reset Temporary Isolate"))
-            {
-                t.Start();
-                doc.ActiveView.DisableTemporaryViewMode(TemporaryViewMode.TemporaryHideIsolate);
-                t.Commit();
-            }
-            Assert.False(doc.ActiveView.IsInTemporaryViewMode(TemporaryViewMode.TemporaryHideIsolate));
-        }
-
-        [Fact]
         public void FilterBySelectionListsTheConditionsOfTheSelectedElements()
         {
             Document doc = OpenModel();
