@@ -5,7 +5,6 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Reflection.Emit;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
 using LotSpec.Common.Models;
@@ -29,36 +28,6 @@ namespace ZENRERO.Revit.Tests
     /// </summary>
     public class ComparisonTests
     {
-        static ComparisonTests()
-        {
-            _ = TestEnvironment.App;
-            // The handlers show WPF message boxes, and WPF is not here: a dynamic PresentationFramework
-            // answers MessageBox.Show with None so the code around the message runs.
-            AppDomain.CurrentDomain.AssemblyResolve += (sender, args) => new AssemblyName(args.Name).Name == "PresentationFramework" ? MessageBoxAssembly.Value : null;
-        }
-
-        private static readonly Lazy<Assembly> MessageBoxAssembly = new Lazy<Assembly>(() =>
-        {
-            AssemblyBuilder assembly = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName("PresentationFramework"), AssemblyBuilderAccess.Run);
-            ModuleBuilder module = assembly.DefineDynamicModule("PresentationFramework");
-            Type Enum(string name)
-            {
-                EnumBuilder e = module.DefineEnum("System.Windows." + name, TypeAttributes.Public, typeof(int));
-                e.DefineLiteral("None", 0);
-                return e.CreateType();
-            }
-            Type button = Enum("MessageBoxButton"), image = Enum("MessageBoxImage"), result = Enum("MessageBoxResult");
-            TypeBuilder messageBox = module.DefineType("System.Windows.MessageBox", TypeAttributes.Public | TypeAttributes.Abstract | TypeAttributes.Sealed);
-            foreach (Type[] parameters in new[] { new[] { typeof(string) }, new[] { typeof(string), typeof(string) }, new[] { typeof(string), typeof(string), button }, new[] { typeof(string), typeof(string), button, image } })
-            {
-                ILGenerator il = messageBox.DefineMethod("Show", MethodAttributes.Public | MethodAttributes.Static, result, parameters).GetILGenerator();
-                il.Emit(OpCodes.Ldc_I4_0);
-                il.Emit(OpCodes.Ret);
-            }
-            messageBox.CreateType();
-            return assembly;
-        });
-
         private const string LotSpecXml = @"<LotSpec>
   <OptGroup Name='Elevation' RequireSel='true' MultiSel='false'><OptSel Code='A' Name='Elevation A' IsDefault='true'/><OptSel Code='B' Name='Elevation B'/></OptGroup>
   <OptGroup Name='Extras' MultiSel='true'><OptSel Code='PAT' Name='Patio'/><OptSel Code='FP' Name='Fireplace'/></OptGroup>
