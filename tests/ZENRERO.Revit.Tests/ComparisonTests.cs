@@ -51,8 +51,8 @@ namespace ZENRERO.Revit.Tests
   { ""id"": 102, ""class"": ""Wall"", ""category"": ""OST_Walls"", ""name"": ""Generic"", ""levelId"": 10 } ] }";
 
         /// <summary>
-        /// A model folder with lotspec.xml, the master model, the solved option-set models under
-        /// SOLVED SETS, and the pending-upload database the add-in reads.
+        /// A model folder with lotspec.xml, the master model, SOLVED SETS for the models solved for
+        /// option sets, and the pending-upload database the add-in reads.
         /// </summary>
         private static Document NewModelFolder(string name, out string folder)
         {
@@ -60,10 +60,6 @@ namespace ZENRERO.Revit.Tests
             File.WriteAllText(Path.Combine(folder, "lotspec.xml"), LotSpecXml);
             File.WriteAllText(Path.Combine(folder, "House.json"), ModelJson);
             Directory.CreateDirectory(Path.Combine(folder, "SOLVED SETS"));
-            foreach (string code in new[] { "EA", "EA-PAT" })
-            {
-                File.WriteAllText(Path.Combine(folder, "SOLVED SETS", code + ".json"), ModelJson);
-            }
             // PipelineExport puts the pending database beside the model, above "\\SOLVED SETS"; on
             // this system the split on a backslash leaves it in SOLVED SETS.
             string pending = Path.Combine(folder, "SOLVED SETS", Properties.Settings.Default.PendingDatabaseName);
@@ -236,6 +232,7 @@ namespace ZENRERO.Revit.Tests
 
             // PreviewControlHandler.Execute opens the solved model of the file's option set; the
             // PreviewSolvedOptionSet window then lists its views and highlights the product.
+            File.WriteAllText(Path.Combine(folder, "SOLVED SETS", "EA-PAT.json"), ModelJson);
             Document solved = LotSpecCommon.LotSpecCommon.GetSolvedOptionSetDocument(master.Application, master, file.ImportFile.BIMImport.Configs[0].Code);
             Assert.Equal(Path.Combine(folder, "SOLVED SETS", "EA-PAT.json"), solved.PathName);
             var services = new PreviewControlServices(solved);
@@ -268,26 +265,51 @@ namespace ZENRERO.Revit.Tests
             solved.Dispose();
         }
 
-        private static Document OpenSolved(Document master, string code)
+        /// <summary>
+        /// The model LotSpec solves for an option set, under SOLVED SETS: walls whose type's "Z10 Key"
+        /// names their key measure, with an area.
+        /// </summary>
+        private static Document Solved(string folder, string code, params (int id, string key, double area)[] walls)
         {
-            return master.Application.OpenDocumentFile(Path.Combine(Path.GetDirectoryName(master.PathName), "SOLVED SETS", code + ".json"));
+            var elements = new List<object>
+            {
+                new { id = 1, @class = "ProjectInfo", category = "OST_ProjectInformation", name = "Project Information" },
+                new { id = 10, @class = "Level", category = "OST_Levels", name = "Level 1" },
+                // The solve leaves the set's design options primary.
+                new { id = 60, @class = "DesignOption", category = "OST_DesignOptions", name = "Options : " + code + " (primary)", isPrimary = true },
+            };
+            string[] keys = { "W", "F", "T", "P" };
+            elements.AddRange(keys.Select((key, i) => new { id = 30 + i, @class = "ElementType", category = "OST_Walls", name = "Z10 " + key, parameters = new[] { TestModels.P("Z10 Key", key) } }));
+            elements.AddRange(walls.Select(w => new
+            {
+                w.id, @class = "Wall", category = "OST_Walls", name = "Z10 " + w.key, typeId = 30 + Array.IndexOf(keys, w.key), levelId = 10, curve = new[] { new[] { 0.0, 0, 0 }, new[] { 10.0, 0, 0 } },
+                parameters = new[] { TestModels.P("Area", w.area, "area"), TestModels.P("Base Constraint", "Level 1") },
+            }));
+            return TestModels.Open(Path.Combine(folder, "SOLVED SETS"), code, "imperial", elements.ToArray());
         }
 
         /// <summary>
-        /// A pending as-built file (type 4) of a solved option set, queued by the as-built export.
+        /// The key measure of each Z10 wall, as the condition editor saves it.
         /// </summary>
-        private static void ExportAsBuilt(Document solved, string name, string[] options, params (string name, string quantity, string id)[] products)
+        private static TestRows KeyMeasureRows()
         {
-            string code = solved.Title;
-            var collector = new ScanningEngine.ElementCollector();
-            foreach ((string productName, string quantity, string id) in products)
+            var rows = new TestRows();
+            rows.Condition("Walls", "Type = Z10*", "\"KM-\" & Z10 Key", "'Area'", "SF", parameterName: "LEVEL", parameterValue: "Base Constraint");
+            return rows;
+        }
+
+        /// <summary>
+        /// The call LotSpec makes for each solved option set: the as-built XML, and the pending
+        /// as-built file (type 4) it queues.
+        /// </summary>
+        private static void ExportAsBuilt(Document solved, string name, params string[] options)
+        {
+            TestModels.FileTypes(solved, true, false);
+            Properties.Settings.Default.AutoUploadPipeline = false;
+            var configuration = new API.Models.Configuration { name = name, code = solved.Title, description = "", options = options.Select(o => new API.Models.OptionInformation { code = o, description = o }).ToList() };
+            using (var stream = new FileStream(Path.Combine(Path.GetDirectoryName(solved.PathName), solved.Title + ".xml"), FileMode.Create))
             {
-                collector.FullProducts.Add(new Business.Product { Name = productName, Desc = productName + " desc", Quantity = quantity, Unit = "SF", ParameterValue = "Level 1", UniqueIds = new List<string> { id } });
-            }
-            var configuration = new API.Models.Configuration { name = name, code = code, description = "", options = options.Select(o => new API.Models.OptionInformation { code = o, description = o }).ToList() };
-            using (var stream = new FileStream(Path.Combine(Path.GetDirectoryName(solved.PathName), code + ".xml"), FileMode.Create))
-            {
-                ScanningEngine.ElementCollector.PipelineExport(ref solved, configuration, collector, stream, "As Built");
+                new API.ScanningEngine.ElementCollector().Collect_AsBuilt_AsXML(solved, stream, API.ScanningEngine.ElementCollector.OptionSupport.revitDesignOptions, configuration);
             }
         }
 
@@ -339,8 +361,11 @@ namespace ZENRERO.Revit.Tests
             Document doc = NewModelFolder("comparison", out string folder);
             string lotspec = Path.Combine(folder, "lotspec.xml");
             GenerateAndSaveGroups(doc, lotspec);
-            ExportAsBuilt(OpenSolved(doc, "EA"), "Elev A", new[] { "A" }, ("KM-W", "100", "100"), ("KM-F", "50", "101"), ("KM-T", "12", "102"), ("KM-T", "8", "103"));
-            ExportAsBuilt(OpenSolved(doc, "EA-PAT"), "Elev A patio", new[] { "A", "PAT" }, ("KM-W", "60", "100"), ("KM-W", "50", "104"), ("KM-F", "50", "101"), ("KM-P", "30", "105"));
+            using (KeyMeasureRows())
+            {
+                ExportAsBuilt(Solved(folder, "EA", (100, "W", 100), (101, "F", 50), (102, "T", 12), (103, "T", 8)), "Elev A", "A");
+                ExportAsBuilt(Solved(folder, "EA-PAT", (100, "W", 60), (104, "W", 50), (101, "F", 50), (105, "P", 30)), "Elev A patio", "A", "PAT");
+            }
 
             // RefreshComparisonGroups reads the groups from the model; in the Initiate Comparisons
             // dialog only Elev A patio is ticked, and MarkNeededComparisonGroups adds its parent.
@@ -409,12 +434,14 @@ namespace ZENRERO.Revit.Tests
                 new HouseModel { HouseId = 502, Code = "H-B", Name = "Aspen B", OptSet = LotSpecCommon.LotSpecCommon.GetOptSetByCode(Path.Combine(folder, "lotspec.xml"), "EB") },
             };
             // Each solved model is a copy of the master, with its entities.
-            foreach ((string code, string name, string[] options) in new[] { ("EA-PAT", "Elev A patio", new[] { "A", "PAT" }), ("EB-PAT", "Elev B patio", new[] { "B", "PAT" }) })
+            using (KeyMeasureRows())
             {
-                File.Copy(doc.PathName, Path.Combine(folder, "SOLVED SETS", code + ".json"), true);
-                Document solved = OpenSolved(doc, code);
-                LaunchPipelineMultiHouseSetup.SavePipelineMultiHouses(solved, houses);
-                ExportAsBuilt(solved, name, options, ("KM-W", "100", "100"));
+                foreach ((string code, string name, string[] options) in new[] { ("EA-PAT", "Elev A patio", new[] { "A", "PAT" }), ("EB-PAT", "Elev B patio", new[] { "B", "PAT" }) })
+                {
+                    Document solved = Solved(folder, code, (100, "W", 100));
+                    LaunchPipelineMultiHouseSetup.SavePipelineMultiHouses(solved, houses);
+                    ExportAsBuilt(solved, name, options);
+                }
             }
 
             Assert.Equal("EA-PAT", ConfigCode(BIMImportManager.GetBIMImportByHouseId(501)));
