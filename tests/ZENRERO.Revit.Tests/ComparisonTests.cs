@@ -215,6 +215,13 @@ namespace ZENRERO.Revit.Tests
                 Assert.True(sheet.Cell(4, 1).IsEmpty());
             }
 
+            // Delete on export (DeleteComparisonResults): the result goes with its reviews.
+            new DeltaComparisonHandler().SaveKeyMeasureStatusesAndNotes(file.WrappedProducts.OfType<IBIMImportReview>().ToList());
+            Assert.Equal(1, BIMImportManager.DeleteBIMImport(id));
+            Assert.Empty(DeltaComparisonHandler.GetPendingBimImports(0));
+            Assert.Empty(BIMImportReviewManager.GetByImportId(id).Rows);
+            Assert.Empty(BIMImportProductManager.GetBIMImportProductsByImportId(id).Rows);
+
             // A path over 250 characters keeps " - Processed.xlsx" and shortens the option-set part.
             string longName = new ComparisonExportServices().GetFullNameOfComparisonExportFile(exports, new string('N', 260) + " - Processed.xlsx", new string('N', 260));
             Assert.Equal(250, longName.Length);
@@ -425,7 +432,7 @@ namespace ZENRERO.Revit.Tests
         [Fact]
         public void MultiHouseSetupPicksTheHouseOfEachSolvedOptionSetInTheAsBuiltExport()
         {
-            Document doc = NewModelFolder("comparison-multihouse", out string folder);
+            NewModelFolder("comparison-multihouse", out string folder);
             // The export reads lotspec.xml above "\\SOLVED SETS", which on this system is SOLVED SETS.
             File.Copy(Path.Combine(folder, "lotspec.xml"), Path.Combine(folder, "SOLVED SETS", "lotspec.xml"));
             HouseModel[] houses =
