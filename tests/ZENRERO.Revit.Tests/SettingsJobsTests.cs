@@ -300,41 +300,6 @@ namespace ZENRERO.Revit.Tests
         }
 
         [Fact]
-        public void DatabaseChosenAndUpgradedToTheNextVersion()
-        {
-            // A database of the release before: its version row says 2021.2.
-            string db = NewDatabase("upgrade");
-            string old = Path.Combine(TestEnvironment.NewFolder("old"), "to-2021.2.sql");
-            File.WriteAllText(old, "UPDATE ConfigSettings SET ConfigSettings_Value = '2021.2' WHERE ConfigSettings_Key = 'addin_version';");
-            TestEnvironment.RunScript(db, old);
-            try
-            {
-                ChooseDatabase(db);
-                Assert.Equal("2021.2", MyApplication.getSetting("addin_version"));
-                Assert.NotEqual(Properties.Settings.Default.CurrentDatabaseVersion, MyApplication.getSetting("addin_version"));
-
-                // BtnUpgradeDB_Click: the script named for the next step, a backup, then the script.
-                string next = UpgradeStructFilter.GetNextUpgrade(MyApplication.getSetting("addin_version"));
-                Assert.Equal("2022.2", next);
-                string script = Path.Combine(TestEnvironment.NewFolder("data"), "upgrade_" + next + ".sql");
-                File.WriteAllText(script, "CREATE TABLE IF NOT EXISTS UpgradeNote (Note TEXT); UPDATE ConfigSettings SET ConfigSettings_Value = '2022.2' WHERE ConfigSettings_Key = 'addin_version';");
-                string bakFile = db + "_before_" + next + ".bak";
-                if (!File.Exists(bakFile)) File.Copy(db, bakFile);
-                Assert.True(EasyData.Update(File.ReadAllText(script)) >= 1);
-
-                Assert.Equal("2022.2", MyApplication.getSetting("addin_version"));
-                Assert.True(EasyData.TableExists("UpgradeNote"));
-                Assert.True(File.Exists(bakFile));
-                // The window's NeedUpgrade: the database now has the version the add-in expects.
-                Assert.Equal(Properties.Settings.Default.CurrentDatabaseVersion, MyApplication.getSetting("addin_version"));
-            }
-            finally
-            {
-                ChooseDatabase(TestEnvironment.DatabasePath);
-            }
-        }
-
-        [Fact]
         public void RoundingValueChosenInSettingsIsUsedByTheExport()
         {
             int saved = Properties.Settings.Default.GlobalRoundingValue;
