@@ -398,7 +398,7 @@ namespace ZENRERO.Revit.ScanningEngine
                             assetType = "House";
                             assetId = entityMultiHousesArray[i].Get<Int32>(MySchemas.PipelineMultiHouseSchema().GetField("PipelineAssetID"));
                             assetCode = entityMultiHousesArray[i].Get<string>(MySchemas.PipelineMultiHouseSchema().GetField("PipelineAssetCode"));
-                            assetName = entityMultiHousesArray[i].Get<string>(MySchemas.PipelineMultiHouseSchema().GetField("LotSpecOptSetCode"));
+                            assetName = entityMultiHousesArray[i].Get<string>(MySchemas.PipelineMultiHouseSchema().GetField("PipelineAssetName"));
                             break;
                         }
                         i++;
