@@ -184,8 +184,10 @@ INSERT INTO ConfigSettings (ConfigSettings_Key, ConfigSettings_Value) VALUES ('a
 -- Id 1 is the option the code maps and unmaps for "use gross area"; the name is compared too.
 INSERT INTO ScanningOptions (ScanningOptions_Id, ScanningOptions_Name) VALUES (1, 'Report Gross Area');
 
--- The Pipeline parameter name the code itself writes for products.
-INSERT INTO ConditionParameters (ConditionParameters_Name) VALUES ('LEVEL');
+-- The Revit parameters that hold an element's level (walls; family instances and floors); the
+-- scanner reads the chosen one and maps its value through the level aliases.
+INSERT INTO ConditionParameters (ConditionParameters_Name) VALUES ('Base Constraint');
+INSERT INTO ConditionParameters (ConditionParameters_Name) VALUES ('Level');
 
 -- The categories the code handles by name (scanning rules, handings, gross area, the roof rename).
 -- More are added from the Condition Browser ("Add Categories").

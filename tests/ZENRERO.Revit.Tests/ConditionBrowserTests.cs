@@ -52,18 +52,21 @@ namespace ZENRERO.Revit.Tests
                     parameters = new[] { P("Number", "101"), P("Area", 150.256, "area"), P("Perimeter", 49.004, "length"), P("Volume", 1202.0481, "volume") } },
                 new { id = 51, @class = "Room", category = "OST_Rooms", name = "CB Hall 102", levelId = 10, point = new[] { 5.0, 15, 0 }, parameters = new[] { P("Number", "102"), P("Area", 0.0, "area") } },
                 new { id = 200, @class = "FamilyInstance", category = "OST_Doors", name = "CB Door 36", typeId = 41, levelId = 10, hostId = 100,
-                    roomId = 50, fromRoomId = 51, toRoomId = 50, point = new[] { 10.0, 0, 0 }, parameters = new[] { P("Mark", "D7"), P("Host", "Wall", builtIn: "PARAM_1002108") },
+                    roomId = 50, fromRoomId = 51, toRoomId = 50, point = new[] { 10.0, 0, 0 }, openingArea = 20.0, parameters = new[] { P("Mark", "D7"), P("Host", "Wall", builtIn: "PARAM_1002108") },
                     materials = new[] { new { id = 20, area = 20.0, volume = 1.0 } } },
                 new { id = 300, @class = "Element", category = "OST_SpecialityEquipment", name = "CB Range", levelId = 10, point = new[] { 1.0, 1, 0 } });
         }
 
         /// <summary>
-        /// A stored condition as the pane and the editor load it: new Condition(row), new Component(row).
+        /// A stored condition as the pane (RefreshConditions) and the editor load it: new Condition(row),
+        /// new Component(row), then gross area from its scanning options.
         /// </summary>
         static Condition Stored(int id)
         {
             DataRow row = ConditionsManager.GetCondition(id).Rows[0];
-            return new Condition(row) { Component = new Component(row) };
+            var cnd = new Condition(row) { Component = new Component(row) };
+            cnd.UseGrossArea = ScanningOptionsManager.GetAllScanningOptionsForCondition(id).AsEnumerable().Any(r => r["ScanningOptions_Name"].ToString() == "Report Gross Area");
+            return cnd;
         }
 
         /// <summary>
@@ -86,13 +89,16 @@ namespace ZENRERO.Revit.Tests
             Document doc = OpenModel();
             using (var rows = new TestRows())
             {
+                int gross = rows.Condition("Walls", "Type = CB Wall A", "\"CB-WG\"", "'Area'", "SF");
+                rows.GrossArea(gross);
                 var selected = new[] { Stored(rows.Condition("Walls", "Type = CB Wall A", "\"CB-WA\"", "'Area'", "SF")),
-                    Stored(rows.Condition("Walls", "Type = CB Wall B", "\"CB-WB\"", "'Area'", "SF")) };
+                    Stored(rows.Condition("Walls", "Type = CB Wall B", "\"CB-WB\"", "'Area'", "SF")), Stored(gross) };
                 rows.Condition("Doors", "Type = CB Door 36", "\"CB-D\"", "1", "EA");
 
-                // RefreshConditionProducts, two conditions selected: one collector per condition.
+                // RefreshConditionProducts, three conditions selected: one collector per condition.
                 List<Product> products = selected.SelectMany(cnd => Preview(doc, cnd)).ToList();
-                Assert.Equal("CB-WA:100:200,CB-WA:101:100,CB-WB:102:50", Listed(products));
+                // The gross-area condition gives wall 100 back the 20 SF that door 200 cuts.
+                Assert.Equal("CB-WA:100:200,CB-WA:101:100,CB-WB:102:50,CB-WG:100:220,CB-WG:101:100", Listed(products));
                 Assert.All(products, p => Assert.Equal(("SF", "Walls"), (p.Unit, p.ProductCondition.Component.Name)));
 
                 // None selected: FilterCategories (the pane's categories with an instance in the model),
@@ -104,7 +110,7 @@ namespace ZENRERO.Revit.Tests
                     Component cmp = categories.FirstOrDefault(c => e.Category != null && e.Category.Name == c.Name);
                     if (cmp != null && !present.Contains(cmp)) present.Add(cmp);
                 }
-                Assert.Equal("CB-D:200:1,CB-WA:100:200,CB-WA:101:100,CB-WB:102:50", Listed(present.SelectMany(cmp => Preview(doc, null, cmp))));
+                Assert.Equal("CB-D:200:1,CB-WA:100:200,CB-WA:101:100,CB-WB:102:50,CB-WG:100:220,CB-WG:101:100", Listed(present.SelectMany(cmp => Preview(doc, null, cmp))));
             }
         }
 

@@ -131,7 +131,7 @@ namespace ZENRERO.Revit.Tests
             Assert.True(group.Create() > 0);
 
             // Added from the Settings window; a blank end is stored as an open end "0".
-            var wide = new Business.Range { RangeGroupId = group.Id, StartValue = "3", EndValue = "", KMDisplayValue = "WIDE", DescriptionDisplayValue = "wide" };
+            var wide = new Business.Range { RangeGroupId = group.Id, StartValue = "3", EndValue = "", KMDisplayValue = "WIDE", DescriptionDisplayValue = "10' wide" };
             var narrow = new Business.Range { RangeGroupId = group.Id, StartValue = "1", EndValue = "3", KMDisplayValue = "NARROW", DescriptionDisplayValue = "narrow" };
             Assert.True(wide.Create() > 0);
             Assert.True(narrow.Create() > 0);
@@ -142,6 +142,7 @@ namespace ZENRERO.Revit.Tests
             List<Business.Range> ranges = Rows(RangesManager.GetRangesByRangeGroupId(group.Id)).Select(r => new Business.Range(r)).OrderBy(r => Convert.ToDouble(r.StartValue)).ToList();
             Assert.Equal(new[] { "NAR", "WIDE" }, ranges.Select(r => r.KMDisplayValue));
             Assert.Equal("0", ranges[1].EndValue);
+            Assert.Equal("10' wide", ranges[1].DescriptionDisplayValue);
             Assert.Equal(1, ranges[0].StartInclude);
             Assert.Equal(0, ranges[0].EndInclude);
 

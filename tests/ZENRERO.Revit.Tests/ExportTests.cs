@@ -25,8 +25,8 @@ namespace ZENRERO.Revit.Tests
 
         /// <summary>
         /// A house: walls of one type on two levels with materials, a wall in each of two design options
-        /// (B2 primary, B3 not), doors of two types hosted by wall 100 (one in a room, one into another room),
-        /// and a room with no area.
+        /// (B2 primary, B3 not), doors of two types hosted by wall 100 (one in a room, one into another room,
+        /// one given only its hostId), and a room with no area.
         /// </summary>
         internal static Document House(string folder, string units = "imperial")
         {
@@ -41,7 +41,7 @@ namespace ZENRERO.Revit.Tests
             {
                 id, @class = "FamilyInstance", category = "OST_Doors", name = type == 41 ? "Z7 36x80" : "Z7 30x80", typeId = type, levelId = 10, hostId = 100,
                 point = new[] { id - 195.0, 0, 0 }, handFlipped = hand, facingFlipped = facing, roomId = room, toRoomId = toRoom, openingArea = opening,
-                parameters = swing ? new[] { P("Host", "Wall", builtIn: "PARAM_1002108"), P("Z7 Swing", ""), P("Level", "Z7 Ground") } : new[] { P("Host", "Wall", builtIn: "PARAM_1002108") },
+                parameters = swing ? new[] { P("Host", "Wall", builtIn: "PARAM_1002108"), P("Z7 Swing", ""), P("Level", "Z7 Ground") } : new object[0],
             };
             return Open(folder, "House", units,
                 new { id = 1, @class = "ProjectInfo", category = "OST_ProjectInformation", name = "Project Information" },

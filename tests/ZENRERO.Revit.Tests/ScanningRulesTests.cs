@@ -1,8 +1,10 @@
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Xunit;
 using ZENRERO.Revit.Business;
+using ZENRERO.Revit.DataAccess;
 using static ZENRERO.Revit.Tests.ExportTests;
 
 namespace ZENRERO.Revit.Tests
@@ -142,7 +144,10 @@ namespace ZENRERO.Revit.Tests
             Document doc = House(TestEnvironment.NewFolder("levels"));
             using (var rows = new TestRows())
             {
-                rows.Condition("Walls", "Type = Z7 Exterior*", "\"Z7 by level\"", "'Length'", "LF", parameterName: "LEVEL", parameterValue: "Base Constraint");
+                // The editor's seeded parameter choices; a wall's level is in the first.
+                string[] offered = ConditionsManager.GetConditionParameters().Rows.Cast<DataRow>().Select(r => (string)r["ConditionParameters_Name"]).ToArray();
+                Assert.Equal(new[] { "Base Constraint", "Level" }, offered);
+                rows.Condition("Walls", "Type = Z7 Exterior*", "\"Z7 by level\"", "'Length'", "LF", parameterName: "LEVEL", parameterValue: offered[0]);
                 rows.LevelAlias("Z7 Ground", "GRD");
                 Properties.Settings.Default.UseLevelAsPhase = true;
                 List<Product> products;

@@ -68,13 +68,6 @@ namespace ZENRERO.Revit.DataAccess
         {
             Logger.LogDebug("RangesManager.InsertRange");
 
-            // The strings are escaped here and then escaped again when the query is built below. A
-            // quote is doubled twice, so it's becomes it''''s in the SQL and is stored as it''s.
-            StartValue = Formatting.ReplaceApos(StartValue);
-            EndValue = Formatting.ReplaceApos(EndValue);
-            KMDisplayValue = Formatting.ReplaceApos(KMDisplayValue);
-            DescriptionDisplayValue = Formatting.ReplaceApos(DescriptionDisplayValue);
-
             try
             {
                 // Start and end values are stored as text, while the include flags and Active are
@@ -128,8 +121,7 @@ namespace ZENRERO.Revit.DataAccess
 
             try
             {
-                // Each string is escaped exactly once here, so stored text can differ from what
-                // InsertRange stores for the same input when it contains a quote.
+                // Each string is escaped exactly once here, as in InsertRange.
                 string query = "UPDATE Ranges SET " +
                     "Ranges_Active = " + Convert.ToString(Active) + ", " +
                     "Ranges_StartValue = '" + Formatting.ReplaceApos(StartValue) + "', " +

@@ -128,6 +128,7 @@ namespace ZENRERO.Revit.Views
                 int componentId = Convert.ToInt32(dr["Components_Id"]);
                 cnd.Component = Categories.FirstOrDefault(c => c.Id == componentId) ?? new Component(dr);
                 if (anyCategory && !cnd.Component.IsChecked) continue;
+                cnd.UseGrossArea = ScanningOptionsManager.GetAllScanningOptionsForCondition(cnd.Id).AsEnumerable().Any(row => row["ScanningOptions_Name"].ToString() == "Report Gross Area");
 
                 cnd.ConditionGroups = ConditionGroupsManager.GetAssignedConditionGroupsByConditionId(cnd.Id);
                 if (groupIds.Count > 0 && !cnd.ConditionGroups.Any(g => groupIds.Contains(g.Id))) continue;

@@ -100,6 +100,12 @@ namespace RevitAPI.Model
             {
                 AddElement(document, data);
             }
+            // Revit gives every hosted insert the host parameter (-1002108, the host's name); an
+            // element with a hostId whose file lists none gets it here, once its host is loaded.
+            foreach (Element insert in document.Elements.Where(e => e.HostIdValue >= 0 && e.get_Parameter((BuiltInParameter)(-1002108)) == null).ToList())
+            {
+                insert.ParameterList.Add(CreateParameter(insert, new ModelParameter { Name = "Host", Value = document.GetElement(new ElementId(insert.HostIdValue))?.Name, BuiltIn = "-1002108", ReadOnly = true }));
+            }
             if (!document.Elements.OfType<View>().Any())
             {
                 AddElement(document, new ModelElement { Class = "View", Category = "OST_Views", Name = "{3D}", ViewType = "ThreeD" });
