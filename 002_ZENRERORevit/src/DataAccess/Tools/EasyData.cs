@@ -18,9 +18,8 @@ namespace ZENRERO.Revit.DataAccess.Tools
 
         static EasyData()
         {
-            // The connection string is built once, when the type is first used. Changing the
-            // SQLiteDbDirectory setting later still lets DatabaseExists check the new path, but
-            // the connection keeps opening the old one.
+            // The connection string is built when the type is first used and rebuilt by
+            // DatabaseExists from the current SQLiteDbDirectory setting before each access.
             StrConnection = "Data Source=" + ZENRERO.Revit.Properties.Settings.Default.SQLiteDbDirectory;
         }
 
@@ -388,6 +387,7 @@ namespace ZENRERO.Revit.DataAccess.Tools
         internal static bool DatabaseExists(string path)
         {
             Logger.LogDebug("EasyData.DatabaseExists", null);
+            StrConnection = "Data Source=" + ZENRERO.Revit.Properties.Settings.Default.SQLiteDbDirectory;
             //since sqlite just uses a file, check if the file exists
             if (string.IsNullOrEmpty(Properties.Settings.Default.SQLiteDbDirectory) || !File.Exists(Properties.Settings.Default.SQLiteDbDirectory))            
                 return false;
