@@ -71,12 +71,16 @@ namespace ZENRERO.Revit.Tests
 
         /// <summary>
         /// ConditionBrowserHandler.CollectProductsForCondition (selected conditions) or, with no condition,
-        /// CollectProductsForCategory(cmp, doc, null): the category's active conditions.
+        /// CollectProductsForCategory(cmp, doc, linked): the pane's conditions of the category, linked.
         /// </summary>
         static List<Product> Preview(Document doc, Condition cnd, Component cmp = null)
         {
+            LL_Conditions linked = null;
+            if (cnd == null)
+                foreach (Condition listed in ConditionsManager.GetConditions().Rows.Cast<DataRow>().Select(r => Stored(Convert.ToInt32(r["Conditions_Id"]))).Where(c => c.Component.Id == cmp.Id))
+                    linked = new LL_Conditions(listed) { link = linked };
             var ec = new ElementCollector { CollectConditionedData = true, Condition = cnd };
-            if (Properties.Settings.Default.OptionsSupport == "Revit") ec.CollectPreview(cnd?.Component ?? cmp, doc, null);
+            if (Properties.Settings.Default.OptionsSupport == "Revit") ec.CollectPreview(cnd?.Component ?? cmp, doc, linked);
             return ec.Products.ToList();
         }
 
@@ -102,7 +106,7 @@ namespace ZENRERO.Revit.Tests
                 Assert.All(products, p => Assert.Equal(("SF", "Walls"), (p.Unit, p.ProductCondition.Component.Name)));
 
                 // None selected: FilterCategories (the pane's categories with an instance in the model),
-                // then each category's active conditions (GetActiveConditions_LL).
+                // then each category's conditions listed in the pane.
                 List<Component> categories = ComponentsManager.GetComponents().Rows.Cast<DataRow>().Select(r => new Component(r)).ToList();
                 var present = new List<Component>();
                 foreach (Element e in new FilteredElementCollector(doc).WhereElementIsNotElementType())

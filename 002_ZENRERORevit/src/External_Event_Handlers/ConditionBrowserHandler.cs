@@ -185,10 +185,9 @@ namespace ZENRERO.Revit.External_Event_Handlers
                                 result = System.Windows.Forms.MessageBox.Show("Do this for all selected Categories?", "Question", System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question);
                                 if (result == DialogResult.Yes)
                                 {
-                                    // A Yes here deletes every checked category without further
-                                    // prompts, including the one just deleted, then ends the outer
-                                    // loop.
-                                    foreach (Business.Component otherCat in categories)
+                                    // A Yes here deletes every checked category after the one just
+                                    // deleted without further prompts, then ends the outer loop.
+                                    foreach (Business.Component otherCat in categories.SkipWhile(c => c != cat).Skip(1))
                                     {
                                         if (otherCat.IsChecked) { DataAccess.ComponentsManager.DeleteComponent(otherCat.Id); }
                                     }
@@ -353,7 +352,7 @@ namespace ZENRERO.Revit.External_Event_Handlers
                     // Each matching condition is pushed on the front of the chain, so the last
                     // condition found becomes the head. For conditions A then B, the chain is B ->
                     // A.
-                    IEnumerable<Business.Condition> categoryCnds = this.vConditionBrowser.SelConditions.Cast<Business.Condition>().Where(cnd => cnd.Component == cmp);
+                    IEnumerable<Business.Condition> categoryCnds = this.vConditionBrowser.Conditions.Cast<Business.Condition>().Where(cnd => cnd.Component == cmp);
                     foreach (Business.Condition cd in categoryCnds.ToList())
                     {
                         if (llcds != null)
@@ -419,11 +418,11 @@ namespace ZENRERO.Revit.External_Event_Handlers
             if (!(selElemIds.Count > 0))
             {
                 System.Windows.Forms.MessageBox.Show("Please select object(s) first.", "Filter by Selection", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
+                return;
             }
 
             List<Element> selElements = new List<Element>();
-            // GetElement is called for each selected id. Once the message above has been shown,
-            // the loop still runs with an empty selection.
+            // GetElement is called for each selected id.
             foreach (ElementId selId in selElemIds)
             {
                 selElements.Add(doc.GetElement(selId));
