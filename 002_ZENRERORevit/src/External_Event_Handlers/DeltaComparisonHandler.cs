@@ -170,16 +170,18 @@ namespace ZENRERO.Revit.External_Event_Handlers
             {
                 Logger.LogCritical("Error in DeltaComparisonHandler.Execute", ex);
             }
-
-            // Runs after every branch, including early returns and caught errors, so the view
-            // leaves its waiting state. It throws when vDeltaComparison is null.
-            vDeltaComparison.WaitingForRevit = false;
+            finally
+            {
+                // Runs after every branch, including early returns and caught errors, so the view
+                // leaves its waiting state. It throws when vDeltaComparison is null.
+                vDeltaComparison.WaitingForRevit = false;
+            }
         }
         /// <summary>
         /// Loads products for selected files that have none yet, then shows the export dialog.
         /// Pipeline export is offered only when it is enabled and no config code or name exceeds
-        /// the Pipeline limits. Deletion on export runs after both exports, whatever their failure
-        /// counts.
+        /// the Pipeline limits. Deletion on export runs after both exports, and only when neither
+        /// had failures.
         /// </summary>
         private void ExportFiles(Document doc)
         {
@@ -222,7 +224,7 @@ namespace ZENRERO.Revit.External_Event_Handlers
                 }
 
                 ShowExportResultMessage(failedPipelineExport, failedExcelExport);
-                if (window.DeleteOnExport)
+                if (window.DeleteOnExport && failedPipelineExport == 0 && failedExcelExport == 0)
                 {
                     DeleteComparisonResults();
                 }
