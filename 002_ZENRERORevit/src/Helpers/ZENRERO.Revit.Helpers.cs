@@ -2088,7 +2088,7 @@ namespace ZENRERO.Revit.Helpers
             {
                 Logger.LogDebug("Utils.Conversion.ConvertFaceToVolume");
 
-                Element element = doc.GetElement(arg.MaterialElementId);
+                Element element = doc.GetElement(arg.Reference.ElementId);
                 return element.GetMaterialVolume(arg.MaterialElementId);
             }
 
@@ -2538,9 +2538,7 @@ namespace ZENRERO.Revit.Helpers
                 Document doc = new UIApplication(app).ActiveUIDocument.Document;
                 BindingMap map = doc.ParameterBindings;
 
-                ForgeTypeId idTypeId = type;
-
-                map.Insert(ex, bind, idTypeId);
+                map.Insert(ex, bind);
 
             }
 
@@ -2569,8 +2567,7 @@ namespace ZENRERO.Revit.Helpers
                 Document doc = new UIApplication(app).ActiveUIDocument.Document;
                 BindingMap map = doc.ParameterBindings;
 
-                ForgeTypeId idTypeId = type;
-                map.Insert(ex, bind, idTypeId);
+                map.Insert(ex, bind);
             }
         }
 

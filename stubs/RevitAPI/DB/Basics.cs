@@ -367,6 +367,8 @@ namespace Autodesk.Revit.DB
     {
         public ElementId MaterialElementId { get; internal set; } = ElementId.InvalidElementId;
 
+        public Reference Reference { get; internal set; }
+
         internal BoundingBoxUV Box { get; set; } = new BoundingBoxUV();
 
         public BoundingBoxUV GetBoundingBox() => Box;
