@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using LotSpec.Common.Models;
@@ -120,6 +121,16 @@ namespace ZENRERO.Revit.Tests
 
             DataTable ids = BIMImportProductElementIdsManager.GetBIMImportElementIdsByProductIds(products.Rows.Cast<DataRow>().Select(r => System.Convert.ToInt32(r["BIMImportProduct_Id"])));
             Assert.Equal(new[] { "100", "101", "200" }, ids.Rows.Cast<DataRow>().Select(r => (string)r["BIMImportProductElementIds_Value"]).OrderBy(v => v));
+
+            // Under a comma-decimal culture the quantity is still stored as a number.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            comma.NumberFormat.NumberGroupSeparator = ".";
+            CultureInfo.CurrentCulture = comma;
+            try { BIMImportProductManager.InsertBIMImportProduct(importId, "Trim", "", "", null, "LF", 2.5m, null, null, null, 0, 0, null); }
+            finally { CultureInfo.CurrentCulture = culture; }
+            Assert.Equal(2.5, BIMImportProductManager.GetBIMImportProductsByImportId(importId).Rows.Cast<DataRow>().Single(r => (string)r["BIMImportProduct_Name"] == "Trim")["BIMImportProduct_Quantity"]);
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using static ZENRERO.Revit.Helpers.Utils;
 using ZENRERO.Revit.PipelineAPI.DataAccess.Tools;
 using System;
 using System.Data;
+using System.Globalization;
 
 namespace ZENRERO.Revit.PipelineAPI.DataAccess
 {
@@ -70,8 +71,8 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess
 
         /// <summary>
         /// Quantity is a decimal here but a double in the update method, and both go through
-        /// culture-dependent ToString. For example, under a culture with a comma decimal separator,
-        /// 2.5 is written as '2,5'.
+        /// invariant-culture ToString. For example, under a culture with a comma decimal separator,
+        /// 2.5 is still written as '2.5'.
         /// </summary>
         public static int InsertBIMImportProduct(int BIMImportId, string Name, string Description, string Level, string SKU, string Unit, decimal Quantity, string Use, string Phase, string Style, int BIMImportConfigId, int BIMImportOptionId, string Manufacturer)
         {
@@ -86,7 +87,7 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess
                     Formatting.ReplaceApos(Level) + "', '" +
                     Formatting.ReplaceApos(SKU) + "', '" +
                     Formatting.ReplaceApos(Unit) + "', '" +
-                    Quantity.ToString() + "', '" +
+                    Quantity.ToString(CultureInfo.InvariantCulture) + "', '" +
                     Formatting.ReplaceApos(Use) + "', '" +
                     Formatting.ReplaceApos(Phase) + "', '" +
                     Formatting.ReplaceApos(Style) + "', '" +
@@ -121,7 +122,7 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess
                     "BIMImportProduct_Level = '" + Formatting.ReplaceApos(Level) + "', " +
                     "BIMImportProduct_SKU = '" + Formatting.ReplaceApos(SKU) + "', " +
                     "BIMImportProduct_Unit = '" + Formatting.ReplaceApos(Unit) + "', " +
-                    "BIMImportProduct_Quantity = '" + Quantity.ToString() + "', " +
+                    "BIMImportProduct_Quantity = '" + Quantity.ToString(CultureInfo.InvariantCulture) + "', " +
                     "BIMImportProduct_Use = '" + Formatting.ReplaceApos(Use) + "', " +
                     "BIMImportProduct_Phase = '" + Formatting.ReplaceApos(Phase) + "', " +
                     "BIMImportProduct_Style = '" + Formatting.ReplaceApos(Style) + "', " +
