@@ -879,7 +879,7 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess.Tools
             {
                 newCondition = SetCondition(_cgm.ParentCGM);
             }
-            else
+            else if (_cgm.ParentCGM != null)
             {
                 if (string.IsNullOrWhiteSpace(newCondition))
                 {
