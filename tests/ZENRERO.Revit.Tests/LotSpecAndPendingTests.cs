@@ -131,6 +131,9 @@ namespace ZENRERO.Revit.Tests
             try { BIMImportProductManager.InsertBIMImportProduct(importId, "Trim", "", "", null, "LF", 2.5m, null, null, null, 0, 0, null); }
             finally { CultureInfo.CurrentCulture = culture; }
             Assert.Equal(2.5, BIMImportProductManager.GetBIMImportProductsByImportId(importId).Rows.Cast<DataRow>().Single(r => (string)r["BIMImportProduct_Name"] == "Trim")["BIMImportProduct_Quantity"]);
+
+            // An option set with no name gives an import with no configuration.
+            Assert.Empty(BIMImportConfigManager.GetBIMImportConfigByImportId(WritePendingImport(4103, "")).Rows);
         }
 
         [Fact]

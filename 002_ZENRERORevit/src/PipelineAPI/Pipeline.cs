@@ -467,7 +467,7 @@ namespace ZENRERO.Revit.PipelineAPI
             import.Products = ConvertProductsToPipeline(_ec);
 
             //insert the data to the db locally
-            int BIMImportId = BIMImportManager.InsertBIMImport(importTypeId, importPhaseId, importTypeOption, _assetID, import.Configs[0].Name + "-" + DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToShortTimeString(), DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToShortTimeString(), doNotUse.ToString());
+            int BIMImportId = BIMImportManager.InsertBIMImport(importTypeId, importPhaseId, importTypeOption, _assetID, (import.Configs.Count > 0 ? import.Configs[0].Name : "") + "-" + DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToShortTimeString(), DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToShortTimeString(), doNotUse.ToString());
             int BIMImportConfigId = 0;
             foreach (var config in import.Configs)
             {
