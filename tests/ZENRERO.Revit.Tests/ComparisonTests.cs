@@ -455,6 +455,20 @@ namespace ZENRERO.Revit.Tests
             Assert.Equal("EB-PAT", ConfigCode(BIMImportManager.GetBIMImportByHouseId(502)));
             Assert.False(File.Exists(Path.Combine(folder, "SOLVED SETS") + "\\ErrorLog.txt"));
 
+            // A house whose selections all lie in the other house's set is passed over for the other.
+            HouseModel[] nested =
+            {
+                new HouseModel { HouseId = 503, Code = "H-C", Name = "Aspen C", OptSet = LotSpecCommon.LotSpecCommon.GetOptSetByCode(Path.Combine(folder, "lotspec.xml"), "EA") },
+                new HouseModel { HouseId = 504, Code = "H-D", Name = "Aspen D", OptSet = LotSpecCommon.LotSpecCommon.GetOptSetByCode(Path.Combine(folder, "lotspec.xml"), "EA-FP") },
+            };
+            using (KeyMeasureRows())
+            {
+                Document solved = Solved(folder, "EA-FP", (100, "W", 100));
+                LaunchPipelineMultiHouseSetup.SavePipelineMultiHouses(solved, nested);
+                ExportAsBuilt(solved, "Elev A fireplace", "A", "FP");
+            }
+            Assert.Equal("EA-FP", ConfigCode(BIMImportManager.GetBIMImportByHouseId(504)));
+
             static string ConfigCode(DataTable imports) => (string)BIMImportConfigManager.GetBIMImportConfigByImportId(Convert.ToInt32(imports.Rows.Cast<DataRow>().Single()["BIMImport_Id"])).Rows[0]["BIMImportConfig_Code"];
         }
     }

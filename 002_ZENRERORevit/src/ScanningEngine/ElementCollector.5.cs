@@ -268,6 +268,10 @@ namespace ZENRERO.Revit.ScanningEngine
             {
                 // With a null view, get_BoundingBox returns the model-space box of the annotation.
                 BoundingBoxXYZ box = element.get_BoundingBox(null);
+                if (box == null)
+                {
+                    continue;
+                }
                 Outline outline = new Outline(box.Min, box.Max);
                 BoundingBoxIntersectsFilter filter = new BoundingBoxIntersectsFilter(outline);
                 FilteredElementCollector collector1 = new FilteredElementCollector(_doc);
@@ -385,7 +389,7 @@ namespace ZENRERO.Revit.ScanningEngine
                         // Only the first differing selection is checked against the
                         // configuration's options. The first house whose code matches supplies the
                         // asset, and the loop stops there.
-                        var tempOption = configuration.options.Cast<OptionInformation>().Where(option => option.code == baseOpt[0].Code);
+                        var tempOption = configuration.options.Cast<OptionInformation>().Where(option => baseOpt.Count > 0 && option.code == baseOpt[0].Code);
                         // If no house matches, assetId stays 0.
                         if (tempOption.Count() == 0)
                         {
