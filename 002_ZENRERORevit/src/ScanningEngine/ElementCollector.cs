@@ -308,7 +308,7 @@ namespace ZENRERO.Revit.ScanningEngine
                 collector = new FilteredElementCollector(_doc)
                     .OfClass(typeof(GroupType));
             }
-            if (category == "Walls")
+            else if (category == "Walls")
             {
                 collector = new FilteredElementCollector(_doc)
                     .OfClass(typeof(Wall))
@@ -431,7 +431,7 @@ namespace ZENRERO.Revit.ScanningEngine
                 collector = new FilteredElementCollector(_doc)
                     .OfClass(typeof(GroupType));
             }
-            if (category == "Walls")
+            else if (category == "Walls")
             {
                 collector = new FilteredElementCollector(_doc)
                     .OfClass(typeof(Wall))
