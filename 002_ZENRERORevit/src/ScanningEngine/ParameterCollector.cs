@@ -744,7 +744,7 @@ namespace ZENRERO.Revit.ScanningEngine
                 Logger.LogDebug("ParameterCollector.Core.ScanGeometry");
                 // Gross area is computed only when the condition asks for it; otherwise the raw
                 // internal double is returned.
-                if (!cond.UseGrossArea)
+                if (null == cond || !cond.UseGrossArea)
                     return (para.AsDouble().ToString(), ScanResult.direct);
                 else
                     return GrossAreaSupport.CalculateGrossArea(document, para, null, para.Element.Id, cond);
