@@ -1155,10 +1155,10 @@ internal class Parsing
                                                 paramValVal[i4].ParamHasBeenProcessed = true;
                                             }
                                         }
-                                        else if (paramValVal[i4].Operator == " < " ||
+                                        else if ((paramValVal[i4].Operator == " < " ||
                                                  paramValVal[i4].Operator == " > " ||
                                                  paramValVal[i4].Operator == " >= " ||
-                                                 paramValVal[i4].Operator == " <= " &&
+                                                 paramValVal[i4].Operator == " <= ") &&
                                                  (param.StorageType == StorageType.Double ||
                                                   param.StorageType == StorageType.Integer))
                                         {
@@ -1246,10 +1246,10 @@ internal class Parsing
                             if (!isConditionfalse && !allConditionsHaveBeenProcessed)
                             {
                                 ElementId elementTypeId = elem.GetTypeId();
-                                // If the element has no type, elementType is null and the loop
-                                // throws. The catch then makes the whole rule false.
+                                // If the element has no type, elementType is null and no type
+                                // parameters are read.
                                 ElementType elementType = uiDoc.Document.GetElement(elementTypeId) as ElementType;
-                                foreach (Parameter param in elementType.Parameters)
+                                foreach (Parameter param in elementType?.Parameters ?? new ParameterSet())
                                 {
                                     for (int i4 = 0; i4 < paramValVal.Length; ++i4)
                                     {

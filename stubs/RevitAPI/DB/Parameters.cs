@@ -119,6 +119,10 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<Parameter> items;
 
+        public ParameterSet() : this(new List<Parameter>())
+        {
+        }
+
         internal ParameterSet(List<Parameter> items)
         {
             this.items = new List<Parameter>(items);
