@@ -535,8 +535,8 @@ namespace ZENRERO.Revit.Views
                 DataTable optedScanningOptions = ScanningOptionsManager.GetAllScanningOptionsForCondition(OriginalCondition.Id);
                 if (optedScanningOptions.Rows.Count > 0)
                 {
-                    DataTable reportGrossAreaRow = optedScanningOptions.AsEnumerable().Where(row => row["ScanningOptions_Name"].ToString() == "Report Gross Area").CopyToDataTable();
-                    if (reportGrossAreaRow.Rows.Count > 0)
+                    var reportGrossAreaRow = optedScanningOptions.AsEnumerable().Where(row => row["ScanningOptions_Name"].ToString() == "Report Gross Area");
+                    if (reportGrossAreaRow.Any())
                     {
                         ModifiedCondition.UseGrossArea = true;
                     }
