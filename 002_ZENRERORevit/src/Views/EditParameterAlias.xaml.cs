@@ -277,8 +277,8 @@ namespace ZENRERO.Revit.Views
 
         /// <summary>
         /// Hides this dialog and the settings window so the user can pick an element in the model.
-        /// It then fills the combo box with that element's parameter names and shows this window
-        /// again as a modal dialog.
+        /// It then fills the combo box with that element's parameter names and shows both windows
+        /// again.
         /// </summary>
         private void GetRefElement()
         {
@@ -354,9 +354,9 @@ namespace ZENRERO.Revit.Views
             // Only after a pick attempt is the combo box made visible, even if the pick was
             // cancelled.
             IsRefElement = true;
-            // ShowDialog is called here from inside the command handler, while the window is
-            // hidden. This call returns only when the reshown dialog is closed.
-            this.ShowDialog();
+            // Both windows are still open as dialogs, so they are only made visible again here.
+            settings.Visibility = Visibility.Visible;
+            this.Visibility = Visibility.Visible;
         }
 
         /// <summary>
@@ -366,6 +366,10 @@ namespace ZENRERO.Revit.Views
         private void cbParams_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             Logger.LogDebug("EditParameterAlias.cbParams_SelectionChanged");
+            if (SelRefElemParameter == null)
+            {
+                return;
+            }
             ModifiedParameterAlias.Parameter = SelRefElemParameter.ParamType;
         }
     }
