@@ -132,12 +132,12 @@ namespace ZENRERO.Revit.Views {
             get => (bool)GetValue(ExportLinkedModelsProperty);
             set => SetValue(ExportLinkedModelsProperty, value);
         }
-        public static readonly DependencyProperty IsHouseLSCheckedProperty = DependencyProperty.Register("IsHouseLSChecked", typeof(bool), typeof(Export));
+        public static readonly DependencyProperty IsHouseLSCheckedProperty = DependencyProperty.Register("IsHouseLSChecked", typeof(bool), typeof(Export), new FrameworkPropertyMetadata(ResetElemCollector));
         public bool IsHouseLSChecked {
             get => (bool)GetValue(IsHouseLSCheckedProperty);
             set => SetValue(IsHouseLSCheckedProperty, value);
         }
-        public static readonly DependencyProperty IsJobLSCheckedProperty = DependencyProperty.Register("IsJobLSChecked", typeof(bool), typeof(Export));
+        public static readonly DependencyProperty IsJobLSCheckedProperty = DependencyProperty.Register("IsJobLSChecked", typeof(bool), typeof(Export), new FrameworkPropertyMetadata(ResetElemCollector));
         public bool IsJobLSChecked {
             get => (bool)GetValue(IsJobLSCheckedProperty);
             set => SetValue(IsJobLSCheckedProperty, value);
