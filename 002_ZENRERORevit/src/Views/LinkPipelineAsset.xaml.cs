@@ -180,9 +180,9 @@ namespace ZENRERO.Revit.Views
             // Check rules for it to be allowed to execute.
             if (!IsMultiHouse)
             {
-                // After any selection change the Sel properties are non-null, even with no row
-                // selected, because the handlers start from a new empty model.
-                if (SelPipelineHouse == null && SelPipelineJob == null)
+                // Only the selection matching the chosen asset type counts. The handlers set the
+                // Sel properties to null when no row is selected.
+                if ((IsHouseType && SelPipelineHouse == null) || (!IsHouseType && SelPipelineJob == null))
                 {
                     ErrorMessage = "Please select a Pipeline asset to link.";
                     return false;
@@ -292,10 +292,10 @@ namespace ZENRERO.Revit.Views
         {
             Logger.LogDebug("LinkPipelineAsset.DgPipelineHouses_SelectionChanged");
 
-            // A new empty HouseModel is assigned first and then replaced by the selected row. With
+            // Null is assigned first and then replaced by the selected row. With
             // SelectionMode="Single" the loop runs at most once, and when the selection is cleared
-            // the empty model remains.
-            SelPipelineHouse = new HouseModel();
+            // null remains.
+            SelPipelineHouse = null;
 
             foreach (HouseModel item in dgPipelineHouses.SelectedItems)
             {
@@ -307,9 +307,9 @@ namespace ZENRERO.Revit.Views
         {
             Logger.LogDebug("LinkPipelineAsset.DgPipelineJobs_SelectionChanged");
 
-            // This works the same way as the house handler: with no selected row, an empty
-            // SharedJob remains.
-            SelPipelineJob = new SharedJob();
+            // This works the same way as the house handler: with no selected row, null
+            // remains.
+            SelPipelineJob = null;
 
             foreach (SharedJob item in dgPipelineJobs.SelectedItems)
             {
