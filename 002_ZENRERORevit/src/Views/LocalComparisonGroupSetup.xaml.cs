@@ -513,7 +513,7 @@ public partial class LocalComparisonGroupSetup : Window
                 }
             }
             // Add back on the other optsels in the orig config minus the orignal optsel
-            foreach (var optSel in selectedLCGM.OptSet.OptSels)
+            foreach (var optSel in selectedLCGM.OptSet?.OptSels ?? Enumerable.Empty<OptSel>())
             {
                 if (optSel.Code != selectedLCGM.Option.Code)
                 {
@@ -619,7 +619,7 @@ public partial class LocalComparisonGroupSetup : Window
             }
         }
 
-        foreach (var optSel in lcgm.OptSet.OptSels)
+        foreach (var optSel in lcgm.OptSet?.OptSels ?? Enumerable.Empty<OptSel>())
         {
             if (optSel.Code != oldOptName)
             {
@@ -627,9 +627,9 @@ public partial class LocalComparisonGroupSetup : Window
                 _newOptSels.Add(optSel);
             }
         }
-        // A source configuration with no selections is kept as it is, because there is nothing to
-        // rebuild a match from.
-        if (lcgm.OptSet.OptSels.Count > 0)
+        // A missing source configuration, or one with no selections, is kept as it is, because
+        // there is nothing to rebuild a match from.
+        if (lcgm.OptSet?.OptSels.Count > 0)
         {
             var _thisOptSet = LotSpecCommon.LotSpecCommon.GetOptSetByOptSels(path, _newOptSels);
             if (_thisOptSet != null)
