@@ -467,7 +467,7 @@ namespace ZENRERO.Revit.Views
 				catch (Exception ex)
 				{
 					MessageBox.Show( "Unable to find Pipeline House. Please ensure that a Pipeline House has been linked to this project.", "Attention", MessageBoxButton.OK, MessageBoxImage.Warning );
-					this.DialogResult = false;
+					this.Loaded += (s, a) => { this.DialogResult = false; };
 					Logger.LogWarning( ex );
 				}
 
@@ -1727,10 +1727,10 @@ namespace ZENRERO.Revit.Views
 				{
 					// The base option is the target house's option that is not in the current
 					// house's set. For example, current {A, B, C} and target {A, B, D}: for D all
-					// 3 current codes differ, which equals the target count of 3, so D is the
+					// 3 current codes differ, which equals the current count of 3, so D is the
 					// base.
 					IEnumerable<OptSel> _foundOptSel = _modHouseOS.Cast<OptSel>( ).Where( oos => oos.Code != os.Code );
-					if (_foundOptSel.Count( ) == _newHouseOS.Count)
+					if (_foundOptSel.Count( ) == _modHouseOS.Count)
 					{
 						baseOptSel = os;
 						bHasBase = true;
