@@ -124,11 +124,11 @@ namespace ZENRERO.Revit.Views
                 }
             }
 
-            // Duplicates are removed by name, and the first occurrence is kept. Options that share
-            // a name but differ in code collapse into one: for codes A1 then A2, both named
-            // "Wall", only A1 remains. Products are treated the same way by name.
+            // Duplicates are removed and the first occurrence is kept. Options are grouped by
+            // code, so options that share a name but differ in code each remain: for codes A1
+            // then A2, both named "Wall", both A1 and A2 remain. Products are grouped by name.
             var uniqueOptions = tempOptions
-                .GroupBy(x => x.BIMImportOption_Name)
+                .GroupBy(x => x.BIMImportOption_Code)
                 .Select(x => x.FirstOrDefault());
 
             var uniqueProducts = tempProducts
