@@ -52,11 +52,8 @@ public partial class PreviewSolvedOptionSet
         if (tvViews.SelectedItem is IRevitView viewDto)
         {
             var viewModel = tvViews.DataContext as PreviewSolvedOptionSetViewModel;
-            // The holder is cleared only when the view changes; reselecting the same view adds
-            // another control on top of the existing one.
-            if (viewModel.CurrentView != null && viewModel.CurrentView.Name != viewDto.Name)
-                // Clear view if another one gets selected
-                ClearPreviewHolder();
+            // The holder is cleared before every selection, so only one control is shown.
+            ClearPreviewHolder();
 
             viewModel.CurrentView = viewDto;
             // Assumes every IRevitView in the tree is a RevitView, which InitializeViews ensures.
@@ -151,8 +148,12 @@ public partial class PreviewSolvedOptionSet
     private void ConfigureHighlightAction(IRevitView currentView)
     {
         // Graphics are reset before highlighting, so highlights from earlier calls do not build
-        // up.
-        ConfigureReset(currentView);
+        // up. Isolation is kept.
+        ExecuteWithView(
+            currentView,
+            () => services.ResetGraphicSettings(null),
+            selectedView => services.ResetGraphicSettings(selectedView)
+        );
         ExecuteWithView(
             currentView,
             () => services.HiglightElements(elementIds),
