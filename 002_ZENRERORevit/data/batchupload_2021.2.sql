@@ -1,5 +1,5 @@
 -- ZENRERO pending (batch-upload) database: schema.
--- ElementCollector.5.cs runs this whole file with one ExecuteNonQuery when the file named by
+-- ElementCollector.PipelineExport runs this whole file with one ExecuteNonQuery when the file named by
 -- Settings.Default.PendingDatabaseName does not exist yet in the model's folder; the path it
 -- creates is stored in Settings.Default.BatchUploadDBDirectory.
 --
