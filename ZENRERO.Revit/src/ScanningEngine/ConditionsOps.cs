@@ -32,7 +32,7 @@ namespace ZENRERO.Revit.ScanningEngine
 					// and an Area above zero, so unplaced or unbounded ones are skipped.
 					if (Category == "Rooms" || Category == "Areas")
 					{
-						if (eCore.Category != null && 0 < eCore.Parameters.Size && Convert.ToDouble(eCore.LookupParameter("Area").AsDouble()) > 0.0)
+						if (eCore.Category != null && 0 < eCore.Parameters.Size && eCore.LookupParameter("Area").AsDouble() > 0.0)
 						{
 							flag = true;
 						}
@@ -114,14 +114,11 @@ namespace ZENRERO.Revit.ScanningEngine
 			ParameterPrimeIndex primeIndex = new ParameterPrimeIndex(lastPrime);
 
 			LL_Conditions ConditionsCursor = conditions;
-			int LLRecordCounter = 0;
 			while (ConditionsCursor != null)
 			{
-				LLRecordCounter++;
-				string ConditionValueString = ConditionsCursor.condition.Value;
 				// Values are lowercased here, so every later comparison sees lowercase operators,
 				// keywords and literals.
-				ConditionValueString = ConditionValueString.ToLower().Trim();
+				string ConditionValueString = ConditionsCursor.condition.Value.ToLower().Trim();
 				
 				// Conditions with an empty or blank value add nothing to the pile.
 				if (!string.IsNullOrEmpty(ConditionValueString))
@@ -211,10 +208,9 @@ namespace ZENRERO.Revit.ScanningEngine
 					// the value.
 					string[] parts = ZENRERO.Revit.Helpers.Utils.RegexProcessing.SplitStringWithTimeout(parameterOperatorValue, operatorString);
 					string paramName = parts[0];
-					string op = operatorString;
 					string val = parts[1];
 					
-					return primeIndex.GetOrCreate(paramName, op, val);
+					return primeIndex.GetOrCreate(paramName, operatorString, val);
 				}
 			}
 			// 1 is returned when no operator is found. As a multiplier it leaves the composite
@@ -737,11 +733,11 @@ namespace ZENRERO.Revit.ScanningEngine
                     _doc, 
                     ref _parameters);
 
-                foreach (ElementId materiadId in materialIds)
+                foreach (ElementId materialId in materialIds)
                 {
                     // The cast gives null when the id is not a Material. Material.Name is read
                     // later without a check.
-                    Material material = _doc.GetElement(materiadId) as Material;
+                    Material material = _doc.GetElement(materialId) as Material;
                     LL_CompositeCondition ConditionsCursor = 
                         ConditionsOps.CopyGodelConditionalPile(
                             ref conditionsWithCompositeIndex);
@@ -1317,8 +1313,8 @@ namespace ZENRERO.Revit.ScanningEngine
 								{
 									// The alias is lowercased to match the lowercased condition
 									// values.
-									string _return = Convert.ToString(row["TypeAlias_Alias"]).ToLower();
-									IsValid = EvalOperators_EqualNotEqualRaw(ref ValidValueCursor, _return, IsValid);
+									string actualValue = Convert.ToString(row["TypeAlias_Alias"]).ToLower();
+									IsValid = EvalOperators_EqualNotEqualRaw(ref ValidValueCursor, actualValue, IsValid);
 								}
 							}
 						}
@@ -1415,22 +1411,22 @@ namespace ZENRERO.Revit.ScanningEngine
 		{
 			Logger.LogDebug("ConditionsOps.Process_BoltOnExtensions");
 			LL_PrimeOperatorValues ValidValueCursor = Parameters.ValidValueHead;
-			string _return = "";
+			string actualValue = "";
 			
 			if (Parameters.ParameterName.ToLower() == RoomSupport.roomAvailableKeys.First((KeyValuePair<string, RoomSupport.ScanType> x) => x.Value == RoomSupport.ScanType.roomAbbreviation).Key.ToLower())
-				_return = new SupportRoomAbbreviation().Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
+				actualValue = new SupportRoomAbbreviation().Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
 			else if (Parameters.ParameterName.ToLower() == RoomSupport.roomAvailableKeys.First((KeyValuePair<string, RoomSupport.ScanType> x) => x.Value == RoomSupport.ScanType.anyRoomName).Key.ToLower() || Parameters.ParameterName.ToLower() == RoomSupport.roomAvailableKeys.First((KeyValuePair<string, RoomSupport.ScanType> x) => x.Value == RoomSupport.ScanType.toRoomName).Key.ToLower() || Parameters.ParameterName.ToLower() == RoomSupport.roomAvailableKeys.First((KeyValuePair<string, RoomSupport.ScanType> x) => x.Value == RoomSupport.ScanType.fromRoomName).Key.ToLower() || Parameters.ParameterName.ToLower() == RoomSupport.roomAvailableKeys.First((KeyValuePair<string, RoomSupport.ScanType> x) => x.Value == RoomSupport.ScanType.explicitRoomName).Key.ToLower())
-				_return = new SupportRoomName().Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
+				actualValue = new SupportRoomName().Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
 			else if (Parameters.ParameterName.ToLower() == RoomSupport.roomAvailableKeys.First((KeyValuePair<string, RoomSupport.ScanType> x) => x.Value == RoomSupport.ScanType.roomArea).Key.ToLower())
-				_return = new SupportRoomArea().Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
+				actualValue = new SupportRoomArea().Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
 			else if (Parameters.ParameterName.ToLower() == RoomSupport.roomAvailableKeys.First((KeyValuePair<string, RoomSupport.ScanType> x) => x.Value == RoomSupport.ScanType.roomNumber).Key.ToLower())
-				_return = new SupportRoomNumber().Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
+				actualValue = new SupportRoomNumber().Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
 			else if (Parameters.ParameterName.ToLower() == RoomSupport.roomAvailableKeys.First((KeyValuePair<string, RoomSupport.ScanType> x) => x.Value == RoomSupport.ScanType.roomPerimeter).Key.ToLower())
-				_return = new SupportRoomPerimeter().Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
+				actualValue = new SupportRoomPerimeter().Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
 			else if (Parameters.ParameterName.ToLower() == RoomSupport.roomAvailableKeys.First((KeyValuePair<string, RoomSupport.ScanType> x) => x.Value == RoomSupport.ScanType.roomUniqueId).Key.ToLower())
-				_return = new SupportRoomUniqueId().Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
+				actualValue = new SupportRoomUniqueId().Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
 			else if (Parameters.ParameterName.ToLower() == RoomSupport.roomAvailableKeys.First((KeyValuePair<string, RoomSupport.ScanType> x) => x.Value == RoomSupport.ScanType.roomVolume).Key.ToLower())
-				_return = new SupportRoomVolume().Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
+				actualValue = new SupportRoomVolume().Execute(ref Parameters, ref ToKeep, ref ToDiscard, _doc, ref ConditionsWithCompositeIndex, ref Elements, ref ParameterFoundInInstanceParameters);
 
 			// The string produced by the extension is checked against every comparison. Only "="
 			// and "!=" can hold, so other operators discard their primes.
@@ -1439,7 +1435,7 @@ namespace ZENRERO.Revit.ScanningEngine
 				bool IsValid = false;
 				if (ValidValueCursor.Operator == " = " || ValidValueCursor.Operator == " != ")
 				{
-					IsValid = EvalOperators_EqualNotEqualRaw(ref ValidValueCursor, _return, IsValid);
+					IsValid = EvalOperators_EqualNotEqualRaw(ref ValidValueCursor, actualValue, IsValid);
 				}
 				Whittle(ref ToKeep, ref ToDiscard, ref ValidValueCursor, ref IsValid);
 				ValidValueCursor = ValidValueCursor.link;
@@ -1574,7 +1570,7 @@ namespace ZENRERO.Revit.ScanningEngine
 		/// Same wildcard comparison as above, but on a given string. The incoming IsValid is
 		/// returned unchanged when the operator is neither "=" nor "!=".
 		/// </summary>
-		private static bool EvalOperators_EqualNotEqualRaw(ref LL_PrimeOperatorValues ValidValues, string _return, bool IsValid)
+		private static bool EvalOperators_EqualNotEqualRaw(ref LL_PrimeOperatorValues ValidValues, string actualValue, bool IsValid)
 		{
 			Logger.LogDebug("ConditionsOps.EvalOperators_EqualNotEqualRaw");
 
@@ -1583,7 +1579,7 @@ namespace ZENRERO.Revit.ScanningEngine
 				Regex.Escape(ValidValues.Value).Replace("\\*", ".*").Replace("\\?", ".") + "$", 
 				RegexOptions.IgnoreCase);
 				
-			if (regex.IsMatch(_return))
+			if (regex.IsMatch(actualValue))
 			{
 				if (ValidValues.Operator == " = ")
 				{

@@ -28,7 +28,6 @@ namespace ZENRERO.Revit.ScanningEngine
         /// <summary>
         /// Generates and saves the as built xml.
         /// </summary>
-        /// <remarks>Updated for PIP-7951 - 8.26.2020</remarks>
         public void SaveSolve_AsBuiltXML(Stream stream_out, ref Document doc, Configuration configuration)
         {
             Logger.LogDebug($"{nameof(ElementCollector)}.{nameof(SaveSolve_AsBuiltXML)}");
@@ -97,7 +96,6 @@ namespace ZENRERO.Revit.ScanningEngine
         /// Create an object structure representing the as-built.
         /// </summary>
         /// <returns>As Built object.</returns>
-        /// <remarks>Updated for PIP-8889 - 9.04.2022</remarks>
         public asbuilthouse SaveSolve_AsBuiltVirtual(ref Document doc, string configurationName)
         {
             Logger.LogDebug($"{nameof(ElementCollector)}.{nameof(SaveSolve_AsBuiltVirtual)}");
@@ -185,21 +183,18 @@ namespace ZENRERO.Revit.ScanningEngine
             // Every configuration takes a snapshot of the collector's current product list.
             // Products must therefore be collected before this is called, or the configuration
             // will carry none.
-            var questConfig = new asbuilthouseConfiguration
+            return new asbuilthouseConfiguration
             {
                 name = configurationName,
                 products = convertProductTypes(_products).ToArray(),
                 options = convertOptionNames(options).ToArray()
             };
-
-            return questConfig;
         }
 
 
         /// <summary>
         /// Create the As-Built xml and save it.
         /// </summary>
-        /// <remarks>Updated for PIP-7951 - 8.26.2020</remarks>
         private void CreateAsBuiltXML(ref Document _doc, Stream stream_out, string houseName, string houseCode, string series, string source, string version, List<asbuilthouseConfiguration> configurations)
         {
             Logger.LogDebug($"{nameof(ElementCollector)}.{nameof(CreateAsBuiltXML)}");
@@ -358,12 +353,11 @@ namespace ZENRERO.Revit.ScanningEngine
         /// <summary>
         /// Create an object representing an as-built once it is generated locally.
         /// </summary>
-        /// <remarks>Updated for PIP-8889 - 9.4.2020</remarks>
         private asbuilthouse CreateAsBuiltVirtual(ref Document _doc, string houseName, string houseCode, string series, string source, string version, List<asbuilthouseConfiguration> configurations)
         {
             Logger.LogDebug($"{nameof(ElementCollector)}.{nameof(CreateAsBuiltVirtual)}");
 
-            var virtualHouse = new asbuilthouse
+            return new asbuilthouse
             {
                 housecode = houseCode,
                 housename = houseName,
@@ -372,8 +366,6 @@ namespace ZENRERO.Revit.ScanningEngine
                 version = version,
                 configuration = configurations.ToArray()
             };
-
-            return virtualHouse;
         }
         #endregion
 
@@ -394,7 +386,7 @@ namespace ZENRERO.Revit.ScanningEngine
             FilteredElementCollector collector = new FilteredElementCollector(doc);
             IList<Element> optionlist = collector.WherePasses(DesignOptionFilter).WhereElementIsNotElementType().ToElements();
             
-            bool hasSecodnaryOption = false;
+            bool optionAdded = false;
 
             List<string> printOptions = new List<string> { };
 
@@ -428,14 +420,14 @@ namespace ZENRERO.Revit.ScanningEngine
                         {
                             options.Add(name);
                             printOptions.Add(name);
-                            hasSecodnaryOption = true;
+                            optionAdded = true;
                         }
                     }
                 }
             }
 
             //add base to the option list if no options were added
-            if (!hasSecodnaryOption)
+            if (!optionAdded)
             {
                 options.Add("BASE");
             }
@@ -447,7 +439,6 @@ namespace ZENRERO.Revit.ScanningEngine
         /// <summary>
         /// Generate project data file as xml and save it to directory.
         /// </summary>
-        /// <remarks>Updated for PIP-10279 12.7.2022</remarks>
         private bool _sendProductsToJobXML(string saveLocation, out string fileName, ref Document _doc)
         {
             Logger.LogDebug($"{nameof(ElementCollector)}.{nameof(_sendProductsToJobXML)}");
@@ -524,7 +515,7 @@ namespace ZENRERO.Revit.ScanningEngine
                     ElementCategoryFilter designoption_filter = new ElementCategoryFilter(BuiltInCategory.OST_DesignOptions);
                     FilteredElementCollector designoptions_collector = new FilteredElementCollector(_doc);
                     IList<Element> designoptionslist = designoptions_collector.WherePasses(designoption_filter).WhereElementIsNotElementType().ToElements();
-                    bool haveSecondary = false;
+                    bool optionAdded = false;
                     List<string> printOptions = new List<string>();
                     var optionValue = "";
                     var optionDescription = "";
@@ -558,14 +549,14 @@ namespace ZENRERO.Revit.ScanningEngine
                                     xmlTextWriter.WriteAttributeString("description", optionDescription);
                                     xmlTextWriter.WriteEndElement();
                                     printOptions.Add(value);
-                                    haveSecondary = true;
+                                    optionAdded = true;
                                 }
                             }
                         }
                     }
 
                     //We have not added any options, add "BASE"
-                    if (!haveSecondary)
+                    if (!optionAdded)
                     {
                         xmlTextWriter.WriteStartElement("option");
                         optionValue = "BASE";
@@ -601,7 +592,6 @@ namespace ZENRERO.Revit.ScanningEngine
 
                         foreach (var product in productlist)
                         {
-                            var productcategory = product.Category;
                             xmlTextWriter.WriteStartElement("product");
                             // Names and parameter text pass through CleanTextForXML before they
                             // are written. The other fields are written as they are.
@@ -609,7 +599,6 @@ namespace ZENRERO.Revit.ScanningEngine
                             xmlTextWriter.WriteAttributeString("name", sName);
                             var sProductcode = "";
                             xmlTextWriter.WriteElementString("product_code", sProductcode);
-                            var unique_id = product.UniqueId;
                             var sProductdescription = product.Desc;
                             xmlTextWriter.WriteElementString("product_description", sProductdescription);
                             var sProductqnt = product.Quantity;
@@ -721,12 +710,6 @@ namespace ZENRERO.Revit.ScanningEngine
                 {
                     try
                     {
-                        //Construct File Path
-                        var nowDate = DateTime.Now;
-                        string branchDate = nowDate.ToString("yyyy'-'MM'-'dd");
-                        branchDate = branchDate + "--" + nowDate.ToString("HH'-'mm'-'ss");
-
-                        string fileFullPath = "";
                         string houseName = "";
                         string lotNum = "";
                         string jobCode = "";
@@ -767,7 +750,7 @@ namespace ZENRERO.Revit.ScanningEngine
                         ElementCategoryFilter designoption_filter = new ElementCategoryFilter(BuiltInCategory.OST_DesignOptions);
                         FilteredElementCollector designoptions_collector = new FilteredElementCollector(_doc);
                         IList<Element> designoptionslist = designoptions_collector.WherePasses(designoption_filter).WhereElementIsNotElementType().ToElements();
-                        bool haveSecondary = false;
+                        bool optionAdded = false;
                         List<string> printOptions = new List<string>();
                         var optionValue = "";
                         var optionDescription = "";
@@ -798,7 +781,7 @@ namespace ZENRERO.Revit.ScanningEngine
                                         xmlTextWriter.WriteAttributeString("description", optionDescription);
                                         xmlTextWriter.WriteEndElement();
                                         printOptions.Add(value);
-                                        haveSecondary = true;
+                                        optionAdded = true;
                                     }
                                 }
 
@@ -806,7 +789,7 @@ namespace ZENRERO.Revit.ScanningEngine
                         }
 
                         //We have not added any options, add "BASE"
-                        if (!haveSecondary)
+                        if (!optionAdded)
                         {
                             xmlTextWriter.WriteStartElement("option");
                             optionValue = "BASE";
@@ -835,13 +818,11 @@ namespace ZENRERO.Revit.ScanningEngine
 
                             foreach (var product in productlist)
                             {
-                                var productcategory = product.Category;
                                 xmlTextWriter.WriteStartElement("product");
                                 var sName = Helpers.Utils.Formatting.CleanTextForXML(product.Name);
                                 xmlTextWriter.WriteAttributeString("name", sName);
                                 var sProductcode = "";
                                 xmlTextWriter.WriteElementString("product_code", sProductcode);
-                                var unique_id = product.UniqueId;
                                 var sProductdescription = product.Desc;
                                 xmlTextWriter.WriteElementString("product_description", sProductdescription);
                                 var sProductqnt = product.Quantity;

@@ -541,7 +541,7 @@ namespace ZENRERO.Revit.ScanningEngine
                                                             returnValue = RoomSupport.GetRoomAbbreviation(uRoom);
                                                     }
 
-                                                    // GH Issue #542 - clarify conditional checks for room abbreviation, don't just test based on roomNumber, which may or may not
+                                                    // Clarify conditional checks for room abbreviation, don't just test based on roomNumber, which may or may not
                                                     // get us to the hashtable check for valid room number, we really want to do the room abbreviation
                                                     // hashtable regardless.
                                                     if (string.IsNullOrWhiteSpace(returnValue))
@@ -843,7 +843,7 @@ namespace ZENRERO.Revit.ScanningEngine
                                                 }
                                                 else if (lstr.ToLower() == "room abbreviation")
                                                 {
-                                                    // GH Issue #542 - clarify conditional checks for room abbreviation, don't just test based on roomNumber, which may or may not
+                                                    // Clarify conditional checks for room abbreviation, don't just test based on roomNumber, which may or may not
                                                     // get us to the hashtable check for valid room number, we really want to do the room abbreviation
                                                     // hashtable regardless.
                                                     if (string.IsNullOrWhiteSpace(rstrinit))
@@ -2243,7 +2243,7 @@ namespace ZENRERO.Revit.ScanningEngine
                                                             rstrinit = RoomSupport.GetRoomAbbreviation(uRoom);
                                                     }
 
-                                                    // GH Issue #542 - clarify conditional checks for room abbreviation, don't just test based on roomNumber, which may or may not,
+                                                    // Clarify conditional checks for room abbreviation, don't just test based on roomNumber, which may or may not,
                                                     // get us to the hashtable check for valid room number, we really want to do the room abbreviation
                                                     // hashtable regardless.
                                                     if (string.IsNullOrWhiteSpace(rstrinit))

@@ -46,9 +46,9 @@ namespace ZENRERO.Revit.ScanningEngine
             byte[] array = report.Render("EXCEL", null, out mimeType, out encoding, out extension, out streamIds, out warnings);
             // Adding root path to the excel file name
 
-            string navisworksPathName = _doc.PathName;
+            string modelPathName = _doc.PathName;
 
-            FileInfo fi = new FileInfo(navisworksPathName);
+            FileInfo fi = new FileInfo(modelPathName);
             string fileDirectory = fi.DirectoryName;
             // Splitting on "\SOLVED" keeps only the part before the first match. For example,
             // C:\Jobs\Lot1\SOLVED\A becomes C:\Jobs\Lot1. If there is no match, the whole
@@ -88,9 +88,9 @@ namespace ZENRERO.Revit.ScanningEngine
             }
 
             // FileMode.Create overwrites any earlier export with the same document title.
-            string fullPathToXlsx = Path.Combine(excelPath, _doc.Title.ToString() + ".xls");
+            string fullPathToXls = Path.Combine(excelPath, _doc.Title.ToString() + ".xls");
 
-            using (FileStream stream = new FileStream(fullPathToXlsx, FileMode.Create))
+            using (FileStream stream = new FileStream(fullPathToXls, FileMode.Create))
             {
                 stream.Write(array, 0, array.Length);
                 stream.Close();
@@ -129,8 +129,8 @@ namespace ZENRERO.Revit.ScanningEngine
                 // Rounding precedence is: the condition's own value, then its component's value,
                 // then the global setting. A value of 0 at the condition or component level means
                 // "not set".
-                int componentRounding = cnd.Round;
-                int pcdRound = 0;
+                int conditionRounding = cnd.Round;
+                int componentRounding = 0;
                 int componentKey = 0;
 
 
@@ -144,13 +144,13 @@ namespace ZENRERO.Revit.ScanningEngine
                         break;
                     }
                 }
-                // When the component is not found, pcdRound stays 0 and the global rounding
+                // When the component is not found, componentRounding stays 0 and the global rounding
                 // applies.
                 foreach (System.Data.DataRow rwDrv in App.thisApp.dtComponents.Rows)
                 {
                     if (rwDrv["Components_Id"].ToString() == componentKey.ToString())
                     {
-                        pcdRound = Convert.ToInt32(rwDrv["Components_Round"]);
+                        componentRounding = Convert.ToInt32(rwDrv["Components_Round"]);
                         break;
                     }
                 }
@@ -166,28 +166,28 @@ namespace ZENRERO.Revit.ScanningEngine
                     // instance's Quantity is overwritten in place.
                     Product aProduct = item.ToList()[0];
                     aProduct.Quantity = Convert.ToString(Sum);
-                    if (componentRounding != 0)
+                    if (conditionRounding != 0)
                     {
                         // A rounding value of 1 means round up to a whole number. A value n
                         // greater than 1 means n-1 decimals, so 3 turns 12.3456 into 12.35.
-                        if (componentRounding == 1)
+                        if (conditionRounding == 1)
                         {
                             aProduct.Quantity = Formatting.myCStr(Math.Ceiling(Convert.ToDouble(aProduct.Quantity)));
                         }
                         else
                         {
-                            aProduct.Quantity = Formatting.myCStr(Math.Round(Convert.ToDouble(aProduct.Quantity), componentRounding - 1));
+                            aProduct.Quantity = Formatting.myCStr(Math.Round(Convert.ToDouble(aProduct.Quantity), conditionRounding - 1));
                         }
                     }
-                    else if (pcdRound != 0)
+                    else if (componentRounding != 0)
                     {
-                        if (pcdRound == 1)
+                        if (componentRounding == 1)
                         {
                             aProduct.Quantity = Formatting.myCStr(Math.Ceiling(Formatting.myCDec(Convert.ToDouble(aProduct.Quantity))));
                         }
                         else
                         {
-                            aProduct.Quantity = Formatting.myCStr(Math.Round(Formatting.myCDec(Convert.ToDouble(aProduct.Quantity)), pcdRound - 1));
+                            aProduct.Quantity = Formatting.myCStr(Math.Round(Formatting.myCDec(Convert.ToDouble(aProduct.Quantity)), componentRounding - 1));
                         }
 
                     }
@@ -276,10 +276,10 @@ namespace ZENRERO.Revit.ScanningEngine
                 BoundingBoxIntersectsFilter filter = new BoundingBoxIntersectsFilter(outline);
                 FilteredElementCollector collector1 = new FilteredElementCollector(_doc);
 
-                IList<Element> bigLevel = collector1.WherePasses(filter).ToElements();
+                IList<Element> intersectingElements = collector1.WherePasses(filter).ToElements();
                 foreach (Product item in Products)
                 {
-                    foreach (Element element2 in bigLevel.ToList())
+                    foreach (Element element2 in intersectingElements.ToList())
                     {
                         if (item.UniqueId == element2.UniqueId)
                         {
@@ -302,11 +302,11 @@ namespace ZENRERO.Revit.ScanningEngine
         {
             Logger.LogDebug("ElementCollector.PipelineExport", null);
             //Start Pipeline PreExport Code
-            FilteredElementCollector optionTypeFilter = new FilteredElementCollector(doc);
-            optionTypeFilter.OfCategory(BuiltInCategory.OST_ProjectInformation);
+            FilteredElementCollector projectInfoCollector = new FilteredElementCollector(doc);
+            projectInfoCollector.OfCategory(BuiltInCategory.OST_ProjectInformation);
             // Assumes the model has a project information element. Only the first one is read for
             // the stored schemas.
-            Element elem = optionTypeFilter.ToElements().ToList()[0];
+            Element elem = projectInfoCollector.ToElements().ToList()[0];
             try
             {
                 Entity entityAsset = elem.GetEntity(MySchemas.PipelineAssetSchema());
@@ -320,10 +320,10 @@ namespace ZENRERO.Revit.ScanningEngine
                 //Check if this model is a multi-house model and has a matching option set
                 if (entityMultiHouses.IsValid())
                 {
-                    string navisworksPathName = doc.PathName;
+                    string modelPathName = doc.PathName;
 
 
-                    FileInfo fi = new FileInfo(navisworksPathName);
+                    FileInfo fi = new FileInfo(modelPathName);
                     string fileDirectory = fi.DirectoryName;
                     // Here the split marker is "\SOLVED SETS", unlike the "\SOLVED" used by the
                     // workbook export.
@@ -389,7 +389,7 @@ namespace ZENRERO.Revit.ScanningEngine
                         // Only the first differing selection is checked against the
                         // configuration's options. The first house whose code matches supplies the
                         // asset, and the loop stops there.
-                        var tempOption = configuration.options.Cast<OptionInformation>().Where(option => baseOpt.Count > 0 && option.code == baseOpt[0].Code);
+                        var tempOption = configuration.options.Where(option => baseOpt.Count > 0 && option.code == baseOpt[0].Code);
                         // If no house matches, assetId stays 0.
                         if (tempOption.Count() == 0)
                         {
@@ -439,9 +439,9 @@ namespace ZENRERO.Revit.ScanningEngine
                     // do local export thing, writing to SQLite instead of the API
 
                     // find the path to where I want SQLite to live
-                    string navisworksPathName = doc.PathName;
+                    string modelPathName = doc.PathName;
 
-                    FileInfo fi = new FileInfo(navisworksPathName);
+                    FileInfo fi = new FileInfo(modelPathName);
                     string fileDirectory = fi.DirectoryName;
                     string[] directoryWithoutSolved = fileDirectory.Split(new string[] { "\\SOLVED SETS" }, StringSplitOptions.None);
                     string path = directoryWithoutSolved[0];

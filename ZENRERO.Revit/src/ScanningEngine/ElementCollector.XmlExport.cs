@@ -26,7 +26,7 @@ namespace ZENRERO.Revit.ScanningEngine
             LL_ElementMaterialCondition cond;
             for (cond = elemsAndConditions; cond != null; cond = cond.link)
             {
-                string elemCategory = (string)cond.Element.Category.Name;
+                string elemCategory = cond.Element.Category.Name;
 
                 // Both branches create the same product carrying only the element id, so a
                 // condition with or without a material yields one product each.
@@ -219,9 +219,6 @@ namespace ZENRERO.Revit.ScanningEngine
 
                         foreach (Product p in sortList)
                         {
-                            string s_category;
-                            s_category = p.Category;
-
                             // A change of option name closes the previous option's products and
                             // option elements. The first product has nothing open yet, so index 0
                             // skips this step.
@@ -275,12 +272,9 @@ namespace ZENRERO.Revit.ScanningEngine
                             string s_name;
                             s_name = Utils.Formatting.CleanTextForXML(p.Name);
                             xmlTextWriter.WriteAttributeString("name", s_name);
-                            string s_code;
-                            s_code = s_category;
                             string s_sourceId;
                             s_sourceId = "";
-                            // product_code is always written empty. The category read into s_code
-                            // is not emitted.
+                            // product_code is always written empty.
                             xmlTextWriter.WriteElementString("product_code", s_sourceId);
                             string s_id;
                             s_id = p.UniqueId;
@@ -420,14 +414,6 @@ namespace ZENRERO.Revit.ScanningEngine
                             mainModelKeyword = "default";
                         }
 
-                        //make sure date format here is 'date' + '--' + '24hr_time'
-
-                        DateTime d = System.DateTime.Now;
-                        string curD = d.ToString("yyyy'-'MM'-'dd");
-                        curD = curD + "--" + d.ToString("HH'-'mm'-'ss");
-                        // The date stamp and file name are computed here but not used, because the
-                        // output goes to the caller's stream.
-                        string XMLFileName = "";
                         string houseName = "";
                         string houseCode = "";
                         houseName = API.Utils.getHouseNameFromProject(_doc);
@@ -468,9 +454,6 @@ namespace ZENRERO.Revit.ScanningEngine
 
                             foreach (Product p in sortList)
                             {
-                                string s_category;
-                                s_category = p.Category;
-
                                 if (lastOptionName != p.OptionName)
                                 {
                                     if (sortListIndex != 0)
@@ -514,16 +497,11 @@ namespace ZENRERO.Revit.ScanningEngine
                                 s_name = Utils.Formatting.CleanTextForXML(p.Name);
                                 xmlTextWriter.WriteAttributeString("name", s_name);
 
-                                string s_code;
-                                s_code = s_category;
                                 string s_sourceId = "";
                                 xmlTextWriter.WriteElementString("product_code", s_sourceId);
 
 
-                                // This variant does not emit product_sourceid; the element id is
-                                // read but not written.
-                                string s_id;
-                                s_id = p.UniqueId;
+                                // This variant does not emit product_sourceid.
                                 string s_desc;
                                 s_desc = p.Desc;
                                 xmlTextWriter.WriteElementString("product_description", s_desc);
@@ -663,9 +641,6 @@ namespace ZENRERO.Revit.ScanningEngine
 
                         foreach (Product p in sortList)
                         {
-                            string s_category;
-                            s_category = p.Category;
-
                             if (lastOptionName != p.OptionName)
                             {
                                 if (sortListIndex != 0)
@@ -710,14 +685,10 @@ namespace ZENRERO.Revit.ScanningEngine
                             string s_name;
                             s_name = Utils.Formatting.CleanTextForXML(p.Name);
                             xmlTextWriter.WriteAttributeString("name", s_name);
-                            string s_code;
-                            s_code = s_category;
                             string s_sourceId;
                             s_sourceId = "";
                             xmlTextWriter.WriteElementString("product_code", s_sourceId);
-                            // The element id is read but not written in the plain base file.
-                            string s_id;
-                            s_id = p.UniqueId;
+                            // The element id is not written in the plain base file.
                             string s_desc;
                             s_desc = p.Desc;
                             xmlTextWriter.WriteElementString("product_description", s_desc);
@@ -881,9 +852,6 @@ namespace ZENRERO.Revit.ScanningEngine
 
                         foreach (Product p in sortList)
                         {
-                            string s_category;
-                            s_category = p.Category;
-
                             // Every product is BASE and index 0 is skipped, so this close step
                             // never runs. Products stay flat inside the one products element.
                             if (lastOptionName != p.OptionName)
@@ -902,13 +870,9 @@ namespace ZENRERO.Revit.ScanningEngine
                             string s_name;
                             s_name = Utils.Formatting.CleanTextForXML(p.Name);
                             xmlTextWriter.WriteAttributeString("name", s_name);
-                            string s_code;
-                            s_code = s_category;
                             string s_sourceId;
                             s_sourceId = "";
                             xmlTextWriter.WriteElementString("product_code", s_sourceId);
-                            string s_id;
-                            s_id = p.UniqueId;
                             string s_desc;
                             s_desc = p.Desc;
                             xmlTextWriter.WriteElementString("product_description", s_desc);
@@ -1049,9 +1013,6 @@ namespace ZENRERO.Revit.ScanningEngine
 
                         foreach (Product p in sortList)
                         {
-                            string s_category;
-                            s_category = p.Category;
-
                             if (lastOptionName != p.OptionName)
                             {
                                 if (sortListIndex != 0)
@@ -1094,13 +1055,9 @@ namespace ZENRERO.Revit.ScanningEngine
                             string s_name;
                             s_name = Utils.Formatting.CleanTextForXML(p.Name);
                             xmlTextWriter.WriteAttributeString("name", s_name);
-                            string s_code;
-                            s_code = s_category;
                             string s_sourceId;
                             s_sourceId = "";
                             xmlTextWriter.WriteElementString("product_code", s_sourceId);
-                            string s_id;
-                            s_id = p.UniqueId;
                             string s_desc;
                             s_desc = p.Desc;
                             xmlTextWriter.WriteElementString("product_description", s_desc);

@@ -155,14 +155,11 @@ namespace ZENRERO.Revit.ScanningEngine
         internal void CollectTheConditionedData(IEnumerable<Element> elements, Autodesk.Revit.DB.Document _doc)
         {
             Logger.LogDebug("ElementCollector.CollectTheConditionedData");
-            int debug_ctr = 0;
-
             foreach (Element element in elements)
             {
                 _collectTheConditionedData(
                     element,
                     ref _doc);
-                debug_ctr++;
             }
         }
 
@@ -250,8 +247,7 @@ namespace ZENRERO.Revit.ScanningEngine
         {
             Logger.LogDebug("ElementCollector._collectTheConditionedData");
             //build a new list we'll reuse elsewhere in this function.  It's basically the same as the list built from the passed FilteredData, we are just using this to reduce the amount of algorithmic redundancy for building either scenario.
-            LL_Elements qualifyingElems = null;
-            qualifyingElems = new LL_Elements(elem);
+            LL_Elements qualifyingElems = new LL_Elements(elem);
 
             BuiltInCategory elemCategory = (BuiltInCategory)elem.Category.Id.Value();
             string elemCategoryText = "";
@@ -353,8 +349,6 @@ namespace ZENRERO.Revit.ScanningEngine
             {
                 foreach (Element element in _elems)
                 {
-                    var ffff = element.GetType().Name;
-
                     switch (element.GetType().Name)
                     {
                         case ("ModelLine"):
@@ -499,7 +493,7 @@ namespace ZENRERO.Revit.ScanningEngine
                     _modelLinesEtc.Add(elem);
                 }
             }
-            IList<Element> _modeLines = new List<Element>();
+            IList<Element> _modelLines = new List<Element>();
 
             // The counted-product exclusion has already run, so this only narrows the remaining
             // set to model curve kinds.
@@ -510,27 +504,27 @@ namespace ZENRERO.Revit.ScanningEngine
                     switch (element.GetType().Name)
                     {
                         case ("ModelLine"):
-                            _modeLines.Add(element);
+                            _modelLines.Add(element);
                             break;
 
                         case ("ModelArc"):
-                            _modeLines.Add(element);
+                            _modelLines.Add(element);
                             break;
 
                         case ("ModelEllipse"):
-                            _modeLines.Add(element);
+                            _modelLines.Add(element);
                             break;
 
                         case ("ModelHermiteSpline"):
-                            _modeLines.Add(element);
+                            _modelLines.Add(element);
                             break;
 
                         case ("ModelNurbSpline"):
-                            _modeLines.Add(element);
+                            _modelLines.Add(element);
                             break;
                     }
                 }
-                _modelLinesEtc = _modeLines;
+                _modelLinesEtc = _modelLines;
             }
             if (_modelLinesEtc.Count > 0)
             {
@@ -656,8 +650,6 @@ namespace ZENRERO.Revit.ScanningEngine
 
                         foreach (Element element in _elems)
                         {
-                            var ffff = element.GetType().Name;
-
                             switch (element.GetType().Name)
                             {
                                 case ("ModelLine"):
@@ -775,9 +767,7 @@ namespace ZENRERO.Revit.ScanningEngine
             // Any other layout makes these casts throw InvalidCastException.
             LL_CompositeCondition baseCompositeConditional = (LL_CompositeCondition)compositedConditionals[0];
             LL_Parameters parameters = (LL_Parameters)compositedConditionals[1];
-            LL_ElementMaterialCondition LL_filteredFormattedElements = ConditionsOps.WhittleFromCondition(ref QualifyingElements, ref baseCompositeConditional, ref parameters, ostCategory, _doc);
-
-            return LL_filteredFormattedElements;
+            return ConditionsOps.WhittleFromCondition(ref QualifyingElements, ref baseCompositeConditional, ref parameters, ostCategory, _doc);
         }
 
         #endregion Methods

@@ -207,9 +207,8 @@ namespace ZENRERO.Revit.ScanningEngine
                                     // Create a regular expression from the parameter alias by converting wildcard characters
                                     var escapedAlias = Regex.Escape(cleanedAlias).Replace("\\*", ".*").Replace("\\?", ".");
                                     escapedAlias = "^" + escapedAlias + "$";
-                                    var checkRegex = escapedAlias;
-                                    var checkRegexObj = RegexProcessing.CreateRegexWithTimeout(checkRegex, RegexOptions.IgnoreCase).IsMatch(check);
-                                    if (checkRegexObj == true)
+                                    var aliasMatches = RegexProcessing.CreateRegexWithTimeout(escapedAlias, RegexOptions.IgnoreCase).IsMatch(check);
+                                    if (aliasMatches == true)
                                     {
                                         string paraAlias = Convert.ToString(dr["ParameterAlias_Parameter"]);
                                         // Could be type parameter
@@ -334,9 +333,8 @@ namespace ZENRERO.Revit.ScanningEngine
                                             // Create a regular expression from the parameter alias by converting wildcard characters
                                             var escapedAlias = Regex.Escape(cleanedAlias).Replace("\\*", ".*").Replace("\\?", ".");
                                             escapedAlias = "^" + escapedAlias + "$";
-                                            var checkRegex = escapedAlias;
-                                            var checkRegexObj = RegexProcessing.CreateRegexWithTimeout(checkRegex, RegexOptions.IgnoreCase).IsMatch(check);
-                                            if (checkRegexObj == true)
+                                            var aliasMatches = RegexProcessing.CreateRegexWithTimeout(escapedAlias, RegexOptions.IgnoreCase).IsMatch(check);
+                                            if (aliasMatches == true)
                                             {
                                                 string paraAlias = Convert.ToString(dr["ParameterAlias_Parameter"]);
                                                 // Could be type parameter
@@ -429,15 +427,15 @@ namespace ZENRERO.Revit.ScanningEngine
         class ScopeBox
         {
             private const double _eps = 1.0e-9;
-            private static bool IsAlmostSero(double a)
+            private static bool IsAlmostZero(double a)
             {
-                Logger.LogDebug("ParameterCollector.ScopeBox.IsAlmostSero");
+                Logger.LogDebug("ParameterCollector.ScopeBox.IsAlmostZero");
                 return _eps > Math.Abs(a);
             }
             private static bool IsVertical(XYZ v)
             {
                 Logger.LogDebug("ParameterCollector.ScopeBox.IsVertical");
-                return IsAlmostSero(v.X) && IsAlmostSero(v.Y);
+                return IsAlmostZero(v.X) && IsAlmostZero(v.Y);
             }
             private static bool IsPerpendicular(XYZ v, XYZ w)
             {
@@ -509,10 +507,6 @@ namespace ZENRERO.Revit.ScanningEngine
                     {
                         Face f = obj.GetGeometryObjectFromReference(sf) as Face;
                         maxUV = f.GetBoundingBox();
-                        var x1 = maxUV.Max.U;
-                        var x2 = maxUV.Min.U;
-                        var y1 = maxUV.Max.V;
-                        var y2 = maxUV.Min.V;
                     }
                 }
                 catch (Exception ex) { Logger.LogWarning(ex); }
@@ -534,10 +528,6 @@ namespace ZENRERO.Revit.ScanningEngine
                     {
                         Face f = obj.GetGeometryObjectFromReference(sf) as Face;
                         maxUV = f.GetBoundingBox();
-                        var x1 = maxUV.Max.U;
-                        var x2 = maxUV.Min.U;
-                        var y1 = maxUV.Max.V;
-                        var y2 = maxUV.Min.V;
                     }
                 }
                 catch (Exception ex) { Logger.LogWarning(ex); }
@@ -616,8 +606,7 @@ namespace ZENRERO.Revit.ScanningEngine
             XYZ p2 = r.Curve.GetEndPoint(1);
             // Straight distance between the endpoints, which for an arc is the chord rather than
             // the arc length.
-            double len = p2.DistanceTo(p1);
-            return len;
+            return p2.DistanceTo(p1);
         }
 
         internal static string GetRoundedLength(Element e)
@@ -634,8 +623,7 @@ namespace ZENRERO.Revit.ScanningEngine
         private static string GetSwing(Element e)
         {
             Logger.LogDebug("ParameterCollector.GetSwing");
-            string swing = e.LookupParameter("Swing").AsString();
-            return swing;
+            return e.LookupParameter("Swing").AsString();
         }
         private static string GetWallFunction(Element e, Document doc)
         {
@@ -672,8 +660,7 @@ namespace ZENRERO.Revit.ScanningEngine
         {
             Logger.LogDebug("ParameterCollector.GetFamilyType");
             FamilyInstance doorObject = e as FamilyInstance;
-            var ff = doorObject.Symbol.Family.Name;
-            return ff;
+            return doorObject.Symbol.Family.Name;
         }
         private static string GetFunction(Parameter p)
         {
@@ -804,10 +791,10 @@ namespace ZENRERO.Revit.ScanningEngine
                 {
                     // A value such as "3.5" is converted from internal units to the project
                     // setting. Text like "Interior" fails to parse and is returned as is.
-                    if (double.TryParse(defValue.defValue, out double jack))
+                    if (double.TryParse(defValue.defValue, out double numericValue))
                     {
                         double f = Helpers.Utils.Conversion.AutoConvertValueUnitFromInternalToProjectSetting(
-                        jack, para.Definition.GetDataType(), document);
+                        numericValue, para.Definition.GetDataType(), document);
                         return (f.ToString(), defValue.storage);
                     }
                 }

@@ -857,13 +857,12 @@ internal class Parsing
                 sArry = RegexProcessing.SplitStringWithTimeout(ConditionString, " or ");
                 for (int i = 0; i < sArry.Length; i++)
                 {
-                    string sOrSection = (string)sArry[i];
+                    string sOrSection = sArry[i];
                     string[] sA2 = RegexProcessing.SplitStringWithTimeout(sOrSection.Trim(), " and ");
                     bool bConditionValid = true;
 
                     if (sA2.Length > 0)
                     {
-                        string[] sA3 = new string[sA2.Length];
                         ParamOperValValidity[] paramValVal = new ParamOperValValidity[sA2.Length];
                         /*
                          * Check for 1 operator in each string and obtain the parameter Data Type... 
@@ -881,10 +880,10 @@ internal class Parsing
 
                             for (int i3 = 0; i3 < testOperator.Length; i3++)
                             {
-                                if (sA2[i2].Contains((string)testOperator[i3]))
+                                if (sA2[i2].Contains(testOperator[i3]))
                                 {
                                     string[] paramVal = RegexProcessing.SplitStringWithTimeout(sA2[i2],
-                                        (string)testOperator[i3]
+                                        testOperator[i3]
                                     );
                                     // The tuple holds the raw lower-cased text of the parameter
                                     // and value. A section with no recognised operator leaves its
@@ -908,7 +907,6 @@ internal class Parsing
                         for (int i4 = 0; i4 < paramValVal.Length; ++i4)
                         {
                             Regex re;
-                            Match match;
 
                             if (paramValVal[i4].Operator == " = ")
                             {
@@ -1216,22 +1214,16 @@ internal class Parsing
                             bool allConditionsHaveBeenProcessed = false;
                             if (!isConditionfalse)
                             {
-                                int runOnceWhenMatchFound = 0;
-                                int noMatchFound = 0;
+                                int processedCount = 0;
                                 for (int i4 = 0; i4 < paramValVal.Length; ++i4)
                                 {
                                     if (paramValVal[i4].ParamHasBeenProcessed)
                                     {
-                                        runOnceWhenMatchFound++;
-                                    }
-
-                                    if (!paramValVal[i4].ConditionValid)
-                                    {
-                                        noMatchFound++;
+                                        processedCount++;
                                     }
                                 }
 
-                                if (paramValVal.Length == runOnceWhenMatchFound)
+                                if (paramValVal.Length == processedCount)
                                 {
                                     allConditionsHaveBeenProcessed = true;
                                 }

@@ -134,9 +134,9 @@ namespace ZENRERO.Revit.API.ScanningEngine
                 ZENRERO.Revit.Helpers.Utils.UpdateHanding(innerDoc);
             }
             ZENRERO.Revit.ScanningEngine.ElementCollector scanningEngineMain = new ZENRERO.Revit.ScanningEngine.ElementCollector();
-            List<ZENRERO.Revit.Business.Component> compoents = new List<ZENRERO.Revit.Business.Component>();
+            List<ZENRERO.Revit.Business.Component> components = new List<ZENRERO.Revit.Business.Component>();
             // Every configured component is scanned; there is no category filter in this overload.
-            foreach (System.Data.DataRow row in DataAccess.Tools.EasyData.FillTable("SELECT * FROM Components").Rows) compoents.Add(new ZENRERO.Revit.Business.Component(row));
+            foreach (System.Data.DataRow row in DataAccess.Tools.EasyData.FillTable("SELECT * FROM Components").Rows) components.Add(new ZENRERO.Revit.Business.Component(row));
 
             //
             // sometimes comparison with materials lists needs to know
@@ -155,7 +155,7 @@ namespace ZENRERO.Revit.API.ScanningEngine
                         //
                         foreach (Document innerDoc in myDocs)
                         {
-                            foreach (Business.Component component in compoents)
+                            foreach (Business.Component component in components)
                             {
                                 // These flags get the same value on every pass. Setting them once
                                 // before the loops would behave the same.
@@ -209,8 +209,8 @@ namespace ZENRERO.Revit.API.ScanningEngine
                 ZENRERO.Revit.Helpers.Utils.UpdateHanding(innerDoc);
             }
             ZENRERO.Revit.ScanningEngine.ElementCollector scanningEngineMain = new ZENRERO.Revit.ScanningEngine.ElementCollector();
-            List<ZENRERO.Revit.Business.Component> compoents = new List<ZENRERO.Revit.Business.Component>();
-            foreach (System.Data.DataRow row in DataAccess.Tools.EasyData.FillTable("SELECT * FROM Components").Rows) compoents.Add(new ZENRERO.Revit.Business.Component(row));
+            List<ZENRERO.Revit.Business.Component> components = new List<ZENRERO.Revit.Business.Component>();
+            foreach (System.Data.DataRow row in DataAccess.Tools.EasyData.FillTable("SELECT * FROM Components").Rows) components.Add(new ZENRERO.Revit.Business.Component(row));
 
             
             //
@@ -228,7 +228,7 @@ namespace ZENRERO.Revit.API.ScanningEngine
                     //
                     foreach (Document innerDoc in myDocs)
                     {
-                        foreach (Business.Component component in compoents)
+                        foreach (Business.Component component in components)
                         {
                             scanningEngineMain.CollectConditionedData = true;
                             scanningEngineMain.Job = lotSpecific;
@@ -406,8 +406,8 @@ namespace ZENRERO.Revit.API.ScanningEngine
             using (Transaction t = new Transaction(doc, "UngroupOptions1"))
             {
                 t.Start();
-                List<ZENRERO.Revit.Business.Component> compoents = new List<ZENRERO.Revit.Business.Component>();
-                foreach (System.Data.DataRow row in DataAccess.Tools.EasyData.FillTable("SELECT * FROM Components").Rows) compoents.Add(new ZENRERO.Revit.Business.Component(row));
+                List<ZENRERO.Revit.Business.Component> components = new List<ZENRERO.Revit.Business.Component>();
+                foreach (System.Data.DataRow row in DataAccess.Tools.EasyData.FillTable("SELECT * FROM Components").Rows) components.Add(new ZENRERO.Revit.Business.Component(row));
                 //
                 // sometimes comparison with materials lists needs to know
                 // what the options scanning will kick out when run on the XML.
@@ -424,7 +424,7 @@ namespace ZENRERO.Revit.API.ScanningEngine
                         //
                         foreach (Document innerDoc in myDocs)
                         {
-                            foreach (Business.Component component in compoents)
+                            foreach (Business.Component component in components)
                             {
                                 scanningEngineMain.CollectConditionedData = true;
                                 scanningEngineMain.Job = lotSpecific;
