@@ -404,7 +404,6 @@ namespace ZENRERO.Revit.Views
         {
             Logger.LogDebug("DeltaComparison.GetLatestPreviousResult", null);
             if (SelBIMImportFile == null) return null;
-            BIMImportFileModel BIMImportFileModelOfImmediatePrevious = null;
             // Every import whose date equals the selected import's date is dropped here, including
             // the selected import itself. Both dates go through DateTime.Parse, so an ImportDate
             // that does not parse throws from here. That includes the call made by
@@ -413,15 +412,15 @@ namespace ZENRERO.Revit.Views
             /**
              * Purpose: The following LINQ compares Config.Code and DateTime of ImportDate.
              */
-            BIMImportFileModelOfImmediatePrevious = (from bif in BIMImportFileList
-                                                     let configsOfSel = SelBIMImportFile.ImportFile.BIMImport.Configs
-                                                     let configsOfBif = bif.ImportFile.BIMImport.Configs
-                                                     where configsOfBif.All(bifOpt => configsOfSel.Any(selOpt => (selOpt.Code ?? "") == (bifOpt.Code ?? "")))
-                                                     let dateOfSel = DateTime.Parse(SelBIMImportFile.ImportFile.ImportDate)
-                                                     let datOfBif = DateTime.Parse(bif.ImportFile.ImportDate)
-                                                     where dateOfSel > datOfBif
-                                                     orderby datOfBif descending
-                                                     select bif).FirstOrDefault();
+            BIMImportFileModel BIMImportFileModelOfImmediatePrevious = (from bif in BIMImportFileList
+                                                                        let configsOfSel = SelBIMImportFile.ImportFile.BIMImport.Configs
+                                                                        let configsOfBif = bif.ImportFile.BIMImport.Configs
+                                                                        where configsOfBif.All(bifOpt => configsOfSel.Any(selOpt => (selOpt.Code ?? "") == (bifOpt.Code ?? "")))
+                                                                        let dateOfSel = DateTime.Parse(SelBIMImportFile.ImportFile.ImportDate)
+                                                                        let dateOfBif = DateTime.Parse(bif.ImportFile.ImportDate)
+                                                                        where dateOfSel > dateOfBif
+                                                                        orderby dateOfBif descending
+                                                                        select bif).FirstOrDefault();
             return BIMImportFileModelOfImmediatePrevious;
         }
 
@@ -1211,8 +1210,8 @@ namespace ZENRERO.Revit.Views
             Logger.LogDebug("DeltaComparison.HasSelectedItems", null);
             // This assumes SelBIMImportFiles is never null. The constructor sets it and the
             // selection handler replaces it.
-            var selectedImportFiles = SelBIMImportFiles.Count;
-            if (selectedImportFiles == 0)
+            var selectedImportFileCount = SelBIMImportFiles.Count;
+            if (selectedImportFileCount == 0)
             {
                 return false;
             }

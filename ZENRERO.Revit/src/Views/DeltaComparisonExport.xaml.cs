@@ -113,7 +113,6 @@ namespace ZENRERO.Revit.Views
         {
             InitializeComponent();
 
-            Comparisons = new ObservableCollection<BIMImportFileModel>();
             // The caller's collection is bound directly, so changes to it after opening show in
             // the list.
             Comparisons = _comparisons;

@@ -476,8 +476,8 @@ namespace ZENRERO.Revit.Views
 
             // Sorted by parameter name for the combo box. Because OrderBy is stable, parameters
             // with equal names keep their collection order.
-            var top = tempList.OrderBy(p => p.ParamType);
-            this.InstanceParameters = new ObservableCollection<ParameterModel>(top.ToList());
+            var sortedParameters = tempList.OrderBy(p => p.ParamType);
+            this.InstanceParameters = new ObservableCollection<ParameterModel>(sortedParameters.ToList());
         }
 
         /// <summary>
@@ -503,8 +503,8 @@ namespace ZENRERO.Revit.Views
                     tempList.Add(pdm);
                 }
 
-                var top = tempList.OrderBy(p => p.ParamType);
-                this.TypeParameters = new ObservableCollection<ParameterModel>(top.ToList());
+                var sortedParameters = tempList.OrderBy(p => p.ParamType);
+                this.TypeParameters = new ObservableCollection<ParameterModel>(sortedParameters.ToList());
             }
             else
             {
@@ -540,8 +540,8 @@ namespace ZENRERO.Revit.Views
                     }
                 }
 
-                var top = tempList.OrderBy(p => p.ParamType);
-                this.MaterialParameters = new ObservableCollection<ParameterModel>(top.ToList());
+                var sortedParameters = tempList.OrderBy(p => p.ParamType);
+                this.MaterialParameters = new ObservableCollection<ParameterModel>(sortedParameters.ToList());
             }
             else
             {

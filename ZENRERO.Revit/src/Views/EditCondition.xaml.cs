@@ -91,11 +91,11 @@ namespace ZENRERO.Revit.Views
 
         private static void OnSelRoundingValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            EditCondition snc = (EditCondition)d;
+            EditCondition editCondition = (EditCondition)d;
             // Runs whenever the selection changes, including the assignment in the constructor, so
             // ModifiedCondition must already exist before SelRoundingValue is set. The stored
             // Round is the EnumModel's code, not the label.
-            snc.ModifiedCondition.Round = snc.SelRoundingValue.Value;
+            editCondition.ModifiedCondition.Round = editCondition.SelRoundingValue.Value;
         }
 
         public EnumModel SelRoundingValue
@@ -265,7 +265,7 @@ namespace ZENRERO.Revit.Views
             }
             else
             {
-                var tmpCG = from cg in ModifiedCondition.ConditionGroups.Cast<ConditionGroup>()
+                var tmpCG = from cg in ModifiedCondition.ConditionGroups
                             where cg.Id == SelConditionGroup.Id
                             select cg;
 
@@ -296,7 +296,7 @@ namespace ZENRERO.Revit.Views
             }
             else
             {
-                var tmpCG = from cg in ModifiedCondition.ConditionGroups.Cast<ConditionGroup>()
+                var tmpCG = from cg in ModifiedCondition.ConditionGroups
                             where cg.Id == SelConditionGroup.Id
                             select cg;
 
@@ -451,13 +451,13 @@ namespace ZENRERO.Revit.Views
                 Cats.Add(cmp);
             }
 
-            var sortedCats = from cmp in Cats.Cast<Component>()
+            var sortedCats = from cmp in Cats
                              orderby cmp.Name
                              select cmp;
 
             Categories = new ObservableCollection<Component>(sortedCats.ToList());
 
-            var tmpCats = from comp in Categories.Cast<Component>()
+            var tmpCats = from comp in Categories
                           where comp.Id == OriginalCondition.Component.Id
                           select comp;
 
@@ -511,7 +511,7 @@ namespace ZENRERO.Revit.Views
             RoundingValues.Add(new EnumModel(".01", 3));
             RoundingValues.Add(new EnumModel(".001", 4));
 
-            var selRound = from em in RoundingValues.Cast<EnumModel>()
+            var selRound = from em in RoundingValues
                            where em.Value == ModifiedCondition.Round
                            select em;
             // If the stored Round matches no code, nothing is selected and Round keeps its copied
@@ -561,16 +561,16 @@ namespace ZENRERO.Revit.Views
             }
             // A group with no name stands for "no group". It sorts with the other groups by Name
             // and is preselected, so Add with nothing chosen clears the assignments.
-            var dr1 = new ConditionGroup();
-            lstCondGroups.Add(dr1);
+            var noGroup = new ConditionGroup();
+            lstCondGroups.Add(noGroup);
 
-            var sortedCondGroups = from cmp in lstCondGroups.Cast<ConditionGroup>()
+            var sortedCondGroups = from cmp in lstCondGroups
                                    orderby cmp.Name
                                    select cmp;
 
             ConditionGroups = new ObservableCollection<ConditionGroup>(sortedCondGroups.ToList());
 
-            SelConditionGroup = dr1;
+            SelConditionGroup = noGroup;
 
             // range group
 
@@ -582,13 +582,11 @@ namespace ZENRERO.Revit.Views
                 lstRangeGroups.Add(rangeGroup);
             }
 
-            var sortedRangeGroups = from rg in lstRangeGroups.Cast<RangeGroup>()
+            var sortedRangeGroups = from rg in lstRangeGroups
                                    orderby rg.Name
                                    select rg;
 
             RangeGroups = new ObservableCollection<RangeGroup>(sortedRangeGroups.ToList());
-
-            RangeGroup rgForCurrentCondition = new RangeGroup();
 
             int MappedRangeGroup = 0;
 
@@ -622,7 +620,7 @@ namespace ZENRERO.Revit.Views
             // name against the list.
             if (_selElem != null && String.IsNullOrWhiteSpace(ModifiedCondition.Component.Name))
             {
-                var tmpCat = Categories.Cast<Component>().Where(comp => _selElem.Category.Name == comp.Name).ToList();
+                var tmpCat = Categories.Where(comp => _selElem.Category.Name == comp.Name).ToList();
                 if (tmpCat.Count > 0)
                 {
                     ModifiedCondition.Component = tmpCat[0];

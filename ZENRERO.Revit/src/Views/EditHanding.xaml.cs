@@ -50,7 +50,7 @@ namespace ZENRERO.Revit.Views
 
             // Rows arrive ordered by Components_Type, then are re-sorted by Name for the combo
             // box.
-            var ResultSet1 = from cmp in cats.Cast<Component>()
+            var ResultSet1 = from cmp in cats
                              orderby cmp.Name
                              select cmp;
             Categories = new ObservableCollection<Component>(ResultSet1.ToList());
@@ -58,7 +58,7 @@ namespace ZENRERO.Revit.Views
             // The combo box matches SelectedItem by reference, so the copy's category is swapped
             // for the list instance with the same Id; without a match the category stays as
             // copied.
-            var ResultSet2 = from cmp in Categories.Cast<Component>()
+            var ResultSet2 = from cmp in Categories
                              where cmp.Id == OriginalHanding.Category.Id
                              select cmp;
             if (ResultSet2.Count() > 0)

@@ -36,19 +36,19 @@ namespace ZENRERO.Revit.Views
                 ModifiedLevelAlias.Id = OriginalLevelAlias.Id;
             }
 
-            List<Level> Assets = new List<Level>();
+            List<Level> levels = new List<Level>();
             var Collector = new FilteredElementCollector(doc);
             var Elements = Collector.OfClass(typeof(Level)).ToElements();
             foreach (var Element in Collector)
             {
                 var Level = Element as Level;
-                Assets.Add(Level);
+                levels.Add(Level);
             }
 
             // Sorted by name so the combo box lists levels alphabetically.
-            var results = from Asset in Assets.Cast<Level>()
-                          orderby Asset.Name
-                          select Asset;
+            var results = from level in levels
+                          orderby level.Name
+                          select level;
             LevelAliases = new ObservableCollection<Level>(results);
 
 
@@ -67,8 +67,7 @@ namespace ZENRERO.Revit.Views
                 }
                 if (addLvlName)
                 {
-                    string LvlName = lvl.Name;
-                    Levels.Add(LvlName);
+                    Levels.Add(lvl.Name);
                 }
             }
 

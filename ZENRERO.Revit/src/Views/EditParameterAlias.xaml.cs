@@ -188,7 +188,7 @@ namespace ZENRERO.Revit.Views
                 // The match ignores case, so "Width" clashes with "width". An entry with the same
                 // Id is this record itself and is not a duplicate. Any stored alias with a null
                 // Parameter would throw here.
-                var qModel = from pa in (ParameterAliases.Cast<ParameterAlias>())
+                var qModel = from pa in ParameterAliases
                                   where pa.Parameter.ToLower() == ModifiedParameterAlias.Parameter.ToLower() && pa.Id != ModifiedParameterAlias.Id
                                   select pa;
                 if (qModel.Count() > 0)

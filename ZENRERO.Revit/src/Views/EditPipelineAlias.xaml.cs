@@ -128,7 +128,7 @@ namespace ZENRERO.Revit.Views
                 {
                     // The match ignores case and skips the entry with this Id. For example, "pipe"
                     // clashes with another entry named "Pipe".
-                    var qModel = from ppa in (PipelineAliases.Cast<PipelineParameterAlias>())
+                    var qModel = from ppa in PipelineAliases
                                  where ppa.Type.ToLower() == ModifiedPipelineAlias.Type.ToLower() && ppa.Id != ModifiedPipelineAlias.Id
                                  select ppa;
                     if (qModel.Count() > 0)

@@ -105,11 +105,11 @@ namespace ZENRERO.Revit.Views
                 {
                     // Types are compared ignoring case, and the alias being edited is excluded by
                     // Id. Any listed alias whose Type is null throws when ToLower is called on it.
-                    var abv = from TypeAlias ta in TypeAliases
-                              where ta.Type.ToLower() == ModifiedTypeAlias.Type.ToLower() && ta.Id != ModifiedTypeAlias.Id
-                              select ta;
+                    var duplicates = from TypeAlias ta in TypeAliases
+                                     where ta.Type.ToLower() == ModifiedTypeAlias.Type.ToLower() && ta.Id != ModifiedTypeAlias.Id
+                                     select ta;
 
-                    if (abv.Count() > 0)
+                    if (duplicates.Count() > 0)
                     {
                         this.ErrorMessage = "Element Type already in use.";
                         return false;

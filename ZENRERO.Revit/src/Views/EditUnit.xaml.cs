@@ -174,12 +174,12 @@ namespace ZENRERO.Revit.Views
             ModifiedUnit = new Unit();
 
             // get the unit system
-            string d = ZENRERO.Revit.Properties.Settings.Default.UnitFormat;
+            string unitFormat = ZENRERO.Revit.Properties.Settings.Default.UnitFormat;
 
             // Together with the block that follows, a value of "imperial" or "metric" in any
             // letter case sets one flag. Any other value leaves both flags false and Format set to
             // "imperial", because the second block runs last.
-            if (d.ToLower() == "imperial")
+            if (unitFormat.ToLower() == "imperial")
             {
                 Imperial = true;
                 ModifiedUnit.Format = "imperial";
@@ -190,7 +190,7 @@ namespace ZENRERO.Revit.Views
                 ModifiedUnit.Format = "metric";
             }
 
-            if (d.ToLower() == "metric")
+            if (unitFormat.ToLower() == "metric")
             {
                 Metric = true;
                 ModifiedUnit.Format = "metric";

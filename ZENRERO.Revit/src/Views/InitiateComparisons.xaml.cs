@@ -118,15 +118,14 @@ namespace ZENRERO.Revit.Views
         }
 
         /// <summary>
-        /// The caller's collection is used directly rather than copied into the empty one created
-        /// first, so ticks made here are seen by the caller after the dialog closes. Every item's
-        /// IsNeeded flag is reset to false on open.
+        /// The caller's collection is used directly rather than copied, so ticks made here are seen
+        /// by the caller after the dialog closes. Every item's IsNeeded flag is reset to false on
+        /// open.
         /// </summary>
         public InitiateComparisons(ObservableCollection<LocalComparisonGroupModel> _comparisons)
         {
             InitializeComponent();
 
-            ComparisonGroups = new ObservableCollection<LocalComparisonGroupModel>();
             ComparisonGroups = _comparisons;
             foreach (LocalComparisonGroupModel item in ComparisonGroups)
             {

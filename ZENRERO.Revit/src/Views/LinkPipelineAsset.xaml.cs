@@ -193,9 +193,9 @@ namespace ZENRERO.Revit.Views
                 int houseCount = 0;
                 // Checked houses are counted over the full PipelineHouses list, not the filtered
                 // one. A house checked and then hidden by a search still counts.
-                foreach (var houseToRemove in PipelineHouses)
+                foreach (var house in PipelineHouses)
                 {
-                    if (houseToRemove.IsChecked)
+                    if (house.IsChecked)
                         houseCount++;
                 }
 
@@ -465,7 +465,6 @@ namespace ZENRERO.Revit.Views
             }
             #endregion Set Current Pipeline Asset
 
-            PipelineHouses = new ObservableCollection<HouseModel>();
             PipelineJobs = new ObservableCollection<SharedJob>();
 
             // Both lists are replaced by the results from Pipeline. In multi-house mode the job

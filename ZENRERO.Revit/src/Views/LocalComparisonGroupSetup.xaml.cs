@@ -416,8 +416,7 @@ public partial class LocalComparisonGroupSetup : Window
         // Copy without subs
         LocalComparisonGroupModel newLCGM = new LocalComparisonGroupModel(selectedLCGM);
         newLCGM.SubComparisonGroups = new ObservableCollection<LocalComparisonGroupModel>();
-        var tGuid = Guid.NewGuid().ToString();
-        newLCGM.Id = tGuid;
+        newLCGM.Id = Guid.NewGuid().ToString();
         newLCGM.Options = Options;
         foreach (var opt in newLCGM.Options)
         {
@@ -457,8 +456,7 @@ public partial class LocalComparisonGroupSetup : Window
             {
                 LocalComparisonGroupModel newLCGM = new LocalComparisonGroupModel(selectedLCGM);
                 newLCGM.SubComparisonGroups = new ObservableCollection<LocalComparisonGroupModel>();
-                var tGuid = Guid.NewGuid().ToString();
-                newLCGM.Id = tGuid;
+                newLCGM.Id = Guid.NewGuid().ToString();
                 newLCGM.Options = Options;
                 foreach (var opt in newLCGM.Options)
                 {
@@ -478,8 +476,7 @@ public partial class LocalComparisonGroupSetup : Window
         {
             LocalComparisonGroupModel newLCGM = new LocalComparisonGroupModel(selectedLCGM);
             newLCGM.SubComparisonGroups = new ObservableCollection<LocalComparisonGroupModel>();
-            var tGuid = Guid.NewGuid().ToString();
-            newLCGM.Id = tGuid;
+            newLCGM.Id = Guid.NewGuid().ToString();
             newLCGM.Options = Options;
             foreach (var opt in newLCGM.Options)
             {
@@ -593,8 +590,7 @@ public partial class LocalComparisonGroupSetup : Window
         newLCGM.HouseId = parentLCGM.HouseId;
         newLCGM.Options = Options;
         newLCGM.OptionSets = OptSets;
-        var tGuid = Guid.NewGuid().ToString();
-        newLCGM.Id = tGuid;
+        newLCGM.Id = Guid.NewGuid().ToString();
 
         if (lcgm.Condition.Contains(oldOptName))
         {
@@ -863,7 +859,7 @@ public partial class LocalComparisonGroupSetup : Window
         Logger.LogDebug("LocalComparisonGroupSetup.CheckOptSetUsedStatus");
         foreach (var optset in OptSets)
         {
-            var _result = ComparisonGroups.Cast<LocalComparisonGroupModel>().Where(lcgm => lcgm.OptSet.Name == optset.Name);
+            var _result = ComparisonGroups.Where(lcgm => lcgm.OptSet.Name == optset.Name);
             if (_result.Count() > 0 && !string.IsNullOrWhiteSpace(optset.Name))
             {
                 optset.IsSelected = true;
@@ -895,7 +891,7 @@ public partial class LocalComparisonGroupSetup : Window
         DuplicateErrorCount = 0;
         foreach (var lcgm in ComparisonGroups)
         {
-            var _tResults = ComparisonGroups.Cast<LocalComparisonGroupModel>().Where(tlcgm => tlcgm.Id != lcgm.Id);
+            var _tResults = ComparisonGroups.Where(tlcgm => tlcgm.Id != lcgm.Id);
             foreach (var _tResult in _tResults)
             {
                 if (_tResult.OptionName == lcgm.OptionName)
@@ -1081,7 +1077,7 @@ public partial class LocalComparisonGroupSetup : Window
                 newLCGM.OptionSets = OptSets;
                 foreach (var opt in pcompGrp.Options)
                 {
-                    var results = newLCGM.OptionSets.Cast<OptSet>().Where(os => opt.Code == os.Name);
+                    var results = newLCGM.OptionSets.Where(os => opt.Code == os.Name);
                     if (results.Count() == 1)
                     {
                         _tempOptName = results.ToList()[0].Name;
@@ -1206,8 +1202,7 @@ public partial class LocalComparisonGroupSetup : Window
                 }
                 else
                 {
-                    var _tPath = doc.PathName;
-                    var fInfo = new System.IO.FileInfo(_tPath);
+                    var fInfo = new System.IO.FileInfo(doc.PathName);
                     path = fInfo.DirectoryName;
                 }
             }

@@ -72,7 +72,6 @@ namespace ZENRERO.Revit.Views
         {
             InitializeComponent();
 
-            this.Options = new ObservableCollection<OptSel>();
             // Options refers to the caller's own collection, so the list shows the caller's items
             // unchanged.
             this.Options = _options;

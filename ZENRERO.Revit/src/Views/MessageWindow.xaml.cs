@@ -9,7 +9,7 @@ public partial class MessageWindow : Window
     public string Message
     {
         get => (string)GetValue(MessageProperty);
-        set => SetValue(MessageProperty, (string)value);
+        set => SetValue(MessageProperty, value);
     }
 
     private void Window_Loaded(object sender, RoutedEventArgs e)

@@ -47,10 +47,10 @@ namespace ZENRERO.Revit.Views
             Logger.LogDebug("PipelineCompGroupBaseGroupSelect.CheckBox_Checked");
 
             var cb = (CheckBox)sender;
-            var q = (OptSet)cb.DataContext;
+            var checkedSet = (OptSet)cb.DataContext;
             foreach (var os in OptionSets)
             {
-                if (q.Name != os.Name)
+                if (checkedSet.Name != os.Name)
                 {
                     os.IsSelected = false;
                 }
@@ -69,18 +69,18 @@ namespace ZENRERO.Revit.Views
 
         private bool OkCommand_CanExecute(object obj)
         {
-            var q = false;
+            var anySelected = false;
 
             foreach (var os in OptionSets)
             {
                 if (os.IsSelected)
                 {
-                    q = true;
+                    anySelected = true;
                     break;
                 }
             }
 
-            if (q)
+            if (anySelected)
             {
                 return true;
             }

@@ -55,10 +55,10 @@ namespace ZENRERO.Revit.Views
             Logger.LogDebug("PipelineCompGroupBaseOptSelect.CheckBox_Checked");
 
             var cb = (CheckBox)sender;
-            var q = (OptSel)cb.DataContext;
+            var checkedOpt = (OptSel)cb.DataContext;
             foreach (var os in Options)
             {
-                if (q.Name != os.Name)
+                if (checkedOpt.Name != os.Name)
                 {
                     os.IsSelected = false;
                 }
@@ -77,18 +77,18 @@ namespace ZENRERO.Revit.Views
 
         private bool OkCommand_CanExecute(object obj)
         {
-            var q = false;
+            var anySelected = false;
 
             foreach (var os in Options)
             {
                 if (os.IsSelected)
                 {
-                    q = true;
+                    anySelected = true;
                     break;
                 }
             }
 
-            if (q)
+            if (anySelected)
             {
                 return true;
             }

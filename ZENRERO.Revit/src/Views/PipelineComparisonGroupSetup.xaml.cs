@@ -779,7 +779,7 @@ namespace ZENRERO.Revit.Views
 				// The condition is saved to Pipeline right away. It is not deferred to the OK
 				// button.
 				selectedCGM.Condition = pcgce.Condition;
-				var result = Pipeline.SetHouseComparisonGroupToPipeline( selectedCGM );
+				Pipeline.SetHouseComparisonGroupToPipeline( selectedCGM );
 			}
 		}
 		#endregion Edit Button Methods
@@ -804,7 +804,7 @@ namespace ZENRERO.Revit.Views
 				newCGMs.ForEach( newCGM =>
 				{
 					//Write new CGM to Pipeline
-					var result = Pipeline.SetHouseComparisonGroupToPipeline( newCGM );
+					Pipeline.SetHouseComparisonGroupToPipeline( newCGM );
 					//Create new sub comparison groups and write to Pipeline
 					foreach (ComparisonGroupModel subCGM in selectedCGM.SubComparisonGroups)
 					{
@@ -1060,7 +1060,7 @@ namespace ZENRERO.Revit.Views
 
 			// A second write saves the rewritten condition and option set. The first write only
 			// produced the Id.
-			result = Pipeline.SetHouseComparisonGroupToPipeline( newCGM );
+			Pipeline.SetHouseComparisonGroupToPipeline( newCGM );
 
 			foreach (ComparisonGroupModel subCGM in cg.SubComparisonGroups)
 			{
@@ -1354,7 +1354,7 @@ namespace ZENRERO.Revit.Views
 					ComparisonGroupOptionModel newCGO = new ComparisonGroupOptionModel( selectedLCGM.OptSet ) { Id = 0, ParentCGM = selectedLCGM.Id };
 					selectedLCGM.Options.Add( newCGO );
 				}
-				var result = Pipeline.SetHouseComparisonGroupToPipeline( selectedLCGM );
+				Pipeline.SetHouseComparisonGroupToPipeline( selectedLCGM );
 			}
 			catch (Exception ex)
 			{
@@ -1786,7 +1786,7 @@ namespace ZENRERO.Revit.Views
 
 					//7. Write new CGM to Pipeline again.
 					//! This is difference due to the fact that at the time of the initial write we don't have the correct OptSet yet.
-					var assetResult = Pipeline.SetHouseComparisonGroupToPipeline( newCGM );
+					Pipeline.SetHouseComparisonGroupToPipeline( newCGM );
 
 					//8. Create new Sub Comparison group asset.
 					//9. Create new Sub COG asset.

@@ -429,10 +429,7 @@ namespace ZENRERO.Revit.Views
 
             foreach (BIMImportFileModel bifm in imports)
             {
-                SharedBIMImportPreview preview;
-                string importIdText = bifm.ImportFile.BIMImport.Id.ToString();
-
-                preview = Pipeline.GetBIMImportPreview(importIdText);
+                SharedBIMImportPreview preview = Pipeline.GetBIMImportPreview(bifm.ImportFile.BIMImport.Id.ToString());
 
                 if (preview.BIMImportPreviewMissingOptions.Count > 0 || preview.BIMImportPreviewMissingProducts.Count > 0)
                 {
@@ -1354,12 +1351,7 @@ namespace ZENRERO.Revit.Views
                 // the grid is cleared.
                 List<SharedBIMImportProduct> products = new List<SharedBIMImportProduct>();
 
-                // Contains = 1,
-                // DoesNotContain = 2,
-                // EqualTo = 3,
-                // NotEqualTo = 4
-
-                if (SelSearchOperator.Value == 1)
+                if (SelSearchOperator.Value == (int)SearchOperator.Contains)
                 {
                     // Contains
                     if (SelSearchField.FieldName == nameof(SharedBIMImportProduct.Name))
@@ -1400,7 +1392,7 @@ namespace ZENRERO.Revit.Views
                         products = query.ToList<SharedBIMImportProduct>();
                     }
                 }
-                else if (SelSearchOperator.Value == 2)
+                else if (SelSearchOperator.Value == (int)SearchOperator.DoesNotContain)
                 {
                     // DoesNotContain
                     if (SelSearchField.FieldName == nameof(SharedBIMImportProduct.Name))
@@ -1439,7 +1431,7 @@ namespace ZENRERO.Revit.Views
                         products = query.ToList<SharedBIMImportProduct>();
                     }
                 }
-                else if (SelSearchOperator.Value == 3)
+                else if (SelSearchOperator.Value == (int)SearchOperator.EqualTo)
                 {
                     // EqualTo
                     if (SelSearchField.FieldName == nameof(SharedBIMImportProduct.Name))
@@ -1478,7 +1470,7 @@ namespace ZENRERO.Revit.Views
                         products = query.ToList<SharedBIMImportProduct>();
                     }
                 }
-                else if (SelSearchOperator.Value == 4)
+                else if (SelSearchOperator.Value == (int)SearchOperator.NotEqualTo)
                 {
                     // NotEqualTo
                     if (SelSearchField.FieldName == nameof(SharedBIMImportProduct.Name))

@@ -86,8 +86,7 @@ namespace ZENRERO.Revit.Views
                 {
                     foreach (SharedBIMImportPreviewMissingOption option in preview.BIMImportPreviewMissingOptions)
                     {
-                        SharedBIMImportPreviewMissingOption tempOption = option;
-                        tempOptions.Add(tempOption);
+                        tempOptions.Add(option);
                     }
                 }
                 else
@@ -107,8 +106,7 @@ namespace ZENRERO.Revit.Views
                 {
                     foreach (SharedBIMImportPreviewMissingProduct product in preview.BIMImportPreviewMissingProducts)
                     {
-                        SharedBIMImportPreviewMissingProduct tempProduct = product;
-                        tempProducts.Add(tempProduct);
+                        tempProducts.Add(product);
                     }
                 }
                 else
@@ -246,7 +244,6 @@ namespace ZENRERO.Revit.Views
         {
             InitializeComponent();
 
-            BIMImportPreviews = new ObservableCollection<SharedBIMImportPreview>();
             BIMImportPreviews = _BIMImports;
 
             GetMissingItems();

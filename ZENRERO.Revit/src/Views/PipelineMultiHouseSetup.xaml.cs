@@ -138,7 +138,7 @@ public partial class PipelineMultiHouseSetup
         Logger.LogDebug("PipelineMultiHouseSetup.DeleteSelectedPipelineHouse");
         // Iterates SelPipelineHouses, not PipelineHouses, so removing from the grid does not
         // change the collection being enumerated.
-        foreach (var ship in SelPipelineHouses) PipelineHouses.Remove(ship);
+        foreach (var house in SelPipelineHouses) PipelineHouses.Remove(house);
     }
 
     private void DgPipelineHouses_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)

@@ -64,13 +64,13 @@ public partial class PipelineOptionSelect
     private void CheckBox_Checked(object sender, RoutedEventArgs e)
     {
         Logger.LogDebug("PipelineOptionSelect.CheckBox_Checked");
-        var assType = sender as FrameworkElement;
-        var pipe = assType.DataContext as PipelineStructuralOptionModel;
+        var checkBox = sender as FrameworkElement;
+        var checkedOption = checkBox.DataContext as PipelineStructuralOptionModel;
         // Matching is by name, so the selection is the checked row's own model whenever its name
         // is in Options.
         foreach (var opt in Options)
-            if (pipe.PipelineOpt.Name == opt.PipelineOpt.Name)
-                SelOptSel = pipe;
+            if (checkedOption.PipelineOpt.Name == opt.PipelineOpt.Name)
+                SelOptSel = checkedOption;
     }
 
     #region Ok

@@ -97,12 +97,8 @@ namespace ZENRERO.Revit.Views
         {
             Logger.LogDebug("Settings.ProcessRoomAbbreviation", null);
 
-            ObservableCollection<RoomAbbreviation> rooms;
-
             // Deserialize data from JSON
-            ObservableCollection<RoomAbbreviation> tempRooms = JsonHelpers.DeserializeObservableCollection<RoomAbbreviation>(filecontents);
-
-            rooms = tempRooms;
+            ObservableCollection<RoomAbbreviation> rooms = JsonHelpers.DeserializeObservableCollection<RoomAbbreviation>(filecontents);
 
             // Unlike parameter aliases, the empty check here runs before any row is created.
             if (!VerifyImport(rooms)) return;
@@ -217,7 +213,7 @@ namespace ZENRERO.Revit.Views
                     {
                         var quantityFormulas = JsonHelpers.DeserializeObservableCollection<Formula>(filecontents);
                         // Formulas are deduplicated by their Value text, not by any name.
-                        JsonHelpers.AddDistinctBy(quantityFormulas, Formulas, qf => qf.Value, quantityFormulas => quantityFormulas.Create());
+                        JsonHelpers.AddDistinctBy(quantityFormulas, Formulas, qf => qf.Value, quantityFormula => quantityFormula.Create());
                         RefreshFormulas();
                         break;
                     }

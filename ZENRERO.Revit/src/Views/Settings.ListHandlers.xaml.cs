@@ -141,12 +141,11 @@ namespace ZENRERO.Revit.Views
                     FileInfo lotspec = new FileInfo(CurrentModel.DirectoryName + "\\lotspec.xml");
                     if (lotspec.Exists) LotSpecIsChecked = true;
 
-                    // The filter collects room tags even though the variable is named for window
-                    // inserts. RDO becomes the default only when the model has more than one
-                    // placed room tag.
-                    ElementCategoryFilter windowInsertFilter = new ElementCategoryFilter(BuiltInCategory.OST_RoomTags);
+                    // The filter collects the placed room tags in the model. RDO becomes the
+                    // default only when the model has more than one placed room tag.
+                    ElementCategoryFilter roomTagFilter = new ElementCategoryFilter(BuiltInCategory.OST_RoomTags);
                     FilteredElementCollector collector = new FilteredElementCollector(doc);
-                    IList<Autodesk.Revit.DB.Element> tags = collector.WherePasses(windowInsertFilter).WhereElementIsNotElementType().ToElements();
+                    IList<Autodesk.Revit.DB.Element> tags = collector.WherePasses(roomTagFilter).WhereElementIsNotElementType().ToElements();
                     // tags.Count() > 1 means a model with exactly one room tag does not turn RDO
                     // on.
                     if (tags.Count() > 1) RDOIsChecked = true;
@@ -258,7 +257,6 @@ namespace ZENRERO.Revit.Views
             // GlobalRoundingValue is used as an index into RoundingUnit. Valid values are 0 to 3,
             // which give 1, .1, .01 and .001, so a stored 2 selects ".01". Any value outside 0 to
             // 3 throws at the indexer.
-            GlobalRoundingUnit = 0;
             GlobalRoundingUnit = Properties.Settings.Default.GlobalRoundingValue;
             RoundingUnit = new ObservableCollection<EnumModel>();
             RoundingUnit.Add(new EnumModel("1", 0));
@@ -363,9 +361,9 @@ namespace ZENRERO.Revit.Views
 
             // All three alias pickers start on the first alias category. If AliasCategories is
             // empty, this index throws.
-            SelPipelineCategory = (Component)AliasCategories[0];
-            SelTypeCategory = (Component)AliasCategories[0];
-            SelParameterCategory = (Component)AliasCategories[0];
+            SelPipelineCategory = AliasCategories[0];
+            SelTypeCategory = AliasCategories[0];
+            SelParameterCategory = AliasCategories[0];
         }
 
         #region Level Aliases
@@ -516,7 +514,7 @@ namespace ZENRERO.Revit.Views
                     // The other selected groups are still deleted.
                     if (conditionsCount > 0)
                     {
-                        MessageBoxResult msgresult = MessageBox.Show("( " + conditionsCount.ToString() + " ) Conditions with " + m.Name + " applied, unable to delete group.", "Attention", MessageBoxButton.OK, MessageBoxImage.Warning);
+                        MessageBox.Show("( " + conditionsCount.ToString() + " ) Conditions with " + m.Name + " applied, unable to delete group.", "Attention", MessageBoxButton.OK, MessageBoxImage.Warning);
                     }
                     else
                         m.Delete();
@@ -670,8 +668,7 @@ namespace ZENRERO.Revit.Views
             // Ranges are ordered numerically by StartValue. For example, 2, 10, 100 sort in that
             // order rather than as text. A StartValue that cannot be converted to a double throws.
             List<Business.Range> sortedPhases = ModelCollection.OrderBy(c => Convert.ToDouble(c.StartValue)).ToList();
-            ObservableCollection<Business.Range> newModelCollection = new ObservableCollection<Business.Range>(sortedPhases.ToList());
-            return newModelCollection;
+            return new ObservableCollection<Business.Range>(sortedPhases.ToList());
         }
         private void DgRanges_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
