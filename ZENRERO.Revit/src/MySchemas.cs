@@ -41,8 +41,7 @@ namespace ZENRERO.Revit
                 builder.AddSimpleField("PipelineAssetID", typeof(int));
                 builder.AddSimpleField("PipelineAssetCode", typeof(string));
                 builder.AddSimpleField("PipelineAssetName", typeof(string));
-                Schema schema = builder.Finish();
-                return schema;
+                return builder.Finish();
             }
         }
 
@@ -65,8 +64,7 @@ namespace ZENRERO.Revit
                 builder.AddSimpleField("PipelineAssetCode", typeof(string));
                 builder.AddSimpleField("PipelineAssetName", typeof(string));
                 builder.AddSimpleField("LotSpecOptSetCode", typeof(string));
-                Schema schema = builder.Finish();
-                return schema;
+                return builder.Finish();
             }
         }
 
@@ -89,8 +87,7 @@ namespace ZENRERO.Revit
                 // schema.
                 FieldBuilder arrayField = builder.AddArrayField("PipelineMultiHouses", typeof(Entity));
                 arrayField.SetSubSchemaGUID(new Guid("{8e5f541f-36ec-4e29-941a-75fcd311b510}"));
-                Schema schema = builder.Finish();
-                return schema;
+                return builder.Finish();
             }
         }
 
@@ -112,8 +109,7 @@ namespace ZENRERO.Revit
                 // Refers to the option method schema by GUID only, so that schema must exist or be
                 // built before elements are stored.
                 arrayField.SetSubSchemaGUID(new Guid("{1181a664-a0e0-4281-80ed-0bb8f2fd2fb8}"));
-                Schema schema = builder.Finish();
-                return schema;
+                return builder.Finish();
             }
         }
 
@@ -133,8 +129,7 @@ namespace ZENRERO.Revit
                 builder.SetSchemaName("ProjectOptionMethod");
                 builder.AddSimpleField("OptionMethodName", typeof(string));
                 builder.AddSimpleField(IsCheckedSimpleField, typeof(bool));
-                Schema schema = builder.Finish();
-                return schema;
+                return builder.Finish();
             }
         }
         
@@ -155,8 +150,7 @@ namespace ZENRERO.Revit
                 builder.SetSchemaName("FileGenerationTypes");
                 FieldBuilder arrayField = builder.AddArrayField("FileTypes", typeof(Entity));
                 arrayField.SetSubSchemaGUID(new Guid("{9fde44b0-ecbf-4506-8cec-88c6342661ed}"));
-                Schema schema = builder.Finish();
-                return schema;
+                return builder.Finish();
             }
         }
 
@@ -176,8 +170,7 @@ namespace ZENRERO.Revit
                 builder.SetSchemaName("FileType");
                 builder.AddSimpleField("FileType", typeof(string));
                 builder.AddSimpleField(IsCheckedSimpleField, typeof(bool));
-                Schema schema = builder.Finish();
-                return schema;
+                return builder.Finish();
             }
         }
 
@@ -198,8 +191,7 @@ namespace ZENRERO.Revit
                 builder.SetSchemaName("FileNameGenerationTypes");
                 FieldBuilder arrayField = builder.AddArrayField(FileNamingTypesFieldName, typeof(Entity));
                 arrayField.SetSubSchemaGUID(new Guid("{3C2928DB-CD64-473B-96E3-5D3308C56857}"));
-                Schema schema = builder.Finish();
-                return schema;
+                return builder.Finish();
             }
         }
 
@@ -222,8 +214,7 @@ namespace ZENRERO.Revit
                 // Same text as the IsChecked constant, so entities read with that constant still
                 // match.
                 builder.AddSimpleField("IsChecked", typeof(bool));
-                Schema schema = builder.Finish();
-                return schema;
+                return builder.Finish();
             }
         }
 
@@ -250,8 +241,7 @@ namespace ZENRERO.Revit
                 builder.AddSimpleField("ComparisonGroupLSOptSetCode", typeof(string));
                 builder.AddSimpleField("ComparisonGroupLevelNumber", typeof(int));
 
-                Schema schema = builder.Finish();
-                return schema;
+                return builder.Finish();
             }
         }
 
@@ -271,8 +261,7 @@ namespace ZENRERO.Revit
                 builder.SetSchemaName("ComparisonGroups");
                 FieldBuilder arrayField = builder.AddArrayField("ComparisonGroups", typeof(Entity));
                 arrayField.SetSubSchemaGUID(new Guid("{4afe7128-3737-4c8b-b6c9-2dc088b71e7f}"));
-                Schema schema = builder.Finish();
-                return schema;
+                return builder.Finish();
             }
         }
     }

@@ -400,7 +400,7 @@ namespace ZENRERO.Revit.Business
             string tempConditionGroupAssignment = "";
 
             //Sort Condition Group
-            var SortedCG = ConditionGroups.Cast<ConditionGroup>().OrderBy(cg => cg.Name);
+            var SortedCG = ConditionGroups.OrderBy(cg => cg.Name);
             ObservableCollection<ConditionGroup> SortedConditionGroups = new ObservableCollection<ConditionGroup>(SortedCG.ToList());
 
             foreach (var cg in SortedConditionGroups)
@@ -441,8 +441,7 @@ namespace ZENRERO.Revit.Business
             // an empty name, so the list is never empty after loading.
             if (_conditiongroups.Count == 0)
             {
-                ConditionGroup cg = new ConditionGroup();
-                _conditiongroups.Add(cg);
+                _conditiongroups.Add(new ConditionGroup());
             }
             //Update ConditionGroupAssignment
             this.UpdateConditionGroupAssignment();

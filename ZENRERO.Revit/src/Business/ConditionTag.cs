@@ -70,7 +70,6 @@ namespace ZENRERO.Revit.Business
 
         public ConditionTag()
         {
-            _params = new ObservableCollection<ConditionTagParam>();
         }
 
         public ConditionTag(ConditionTag ct)

@@ -143,7 +143,7 @@ namespace ZENRERO.Revit.DataAccess
                 string sql = "INSERT INTO " + QuoteIdentifier("Collection_" + TypeId) + " (";
                 for (int i = 1; i < dt.Columns.Count; i++)
                 {
-                    sql = sql + QuoteIdentifier(dt.Columns[i].ColumnName.ToString()) + ",";
+                    sql = sql + QuoteIdentifier(dt.Columns[i].ColumnName) + ",";
                 }
                 sql = sql.TrimEnd(',');
                 sql = sql + ") VALUES(";
@@ -152,10 +152,10 @@ namespace ZENRERO.Revit.DataAccess
                 foreach (DataRow dr in dt.Rows)
                 {
                     int j = 0;
-                    foreach (object i in dr.ItemArray)
+                    foreach (object value in dr.ItemArray)
                     {
                         if (j != 0)
-                            sql = sql + "'" + i?.ToString()?.Replace("'", "''") + "',";
+                            sql = sql + "'" + value?.ToString()?.Replace("'", "''") + "',";
                         j++;
                     }
                 }

@@ -130,7 +130,7 @@ namespace ZENRERO.Revit.DataAccess
             catch (Exception exc)
             {
                 Logger.LogWarning(exc);
-                return new Tuple<string, Exception>("", null).Item1;
+                return "";
             }
         }
 
@@ -146,7 +146,7 @@ namespace ZENRERO.Revit.DataAccess
             catch (Exception exc)
             {
                 Logger.LogWarning(exc);
-                return new Tuple<string, Exception>("", null).Item1;
+                return "";
             }
         }
 

@@ -37,9 +37,7 @@ namespace ZENRERO.Revit.DataAccess
             {
                 string sql = "SELECT * FROM ConditionFormulas WHERE ConditionFormulas_Id = " + Id.ToString();
 
-                DataTable result = EasyData.FillTable(sql);
-
-                return result;
+                return EasyData.FillTable(sql);
             }
             catch (Exception exc)
             {

@@ -80,7 +80,7 @@ namespace ZENRERO.Revit.DataAccess
             {
                 Logger.LogWarning(exc);
                 // The catch path returns 0.
-                return new DataTable().Rows.Count;
+                return 0;
             }
         }
 

@@ -32,8 +32,7 @@ namespace ZENRERO.Revit.DataAccess;
       try
       {
         string SQL = "SELECT * FROM ConditionTagParams WHERE ConditionTags_Id = " + ConditionTags_Id.ToString();
-        DataTable dataTable = EasyData.FillTable(SQL);
-        return dataTable;
+        return EasyData.FillTable(SQL);
       }
       catch (Exception ex)
       {

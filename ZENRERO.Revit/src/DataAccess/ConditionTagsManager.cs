@@ -32,8 +32,7 @@ namespace ZENRERO.Revit.DataAccess;
       try
       {
         string SQL = "SELECT * FROM ConditionTags WHERE ConditionTags_Id = " + Id.ToString();
-        DataTable dataTable = EasyData.FillTable(SQL);
-        return dataTable;
+        return EasyData.FillTable(SQL);
       }
       catch (Exception ex)
       {
@@ -102,7 +101,7 @@ namespace ZENRERO.Revit.DataAccess;
       {
         foreach (DataRow row in ConditionTagParamsManager.GetTagParamsByTagId(Id).Rows)
         {
-          int returnValue = ConditionTagParamsManager.DeleteTagParam(Convert.ToInt32(row["ConditionTagParams_Id"]));
+          ConditionTagParamsManager.DeleteTagParam(Convert.ToInt32(row["ConditionTagParams_Id"]));
         }
         return EasyData.Delete("DELETE FROM ConditionTags WHERE ConditionTags_Id = " + Id.ToString());
       }

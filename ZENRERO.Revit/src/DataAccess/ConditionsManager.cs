@@ -149,8 +149,7 @@ internal class ConditionsManager
     try
     {
       string SQL = "SELECT * FROM Conditions INNER JOIN Components ON Conditions.Components_Id = Components.Components_Id WHERE Conditions.Conditions_Active = '1' ORDER BY Components.Components_Type, Conditions_Id;";
-      DataTable dataTable = EasyData.FillTable(SQL);
-      return dataTable;
+      return EasyData.FillTable(SQL);
     }
     catch (Exception ex)
     {
@@ -174,33 +173,29 @@ internal class ConditionsManager
     LL_Conditions ConditionsHead = null;
     try
     {
-      foreach (DataRow dataRow in dtConditions.AsEnumerable().Cast<DataRow>().Where<DataRow>(dr => Convert.ToString(dr["Components_Type"]) == type).OrderBy<DataRow, int>(dr => Convert.ToInt32(dr["Conditions_Id"])))
+      foreach (DataRow dataRow in dtConditions.AsEnumerable().Where<DataRow>(dr => Convert.ToString(dr["Components_Type"]) == type).OrderBy<DataRow, int>(dr => Convert.ToInt32(dr["Conditions_Id"])))
       {
-        ObservableCollection<ConditionGroup> conditionGroups1 = new ObservableCollection<ConditionGroup>(ConditionGroupsManager.GetAssignedConditionGroupsByConditionId(Convert.ToInt32(dataRow["Conditions_Id"])));
+        ObservableCollection<ConditionGroup> assignedGroups = new ObservableCollection<ConditionGroup>(ConditionGroupsManager.GetAssignedConditionGroupsByConditionId(Convert.ToInt32(dataRow["Conditions_Id"])));
         // A condition with no assigned groups gets a default group, so it can still match the
         // default group added to the full list below.
-        if (conditionGroups1.Count == 0)
+        if (assignedGroups.Count == 0)
         {
-          ConditionGroup conditionGroup1 = new ConditionGroup();
-          conditionGroups1.Add(conditionGroup1);
+          assignedGroups.Add(new ConditionGroup());
         }
         // When no filter is passed, the full group list is loaded once, on the first matching row,
         // and reused for later rows. It includes a default group so ungrouped conditions pass.
         if (conditionGroups == null)
         {
           conditionGroups = new List<ConditionGroup>();
-          foreach (DataRow dataRow1 in ConditionGroupsManager.GetAll().Rows)
+          foreach (DataRow groupRow in ConditionGroupsManager.GetAll().Rows)
           {
-            ConditionGroup conditionGroup2 = new ConditionGroup(dataRow1);
-            conditionGroups.Add(conditionGroup2);
+            conditionGroups.Add(new ConditionGroup(groupRow));
           }
-          ConditionGroup conditionGroup3 = new ConditionGroup();
-          conditionGroups.Add(conditionGroup3);
+          conditionGroups.Add(new ConditionGroup());
         }
-        foreach (ConditionGroup conditionGroup4 in conditionGroups1)
+        foreach (ConditionGroup cg in assignedGroups)
         {
-          ConditionGroup cg = conditionGroup4;
-          if (conditionGroups.Cast<ConditionGroup>().Where<ConditionGroup>(tmpCG => tmpCG.Id == cg.Id).Count<ConditionGroup>() > 0)
+          if (conditionGroups.Where<ConditionGroup>(tmpCG => tmpCG.Id == cg.Id).Count<ConditionGroup>() > 0)
           {
             if (ConditionsHead != null)
             {

@@ -83,9 +83,7 @@ public static class LevelAliasManager
     Logger.LogDebug(nameof (LevelAliasManager)+"."+nameof(ReplaceSingleQuote));
     try
     {
-      string strValue = value;
-            string str = strValue.Replace("'", "''");
-      return str;
+      return value.Replace("'", "''");
     }
     catch (Exception ex)
     {

@@ -31,8 +31,7 @@ public static class ParameterAliasManager
     try
     {
       string SQL = "SELECT * FROM ParameterAlias WHERE Components_Id = " + compId.ToString();
-      DataTable dataTable = EasyData.FillTable(SQL);
-      return dataTable;
+      return EasyData.FillTable(SQL);
     }
     catch (Exception ex)
     {
@@ -52,8 +51,7 @@ public static class ParameterAliasManager
     {
       int compId = ZENRERO.Revit.DataAccess.ComponentsManager.GetComponentId(compName);
       string SQL = "SELECT * FROM ParameterAlias WHERE Components_Id = " + compId.ToString();
-      DataTable dataTable = EasyData.FillTable(SQL);
-      return dataTable;
+      return EasyData.FillTable(SQL);
     }
     catch (Exception ex)
     {
@@ -143,9 +141,7 @@ public static class ParameterAliasManager
     Logger.LogDebug(nameof (ParameterAliasManager)+"."+nameof(ReplaceSingleQuote));
     try
     {
-      string strValue = value;
-            string str = strValue.Replace("'", "''");
-      return str;
+      return value.Replace("'", "''");
     }
     catch (Exception ex)
     {

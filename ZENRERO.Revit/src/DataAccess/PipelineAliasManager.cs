@@ -25,9 +25,7 @@ namespace ZENRERO.Revit.DataAccess
             {
                 // An empty table is returned when the query throws, so callers see an empty list
                 // rather than an exception.
-                System.Data.DataTable dt = EasyData.FillTable("SELECT * FROM PipelineAlias");
-
-                return dt;
+                return EasyData.FillTable("SELECT * FROM PipelineAlias");
             }
             catch (Exception ex)
             {
@@ -51,9 +49,7 @@ namespace ZENRERO.Revit.DataAccess
                 // compId of 0 usually matches no rows.
                 string q = "SELECT * FROM PipelineAlias " +
                     "WHERE Components_Id = " + Convert.ToString(compId);
-                System.Data.DataTable componentNames = EasyData.FillTable(q);
-
-                return componentNames;
+                return EasyData.FillTable(q);
             }
             catch (Exception ex)
             {
@@ -77,9 +73,7 @@ namespace ZENRERO.Revit.DataAccess
                 int compId = ComponentsManager.GetComponentId(compName);
                 string q = "SELECT * FROM PipelineAlias " +
                     "WHERE Components_Id = " + Convert.ToString(compId);
-                System.Data.DataTable componentNames = EasyData.FillTable(q);
-
-                return componentNames;
+                return EasyData.FillTable(q);
             }
             catch (Exception ex)
             {
@@ -134,9 +128,7 @@ namespace ZENRERO.Revit.DataAccess
                 descAlias = ReplaceSingleQuote(descAlias);
                 // The component id is written inside quotes, so the database receives it as text,
                 // for example '12', and relies on type affinity to store it as a number.
-                Int32 ct = EasyData.Insert("INSERT INTO PipelineAlias (Components_Id, PipelineAlias_Type, PipelineAlias_Alias, PipelineAlias_DescriptionAlias) VALUES ('" + Convert.ToString(compId) + "', '" + type + "', '" + alias + "', '" + descAlias + "')");
-
-                return ct;
+                return EasyData.Insert("INSERT INTO PipelineAlias (Components_Id, PipelineAlias_Type, PipelineAlias_Alias, PipelineAlias_DescriptionAlias) VALUES ('" + Convert.ToString(compId) + "', '" + type + "', '" + alias + "', '" + descAlias + "')");
             }
 
             catch (Exception ex)
@@ -170,9 +162,7 @@ namespace ZENRERO.Revit.DataAccess
                     "PipelineAlias_DescriptionAlias = '" + descAlias + "' " +
                     "WHERE PipelineAlias_Id = " + Convert.ToString(id);
 
-                Int32 ct = EasyData.Update(query);
-
-                return ct;
+                return EasyData.Update(query);
             }
             catch (Exception ex)
             {
@@ -194,9 +184,7 @@ namespace ZENRERO.Revit.DataAccess
                 // returned on an exception.
                 string query = "DELETE FROM PipelineAlias WHERE PipelineAlias_Id = " + Convert.ToString(id);
 
-                Int32 ct = EasyData.Delete(query);
-
-                return ct;
+                return EasyData.Delete(query);
             }
             catch (Exception ex)
             {
@@ -215,11 +203,7 @@ namespace ZENRERO.Revit.DataAccess
             Logger.LogDebug("PipelineAliasManager.ReplaceSingleQuote");
             try
             {
-                string newValue = value;
-
-                newValue = newValue.Replace("'", "''");
-
-                return newValue;
+                return value.Replace("'", "''");
             }
             catch (Exception ex)
             {

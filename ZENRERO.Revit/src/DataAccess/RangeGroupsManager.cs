@@ -19,9 +19,7 @@ namespace ZENRERO.Revit.DataAccess
 
             try
             {
-                DataTable table = EasyData.FillTable("SELECT * FROM RangeGroups");
-
-                return table;
+                return EasyData.FillTable("SELECT * FROM RangeGroups");
             }
             catch (Exception ex)
             {
@@ -71,9 +69,7 @@ namespace ZENRERO.Revit.DataAccess
                 // When a condition maps to several groups, the value returned depends on which row
                 // FillInteger reads. When there is no mapping, the result is 0, and 0 is also
                 // returned on failure.
-                int RangeGroup = EasyData.FillInteger(query);
-
-                return RangeGroup;
+                return EasyData.FillInteger(query);
             }
             catch (Exception ex)
             {
@@ -102,8 +98,7 @@ namespace ZENRERO.Revit.DataAccess
             catch (Exception ex)
             {
                 Logger.LogWarning(ex);
-                // This always evaluates to 0, because a new DataTable has no rows.
-                return new DataTable().Rows.Count;
+                return 0;
             }
         }
 
@@ -214,7 +209,7 @@ namespace ZENRERO.Revit.DataAccess
                 // Delete Ranges
                 foreach (DataRow row in RangesManager.GetRangesByRangeGroupId(Id).Rows)
                 {
-                    int res = RangesManager.DeleteRange(Convert.ToInt32(row["Ranges_Id"]));
+                    RangesManager.DeleteRange(Convert.ToInt32(row["Ranges_Id"]));
                 }
 
                 // delete the RangeGroup

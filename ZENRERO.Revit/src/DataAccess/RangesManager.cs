@@ -19,9 +19,7 @@ namespace ZENRERO.Revit.DataAccess
 
             try
             {
-                DataTable table = EasyData.FillTable("SELECT * FROM Ranges");
-
-                return table;
+                return EasyData.FillTable("SELECT * FROM Ranges");
             }
             catch (Exception ex)
             {
@@ -42,9 +40,7 @@ namespace ZENRERO.Revit.DataAccess
             try
             {
                 string query = "SELECT * FROM Ranges WHERE RangeGroups_Id = " + Convert.ToString(RangeGroups_Id);
-                DataTable table = EasyData.FillTable(query);
-
-                return table;
+                return EasyData.FillTable(query);
             }
             catch (Exception ex)
             {

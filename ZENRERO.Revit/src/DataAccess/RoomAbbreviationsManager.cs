@@ -22,9 +22,7 @@ namespace ZENRERO.Revit.DataAccess
             Logger.LogDebug("RoomAbbreviationsManager.GetAll");
             try
             {
-                System.Data.DataTable dt = EasyData.FillTable("SELECT * FROM RoomAbbreviations");
-
-                return dt;
+                return EasyData.FillTable("SELECT * FROM RoomAbbreviations");
             }
             catch (Exception ex)
             {
@@ -46,9 +44,7 @@ namespace ZENRERO.Revit.DataAccess
                 // row matches.
                 string q = "SELECT * FROM RoomAbbreviations " +
                     "WHERE RoomAbbreviations_Id = " + Convert.ToString(RAId);
-                System.Data.DataTable RoomAbbreviations = EasyData.FillTable(q);
-
-                return RoomAbbreviations;
+                return EasyData.FillTable(q);
             }
             catch (Exception ex)
             {
@@ -71,9 +67,7 @@ namespace ZENRERO.Revit.DataAccess
                 // differences are handled only as the database's comparison rules allow.
                 string q = "SELECT * FROM RoomAbbreviations " +
                     "WHERE RoomAbbreviations_Name = '" + ReplaceSingleQuote(name) + "'";
-                System.Data.DataTable RoomAbbreviations = EasyData.FillTable(q);
-
-                return RoomAbbreviations;
+                return EasyData.FillTable(q);
             }
             catch (Exception ex)
             {
@@ -95,9 +89,7 @@ namespace ZENRERO.Revit.DataAccess
                 // Several rooms can share one abbreviation, so more than one row can come back.
                 string q = "SELECT * FROM RoomAbbreviations " +
                     "WHERE RoomAbbreviations_Abbreviation = '" + ReplaceSingleQuote(abbreviation) + "'";
-                System.Data.DataTable RoomAbbreviations = EasyData.FillTable(q);
-
-                return RoomAbbreviations;
+                return EasyData.FillTable(q);
             }
             catch (Exception ex)
             {
@@ -148,9 +140,7 @@ namespace ZENRERO.Revit.DataAccess
 
                 // Returns whatever Insert reports, per the doc comment 1 on success; 0 also comes
                 // back from the catch block.
-                Int32 ct = EasyData.Insert("INSERT INTO RoomAbbreviations (RoomAbbreviations_Name, RoomAbbreviations_Abbreviation) VALUES ('" + name + "', '" + abbreviation + "')");
-
-                return ct;
+                return EasyData.Insert("INSERT INTO RoomAbbreviations (RoomAbbreviations_Name, RoomAbbreviations_Abbreviation) VALUES ('" + name + "', '" + abbreviation + "')");
             }
 
             catch (Exception ex)
@@ -183,9 +173,7 @@ namespace ZENRERO.Revit.DataAccess
                     "RoomAbbreviations_Abbreviation = '" + abbreviation + "' " +
                     "WHERE RoomAbbreviations_Id = " + Convert.ToString(id);
 
-                Int32 ct = EasyData.Update(query);
-
-                return ct;
+                return EasyData.Update(query);
             }
             catch (Exception ex)
             {
@@ -206,9 +194,7 @@ namespace ZENRERO.Revit.DataAccess
                 // No dependent rows are removed along with the room.
                 string query = "DELETE FROM RoomAbbreviations WHERE RoomAbbreviations_Id = " + Convert.ToString(id);
 
-                Int32 ct = EasyData.Delete(query);
-
-                return ct;
+                return EasyData.Delete(query);
             }
             catch (Exception ex)
             {
@@ -229,11 +215,7 @@ namespace ZENRERO.Revit.DataAccess
             Logger.LogDebug("RoomAbbreviationsManager.ReplaceSingleQuote");
             try
             {
-                string newValue = value;
-
-                newValue = newValue.Replace("'", "''");
-
-                return newValue;
+                return value.Replace("'", "''");
             }
             catch (Exception ex)
             {

@@ -23,9 +23,7 @@ namespace ZENRERO.Revit.DataAccess
             {
                 // The inner join drops aliases whose Components_Id has no matching component. Both
                 // tables have a Components_Id column, so the result holds that column twice.
-                DataTable dt = EasyData.FillTable("SELECT * FROM SwingAlias INNER JOIN Components ON SwingAlias.Components_Id = Components.Components_Id");
-
-                return dt;
+                return EasyData.FillTable("SELECT * FROM SwingAlias INNER JOIN Components ON SwingAlias.Components_Id = Components.Components_Id");
             }
             catch (Exception ex)
             {
@@ -46,9 +44,7 @@ namespace ZENRERO.Revit.DataAccess
             {
                 // The WHERE clause qualifies Components_Id with the table name, because the column
                 // is ambiguous after the join.
-                DataTable dt = EasyData.FillTable("SELECT * FROM SwingAlias INNER JOIN Components ON SwingAlias.Components_Id = Components.Components_Id WHERE SwingAlias.Components_Id = " + Convert.ToString(Components_Id));
-
-                return dt;
+                return EasyData.FillTable("SELECT * FROM SwingAlias INNER JOIN Components ON SwingAlias.Components_Id = Components.Components_Id WHERE SwingAlias.Components_Id = " + Convert.ToString(Components_Id));
             }
             catch (Exception ex)
             {
@@ -67,9 +63,7 @@ namespace ZENRERO.Revit.DataAccess
             try
             {
                 // This runs the same query as the parameterless GetAll.
-                DataTable names = EasyData.FillTable("SELECT * FROM SwingAlias INNER JOIN Components ON SwingAlias.Components_Id = Components.Components_Id");
-
-                return names;
+                return EasyData.FillTable("SELECT * FROM SwingAlias INNER JOIN Components ON SwingAlias.Components_Id = Components.Components_Id");
             }
             catch (Exception ex)
             {
@@ -96,7 +90,7 @@ namespace ZENRERO.Revit.DataAccess
                 Logger.LogWarning(ex);
                 // Returns an empty string on failure, so a failure looks the same as an empty
                 // stored name.
-                return Tuple.Create("", (Exception)(null)).Item1;
+                return "";
             }
         }
 
@@ -117,7 +111,7 @@ namespace ZENRERO.Revit.DataAccess
             catch (Exception ex)
             {
                 Logger.LogWarning(ex);
-                return Tuple.Create("", (Exception)(null)).Item1;
+                return "";
             }
         }
 
@@ -137,7 +131,7 @@ namespace ZENRERO.Revit.DataAccess
             catch (Exception ex)
             {
                 Logger.LogWarning(ex);
-                return Tuple.Create("", (Exception)(null)).Item1;
+                return "";
             }
         }
 
@@ -156,9 +150,7 @@ namespace ZENRERO.Revit.DataAccess
             {
                 // Components_Id is written unquoted here, unlike the pipeline and type alias
                 // inserts. The three text fields are escaped with ReplaceApos.
-                Int32 ct = EasyData.Insert("INSERT INTO SwingAlias (Components_Id, Name, L, R) VALUES (" + Convert.ToString(Components_Id) + ", '" + Formatting.ReplaceApos(swing) + "', '" + Formatting.ReplaceApos(l) + "', '" + Formatting.ReplaceApos(r) + "')");
-
-                return ct;
+                return EasyData.Insert("INSERT INTO SwingAlias (Components_Id, Name, L, R) VALUES (" + Convert.ToString(Components_Id) + ", '" + Formatting.ReplaceApos(swing) + "', '" + Formatting.ReplaceApos(l) + "', '" + Formatting.ReplaceApos(r) + "')");
             }
             catch (Exception ex)
             {
@@ -178,9 +170,7 @@ namespace ZENRERO.Revit.DataAccess
             {
                 string query = "DELETE FROM SwingAlias WHERE SwingAlias_Id = " + Convert.ToString(SwingAlias_Id);
 
-                Int32 ct = EasyData.Delete(query);
-
-                return ct;
+                return EasyData.Delete(query);
             }
             catch (Exception ex)
             {
@@ -200,9 +190,7 @@ namespace ZENRERO.Revit.DataAccess
             {
                 string query = "UPDATE SwingAlias SET Components_Id = " + Convert.ToString(Components_Id) + ", Name = '" + Formatting.ReplaceApos(swing) + "', L = '" + Formatting.ReplaceApos(l) + "', R = '" + Formatting.ReplaceApos(r) + "' WHERE SwingAlias_Id = " + Convert.ToString(SwingAlias_Id);
 
-                Int32 ct = EasyData.Update(query);
-
-                return ct;
+                return EasyData.Update(query);
             }
             catch (Exception ex)
             {

@@ -22,9 +22,7 @@ namespace ZENRERO.Revit.DataAccess
             Logger.LogDebug("TypeAliasManager.GetAll");
             try
             {
-                System.Data.DataTable dt = EasyData.FillTable("SELECT * FROM TypeAlias");
-
-                return dt;
+                return EasyData.FillTable("SELECT * FROM TypeAlias");
             }
             catch (Exception ex)
             {
@@ -47,9 +45,7 @@ namespace ZENRERO.Revit.DataAccess
                 // The component id is an int, so it is concatenated into the SQL unquoted.
                 string q = "SELECT * FROM TypeAlias " +
                     "WHERE Components_Id = " + Convert.ToString(compId);
-                System.Data.DataTable componentNames = EasyData.FillTable(q);
-
-                return componentNames;
+                return EasyData.FillTable(q);
             }
             catch (Exception ex)
             {
@@ -73,9 +69,7 @@ namespace ZENRERO.Revit.DataAccess
                 int compId = ComponentsManager.GetComponentId(compName);
                 string q = "SELECT * FROM TypeAlias " +
                     "WHERE Components_Id = " + Convert.ToString(compId);
-                System.Data.DataTable componentNames = EasyData.FillTable(q);
-
-                return componentNames;
+                return EasyData.FillTable(q);
             }
             catch (Exception ex)
             {
@@ -127,9 +121,7 @@ namespace ZENRERO.Revit.DataAccess
                 alias = ReplaceSingleQuote(alias);
                 // The component id is quoted, so it reaches the database as a text literal, as in
                 // PipelineAliasManager.InsertAlias.
-                Int32 ct = EasyData.Insert("INSERT INTO TypeAlias (Components_Id, TypeAlias_SourceType, TypeAlias_Alias) VALUES ('" + Convert.ToString(compId) + "', '" + type + "', '" + alias + "')");
-
-                return ct;
+                return EasyData.Insert("INSERT INTO TypeAlias (Components_Id, TypeAlias_SourceType, TypeAlias_Alias) VALUES ('" + Convert.ToString(compId) + "', '" + type + "', '" + alias + "')");
             }
 
             catch (Exception ex)
@@ -159,9 +151,7 @@ namespace ZENRERO.Revit.DataAccess
                     "TypeAlias_Alias = '" + alias + "' " +
                     "WHERE TypeAlias_Id = " + Convert.ToString(id);
 
-                Int32 ct = EasyData.Update(query);
-
-                return ct;
+                return EasyData.Update(query);
             }
             catch (Exception ex)
             {
@@ -181,9 +171,7 @@ namespace ZENRERO.Revit.DataAccess
             {
                 string query = "DELETE FROM TypeAlias WHERE TypeAlias_Id = " + Convert.ToString(id);
 
-                Int32 ct = EasyData.Delete(query);
-
-                return ct;
+                return EasyData.Delete(query);
             }
             catch (Exception ex)
             {
@@ -201,11 +189,7 @@ namespace ZENRERO.Revit.DataAccess
             Logger.LogDebug("TypeAliasManager.ReplaceSingleQuote");
             try
             {
-                string newValue = value;
-
-                newValue = newValue.Replace("'", "''");
-
-                return newValue;
+                return value.Replace("'", "''");
             }
             catch (Exception ex)
             {

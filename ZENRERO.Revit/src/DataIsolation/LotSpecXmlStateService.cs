@@ -60,7 +60,7 @@ namespace ZENRERO.Revit.DataIsolation
         {
             Logger.LogDebug("LotSpecXmlStateService.SaveLotSpecXmlState");
             // Save the current state
-            LotSpecXmlState state = new LotSpecXmlState
+            return new LotSpecXmlState
             {
                 LotSpecXmlService = LotSpecXml.lotSpecXmlService!,
                 OptionLinkDao = LotSpecXml.optionLinkDao!,
@@ -71,8 +71,6 @@ namespace ZENRERO.Revit.DataIsolation
                 OptRuleDao = LotSpecXml.optRuleDao!,
                 OptPackageDao = LotSpecXml.optPackageDao!,
             };
-
-            return state;
         }
 
         public void InitializeSolveHistoryXmlDataAccess(string filePath)

@@ -114,7 +114,7 @@ namespace ZENRERO.Revit.DeltaComparison
             {
                 // Exact-count match. Example: counts 2, 2 and 3 select the two sets of 2, once the
                 // loop has stepped up from 1.
-                qBaseOptSets = OptSets.Cast<OptSet>().Where(os => os.OptSels.Count() == baseOptSetOptCount).ToList();
+                qBaseOptSets = OptSets.Where(os => os.OptSels.Count() == baseOptSetOptCount).ToList();
                 if (qBaseOptSets.Count > 0)
                 {
                     attemptFindBaseOptSets = false;
@@ -615,14 +615,14 @@ namespace ZENRERO.Revit.DeltaComparison
             {
                 // Groups that share an OptionName compare the same option under different bases.
                 // Only these need a condition telling them apart.
-                var qDupLCGM = from tempLCGM in CompGroups.Cast<LocalComparisonGroupModel>()
+                var qDupLCGM = from tempLCGM in CompGroups
                                where tempLCGM.OptionName == lcgm.OptionName
                                select tempLCGM;
                 if (qDupLCGM.Count() > 1)
                 {
                     foreach (OptSet eos in qBaseOptSets)
                     {
-                        var qCondition = from optsel in lcgm.OptSet.OptSels.Cast<OptSel>()
+                        var qCondition = from optsel in lcgm.OptSet.OptSels
                                          where eos.OptSels[0].Code == optsel.Code
                                          select optsel;
                         if (qCondition.ToList().Count > 0)
@@ -725,14 +725,14 @@ namespace ZENRERO.Revit.DeltaComparison
             {
                 // This is the same duplicate-name rule as SetConditionFlags, but nothing is
                 // flagged for review.
-                var qDupLCGM = from tempLCGM in CompGroups.Cast<LocalComparisonGroupModel>()
+                var qDupLCGM = from tempLCGM in CompGroups
                                where tempLCGM.OptionName == lcgm.OptionName
                                select tempLCGM;
                 if (qDupLCGM.Count() > 1)
                 {
                     foreach (OptSet eos in qBaseOptSets)
                     {
-                        var qCondition = from optsel in lcgm.OptSet.OptSels.Cast<OptSel>()
+                        var qCondition = from optsel in lcgm.OptSet.OptSels
                                          where eos.OptSels[0].Code == optsel.Code
                                          select optsel;
                         if (qCondition.ToList().Count > 0)
@@ -842,8 +842,7 @@ namespace ZENRERO.Revit.DeltaComparison
 
             if (!newLCGM.IsOptionUserAttention)
             {
-                string newGuid = System.Guid.NewGuid().ToString();
-                newLCGM.Id = newGuid;
+                newLCGM.Id = System.Guid.NewGuid().ToString();
                 newLCGM.IsChecked = true;
             }
 
@@ -927,8 +926,7 @@ namespace ZENRERO.Revit.DeltaComparison
 
             if (!newLCGM.IsOptionUserAttention)
             {
-                string newGuid = System.Guid.NewGuid().ToString();
-                newLCGM.Id = newGuid;
+                newLCGM.Id = System.Guid.NewGuid().ToString();
                 newLCGM.IsChecked = true;
             }
 
@@ -1020,8 +1018,7 @@ namespace ZENRERO.Revit.DeltaComparison
 
             // Base groups always get an Id and are always checked, because their option comes
             // straight from baseOpt.
-            string newGuid = System.Guid.NewGuid().ToString();
-            newLCGM.Id = newGuid;
+            newLCGM.Id = System.Guid.NewGuid().ToString();
             newLCGM.IsChecked = true;
 
             baseOptSet.IsSelected = true;
@@ -1105,8 +1102,7 @@ namespace ZENRERO.Revit.DeltaComparison
             newLCGM.OptionsId = newLCGM.Option.Id.ToString();
             newLCGM.IsChecked = false;
             newLCGM.OptionName = baseOpt.Code;
-            string newGuid = System.Guid.NewGuid().ToString();
-            newLCGM.Id = newGuid;
+            newLCGM.Id = System.Guid.NewGuid().ToString();
             newLCGM.IsChecked = true;
             return newLCGM;
         }

@@ -33,22 +33,19 @@ public class ComparisonExportServices
         // Keeps only the newest import of each option set whose products include at least one
         // RecheckRequired product. Imports whose product lookup left WrappedProducts null are
         // dropped.
-        var recheckRequiredBimImports = latestModels
+        return latestModels
             .Where(import => import.WrappedProducts != null && import.WrappedProducts.Exists(product => product.Status == ReviewStatus.RecheckRequired)).ToList();
-
-        return recheckRequiredBimImports;
     }
 
     public string GetFullNameOfComparisonExportFile(BIMImportFileModel bifm, bool useOptSetCode, bool useOptSetName, string? path)
     {
         Logger.LogDebug("ComparisonExportServices.GetFullNameOfComparisonExportFile");
-        string fileName = string.Empty;
         // Only the first config names the file, matching the grouping in
         // GetRecheckRequiredBIMImports.
         string? oset_code = bifm.ImportFile.BIMImport.Configs[0].Code;
         string? oset_name = bifm.ImportFile.BIMImport.Configs[0].Name;
         string subfileName = GetFileNameBasedOnFileNamingOption(oset_code, oset_name, useOptSetCode, useOptSetName);
-        fileName = subfileName + " - Processed.xlsx";
+        string fileName = subfileName + " - Processed.xlsx";
         return GetFullNameOfComparisonExportFile(path, fileName, subfileName);
     }
 
@@ -58,7 +55,7 @@ public class ComparisonExportServices
     public string GetFileNameBasedOnFileNamingOption(string optSetCode, string optSetName, bool useOptSetCode, bool useOptSetName)
     {
         Logger.LogDebug("ComparisonExportServices.GetFileNameBasedOnFileNamingOption");
-        string fileName = string.Empty;
+        string fileName;
         // With neither option set, this falls back to the code, so the name is never built from
         // nothing when a code exists. When both are set, a null code or name shows as an empty
         // side of the hyphen.

@@ -39,7 +39,6 @@ namespace ZENRERO.Revit.External_Event_Handlers
 
             try
             {
-                UIApplication revitapp = app.ActiveUIDocument.Application;
                 UIDocument uidoc = app.ActiveUIDocument;
                 Document doc = uidoc.Document;
 
@@ -248,8 +247,8 @@ namespace ZENRERO.Revit.External_Event_Handlers
             // stored and compared in the database.
             BuiltInCategory bic = (BuiltInCategory)cat.Id.Value();
 
-            IEnumerable<Business.Component> existingCatsMatched = ExistingCats.Cast<Business.Component>().Where(cmp => cmp.BuiltInCategory == bic.ToString());
-            IEnumerable<Business.Component> missingCatsMatched = MissingCats.Cast<Business.Component>().Where(cmp => cmp.BuiltInCategory == bic.ToString());
+            IEnumerable<Business.Component> existingCatsMatched = ExistingCats.Where(cmp => cmp.BuiltInCategory == bic.ToString());
+            IEnumerable<Business.Component> missingCatsMatched = MissingCats.Where(cmp => cmp.BuiltInCategory == bic.ToString());
             // Skips a category already stored, or already queued by an earlier category or
             // subcategory, so each BuiltInCategory name appears at most once.
             if (existingCatsMatched.Count() < 1 && missingCatsMatched.Count() < 1)
@@ -352,7 +351,7 @@ namespace ZENRERO.Revit.External_Event_Handlers
                     // Each matching condition is pushed on the front of the chain, so the last
                     // condition found becomes the head. For conditions A then B, the chain is B ->
                     // A.
-                    IEnumerable<Business.Condition> categoryCnds = this.vConditionBrowser.Conditions.Cast<Business.Condition>().Where(cnd => cnd.Component == cmp);
+                    IEnumerable<Business.Condition> categoryCnds = this.vConditionBrowser.Conditions.Where(cnd => cnd.Component == cmp);
                     foreach (Business.Condition cd in categoryCnds.ToList())
                     {
                         if (llcds != null)
@@ -438,7 +437,7 @@ namespace ZENRERO.Revit.External_Event_Handlers
                 // Products with no matching condition are skipped. A condition appears once in the
                 // list however many selected elements it matched.
                 if (prd.ProductCondition == null) { continue; }
-                List<Business.Condition> cnds = conditions.Cast<Business.Condition>().Where(tmpCnd => tmpCnd.Id == prd.ProductCondition.Id).ToList();
+                List<Business.Condition> cnds = conditions.Where(tmpCnd => tmpCnd.Id == prd.ProductCondition.Id).ToList();
                 if (cnds.Count < 1)
                 {
                     // Gives the condition its component from the active-conditions row with the
@@ -457,7 +456,7 @@ namespace ZENRERO.Revit.External_Event_Handlers
             }
             // Sorted by category name, then by condition value, so conditions of the same category
             // stay together.
-            IOrderedEnumerable<Business.Condition> srtConditions = conditions.Cast<Business.Condition>().OrderBy(cnd => cnd.Component.Name).ThenBy(cnd => cnd.Value);
+            IOrderedEnumerable<Business.Condition> srtConditions = conditions.OrderBy(cnd => cnd.Component.Name).ThenBy(cnd => cnd.Value);
 
             this.vConditionBrowser.Conditions = new ObservableCollection<Business.Condition>(srtConditions.ToList());
             // Selecting the first condition in the grid drives the panel's follow-up refresh, when
@@ -517,8 +516,8 @@ namespace ZENRERO.Revit.External_Event_Handlers
             {
                 // The panel is hidden during the pick so the model can be clicked. It is shown
                 // again afterwards, even if it was hidden before.
-                bool vselcdIsOpen = dpane.IsShown();
-                if (vselcdIsOpen) dpane.Hide();
+                bool paneWasShown = dpane.IsShown();
+                if (paneWasShown) dpane.Hide();
                 Reference reference = null;
                 try
                 {
@@ -544,7 +543,7 @@ namespace ZENRERO.Revit.External_Event_Handlers
                 Business.Condition cnd = new Business.Condition();
                 // The new condition gets a category only when exactly one category is checked in
                 // the panel. Otherwise the edit dialog starts with none.
-                List<Business.Component> selCats = this.vConditionBrowser.Categories.Cast<Business.Component>().Where(tmpCat => tmpCat.IsChecked).ToList();
+                List<Business.Component> selCats = this.vConditionBrowser.Categories.Where(tmpCat => tmpCat.IsChecked).ToList();
                 if (selCats.Count == 1) cnd.Component = selCats[0];
                 OpenEditCondition(doc, cnd, slctdElem);
             }
@@ -565,8 +564,8 @@ namespace ZENRERO.Revit.External_Event_Handlers
             // Same panel id and the same hide/pick/show sequence as in AddNewCondition.
             DockablePaneId dpane_id = new DockablePaneId(Guid.Parse("{23170DBA-ED61-4192-81DD-37BF9F3B30CE}"));
             DockablePane dpane = uidoc.Application.GetDockablePane(dpane_id);
-            bool vselcdIsOpen = dpane.IsShown();
-            if (vselcdIsOpen) dpane.Hide();
+            bool paneWasShown = dpane.IsShown();
+            if (paneWasShown) dpane.Hide();
 
             Reference reference = null;
             try
@@ -682,7 +681,7 @@ namespace ZENRERO.Revit.External_Event_Handlers
                 {
                     // Group links are only added, never removed. A group already linked to the
                     // condition is skipped.
-                    IEnumerable<Business.ConditionGroup> lCgs = cgs.Cast<Business.ConditionGroup>().Where(tmpcg => tmpcg.Id == cg.Id);
+                    IEnumerable<Business.ConditionGroup> lCgs = cgs.Where(tmpcg => tmpcg.Id == cg.Id);
                     if (lCgs.Count() == 0)
                     {
                         DataAccess.ConditionGroupsManager.MapConditionToConditionGroup(editedCondition.Id, cg.Id);
@@ -776,7 +775,7 @@ namespace ZENRERO.Revit.External_Event_Handlers
                     var cgs = DataAccess.ConditionGroupsManager.GetAssignedConditionGroupsByConditionId(editedCondition.Id);
                     foreach (Business.ConditionGroup cg in editedCondition.ConditionGroups)
                     {
-                        IEnumerable<Business.ConditionGroup> lCgs = cgs.Cast<Business.ConditionGroup>().Where(tmpcg => tmpcg.Id == cg.Id);
+                        IEnumerable<Business.ConditionGroup> lCgs = cgs.Where(tmpcg => tmpcg.Id == cg.Id);
                         if (lCgs.Count() == 0)
                         {
                             DataAccess.ConditionGroupsManager.MapConditionToConditionGroup(editedCondition.Id, cg.Id);
@@ -831,7 +830,7 @@ namespace ZENRERO.Revit.External_Event_Handlers
             Dictionary<string,string> cats = new Dictionary<string, string>();
             foreach (Element e in el)
             {
-                IEnumerable<Business.Component> filteredCats = this.vConditionBrowser.Categories.Cast<Business.Component>().Where(component => e.Category != null).Where(component => e.Category.Name == component.Name);
+                IEnumerable<Business.Component> filteredCats = this.vConditionBrowser.Categories.Where(component => e.Category != null).Where(component => e.Category.Name == component.Name);
                 // The dictionary keeps each category name once, and only conditions whose category
                 // has at least one instance in the model are returned.
                 if (filteredCats.Count() > 0 && !(cats.ContainsKey(filteredCats.ToList()[0].Name)))
@@ -862,7 +861,7 @@ namespace ZENRERO.Revit.External_Event_Handlers
             FilteredElementCollector el = new FilteredElementCollector(doc).WhereElementIsNotElementType();
             foreach (Element e in el)
             {
-                IEnumerable<Business.Component> filteredCats = this.vConditionBrowser.Categories.Cast<Business.Component>().Where(component => e.Category != null).Where(component => e.Category.Name == component.Name);
+                IEnumerable<Business.Component> filteredCats = this.vConditionBrowser.Categories.Where(component => e.Category != null).Where(component => e.Category.Name == component.Name);
                 if (filteredCats.Count() > 0 && !(categories.Contains(filteredCats.ToList()[0])))
                 {
                     categories.Add(filteredCats.ToList()[0]);

@@ -53,7 +53,6 @@ namespace ZENRERO.Revit.External_Event_Handlers
                     return;
                 }
 
-                UIApplication uiapp = app.ActiveUIDocument.Application;
                 UIDocument uidoc = app.ActiveUIDocument;
                 Document doc = uidoc.Document;
 
@@ -268,7 +267,6 @@ namespace ZENRERO.Revit.External_Event_Handlers
             {
                 try
                 {
-                    DateTime timestamp = DateTime.Now;
                     DataTable data = BuildProductDataTable(model, vDeltaComparison);
 
                     DataSet dataSet = new DataSet("Comparison");
@@ -386,7 +384,7 @@ namespace ZENRERO.Revit.External_Event_Handlers
                 // evaluated both here and again inside ProcessComparisonGroups.
                 MarkNeededComparisonGroups();
                 var qNeeded =
-                            from lcgm in window.ComparisonGroups.Cast<LocalComparisonGroupModel>()
+                            from lcgm in window.ComparisonGroups
                             where lcgm.IsNeeded == true
                             select lcgm;
                 int countOfCompGroupsWithMismatchedMaterials = 0;
@@ -434,7 +432,6 @@ namespace ZENRERO.Revit.External_Event_Handlers
             }
             else
             {
-                ObservableCollection<BIMImportFileModel> DeltaImports = new ObservableCollection<BIMImportFileModel>();
                 // Level numbers are assumed to start at 1. Groups with LevelNum 0 or below are
                 // never processed.
                 for (int i = 1; i <= maxDepth; i++)
@@ -496,7 +493,7 @@ namespace ZENRERO.Revit.External_Event_Handlers
 
                 // Only Configs[0] is checked. GetPendingBimImports skips imports with no config
                 // row, so index 0 exists for every loaded import.
-                var pendingBIMImports = PendingImports.Cast<BIMImportFileModel>()
+                var pendingBIMImports = PendingImports
                     .Where(bifm => bifm.ImportFile.BIMImport.Configs[0].Code == lcgm.OptSet.Code).ToList();
 
                 if (pendingBIMImports.Count == 1)
@@ -520,9 +517,9 @@ namespace ZENRERO.Revit.External_Event_Handlers
                             // ImportDate is parsed with the current culture. A stored date in
                             // another format throws, and the exception ends the whole request in
                             // Execute's catch.
-                            DateTime one = DateTime.Parse(lcgm.PendingImport.ImportFile.ImportDate);
-                            DateTime two = DateTime.Parse(pendingBIMImports[i].ImportFile.ImportDate);
-                            int dateComparison = DateTime.Compare(one, two);
+                            DateTime currentDate = DateTime.Parse(lcgm.PendingImport.ImportFile.ImportDate);
+                            DateTime candidateDate = DateTime.Parse(pendingBIMImports[i].ImportFile.ImportDate);
+                            int dateComparison = DateTime.Compare(currentDate, candidateDate);
                             if (dateComparison < 0)
                             {
                                 lcgm.PendingImport = pendingBIMImports[i];
@@ -651,9 +648,9 @@ namespace ZENRERO.Revit.External_Event_Handlers
         }
 
         /// <summary>
-        /// Retrieves the local comparison groups from a GarbeRen Single Element Entity stored in the data schema of a document. 
+        /// Retrieves the local comparison groups from the Revit extensible-storage entity on Project Information of a document. 
         /// </summary>
-        /// <remarks>The method retrieves specific information from a GarbeRen Data schema, validates its existence, and processes the data to construct a list of <see cref="LocalComparisonGroupModel"/> objects. 
+        /// <remarks>The method retrieves specific information from the extensible-storage schema, validates its existence, and processes the data to construct a list of <see cref="LocalComparisonGroupModel"/> objects. 
         /// The caller must ensure that the provided lists are not null and contain valid data for the expected schema.</remarks>
         /// <param name="document"> The document object to query for the Single Element Entity and its associated comparison group data, i.e. Document.</param>
         /// <param name="options"> A collection of <see cref="LocalComparisonGroupOptionModel"/> objects representing the configuration options available to each comparison group. This parameter is required to properly initialize each local comparison group.</param>
@@ -701,8 +698,7 @@ namespace ZENRERO.Revit.External_Event_Handlers
                                 break;
                             }
                         }
-                        var tempLCGMOptions = options;
-                        lcgm.SetOptions(tempLCGMOptions);
+                        lcgm.SetOptions(options);
                         foreach (LocalComparisonGroupOptionModel lcgmo in lcgm.Options)
                         {
                             if (lcgmo.Code == lcgm.OptionName)
@@ -728,8 +724,7 @@ namespace ZENRERO.Revit.External_Event_Handlers
             ComparisonExportServices comparisonExportServices = new ComparisonExportServices();
             bool includeOptCode = GetOptionSetCodeIsChecked(doc);
             bool includeOptName = GetOptionSetNameIsChecked(doc);
-            string exportFile = comparisonExportServices.GetFullNameOfComparisonExportFile(bifm, includeOptCode, includeOptName, path);
-            return exportFile;
+            return comparisonExportServices.GetFullNameOfComparisonExportFile(bifm, includeOptCode, includeOptName, path);
         }
         /// <summary>
         /// Refreshes the BIM Import Files (i.e. comparison files) after a change such as deleting.
@@ -752,15 +747,14 @@ namespace ZENRERO.Revit.External_Event_Handlers
             Logger.LogDebug(MethodBase.GetCurrentMethod()!.DeclaringType!.Name + "." + MethodBase.GetCurrentMethod()!.Name);
             vDeltaComparison.ComparisonGroups = new ObservableCollection<LocalComparisonGroupModel>();
 
-            string garberenOptions = "";
-            string garberenPath = "";
+            string lotSpecFolder = "";
             if(_doc is not null && !String.IsNullOrWhiteSpace(_doc.PathName))
             {
                 if(_doc.IsModelInCloud)
                 {
                     try
                     {
-                        garberenPath = LotSpecCommon.LotSpecCommon.GetRootPathWhenCloudModel(_doc);
+                        lotSpecFolder = LotSpecCommon.LotSpecCommon.GetRootPathWhenCloudModel(_doc);
                     }
                     catch (System.Exception ex)
                     {
@@ -772,13 +766,13 @@ namespace ZENRERO.Revit.External_Event_Handlers
                 {
                     string pathNameLS = _doc.PathName;
                     FileInfo fileInfoLS = new FileInfo(pathNameLS);
-                    garberenPath = fileInfoLS.DirectoryName;
+                    lotSpecFolder = fileInfoLS.DirectoryName;
                 }
             }
-            garberenOptions = Path.Combine(garberenPath, "lotspec.xml");
+            string lotSpecXmlPath = Path.Combine(lotSpecFolder, "lotspec.xml");
 
             ObservableCollection<OptSel> optSelModels = new ObservableCollection<OptSel>();
-            ObservableCollection<OptSel>? tempOptSelModels = LotSpecCommon.LotSpecCommon.GetLotSpecOptions(garberenOptions);
+            ObservableCollection<OptSel>? tempOptSelModels = LotSpecCommon.LotSpecCommon.GetLotSpecOptions(lotSpecXmlPath);
 
             if(tempOptSelModels != null)
                 optSelModels = new ObservableCollection<OptSel>(tempOptSelModels);
@@ -813,7 +807,7 @@ namespace ZENRERO.Revit.External_Event_Handlers
                         lcgm.OptionName = entity.Get<string>(MySchemas.ComparisonGroupSchema().GetField("ComparisonGroupOptionName"));
                         string optSetCode = entity.Get<string>(MySchemas.ComparisonGroupSchema().GetField("ComparisonGroupLSOptSetCode"));
                         lcgm.LevelNum = entity.Get<int>(MySchemas.ComparisonGroupSchema().GetField("ComparisonGroupLevelNumber"));
-                        lcgm.OptionSets = LotSpecCommon.LotSpecCommon.GetLotSpecOptionSets(garberenOptions);
+                        lcgm.OptionSets = LotSpecCommon.LotSpecCommon.GetLotSpecOptionSets(lotSpecXmlPath);
                         foreach (OptSet optset in lcgm.OptionSets)
                         {
                             if (optset.Code == optSetCode)
@@ -909,8 +903,7 @@ namespace ZENRERO.Revit.External_Event_Handlers
         {
             Logger.LogDebug(MethodBase.GetCurrentMethod()!.DeclaringType!.Name + "." + MethodBase.GetCurrentMethod()!.Name);
 
-            var qPendingBimImports = GetPendingBimImports(_typeId, vDeltaComparison.AssetName, vDeltaComparison.AssetCode, vDeltaComparison.AssetId);
-            return qPendingBimImports;
+            return GetPendingBimImports(_typeId, vDeltaComparison.AssetName, vDeltaComparison.AssetCode, vDeltaComparison.AssetId);
         }
         /// <summary>
         /// Defaults to true when the naming entity or the "Option Set Code" entry is absent. If
@@ -1067,7 +1060,6 @@ namespace ZENRERO.Revit.External_Event_Handlers
 
             int bimImportId = BIMImportManager.InsertBIMImport(typeId, assetTypeId, sourceId, assetId, _bifm.ImportFile.FileName, System.DateTime.Now.ToShortDateString() + " " + System.DateTime.Now.ToShortTimeString(), strSourceTypeId);
             int bimImportConfigId = 0;
-            int bimImportOptionId = 0;
             foreach (SharedBIMImportConfig config in _bifm.ImportFile.BIMImport.Configs)
             {
                 bimImportConfigId = BIMImportConfigManager.InsertBIMImportConfig(bimImportId, config.Name, config.Code, config.Description);
@@ -1083,7 +1075,7 @@ namespace ZENRERO.Revit.External_Event_Handlers
                         if (!option.Any())
                             continue;
 
-                        bimImportOptionId = BIMImportOptionManager.InsertBIMImportOption(bimImportId, configOption.Name, configOption.Abbreviation, configOption.Code, configOption.Condition, bimImportConfigId, "0", "");
+                        BIMImportOptionManager.InsertBIMImportOption(bimImportId, configOption.Name, configOption.Abbreviation, configOption.Code, configOption.Condition, bimImportConfigId, "0", "");
                     }
                 }
             }
@@ -1095,7 +1087,7 @@ namespace ZENRERO.Revit.External_Event_Handlers
                 {
                     foreach (SharedBIMImportProductElementIds sbiei in product.ElementIds)
                     {
-                        int productElementIds = BIMImportProductElementIdsManager.InsertBIMImportElementIds(productId, sbiei.Value);
+                        BIMImportProductElementIdsManager.InsertBIMImportElementIds(productId, sbiei.Value);
                     }
                 }
             }
@@ -1131,9 +1123,8 @@ namespace ZENRERO.Revit.External_Event_Handlers
             {
                 if (option.Code == cg.Option.Code)
                 {
-                    SharedBIMImportOption tempOption = option;
-                    tempOption.Condition = cg.Condition;
-                    deltaBIFM.ImportFile.BIMImport.Options.Add(tempOption);
+                    option.Condition = cg.Condition;
+                    deltaBIFM.ImportFile.BIMImport.Options.Add(option);
                     break;
                 }
             }
@@ -1154,7 +1145,7 @@ namespace ZENRERO.Revit.External_Event_Handlers
             List<SharedBIMImportProduct> tempParentProducts = new List<SharedBIMImportProduct>();               
             Logger.LogDebug(MethodBase.GetCurrentMethod()!.DeclaringType!.Name + "." + MethodBase.GetCurrentMethod()!.Name);
             var sharedProducts = from clcgm
-                                   in _checkedCompGroups.Cast<LocalComparisonGroupModel>()
+                                   in _checkedCompGroups
                                  where clcgm.LevelNum + 1 == _compGroup.LevelNum &&
                                  clcgm.Id == _compGroup.CompareToId
                                  select clcgm;

@@ -42,7 +42,6 @@ namespace ZENRERO.Revit.External_Event_Handlers
             try
             {           
 
-                UIApplication uiapp = app.ActiveUIDocument.Application;
                 UIDocument uidoc = app.ActiveUIDocument;
                 Document doc = uidoc.Document;
 
@@ -269,7 +268,6 @@ namespace ZENRERO.Revit.External_Event_Handlers
 
             if (connectionString != "")
             {
-                connectionString = "Data Source=" + Properties.Settings.Default.SQLiteDbDirectory;
                     DataTable dbCategories = ComponentsManager.GetComponents();
                     // With no component rows, Categories keeps its previous contents instead of
                     // being emptied.
@@ -277,8 +275,6 @@ namespace ZENRERO.Revit.External_Event_Handlers
                 {
                     List<Component> componentsFound = new List<Component>();
                     List<Component> componentsNotFound = new List<Component>();
-                    string[] catNames = new string[dbCategories.Rows.Count];
-                    int catCount = 0;
                     foreach (DataRow catDr in dbCategories.Rows)
                     {
                         Component tmpC = new Component(catDr);
@@ -301,9 +297,6 @@ namespace ZENRERO.Revit.External_Event_Handlers
                             componentsFound.Add(tmpC);
                         else
                             componentsNotFound.Add(tmpC);
-
-                        catNames[catCount] = tmpC.Name;
-                        catCount++;
                     }
                     // The view gets copies of the components, so editing items in the view does
                     // not change the objects built here.
@@ -332,9 +325,9 @@ namespace ZENRERO.Revit.External_Event_Handlers
                     }
                     // The placeholder group has the default Id. Only conditions whose group list
                     // includes a group with that Id can match it.
-                    ConditionGroup unnasignedConditionGroup = new ConditionGroup();
-                    unnasignedConditionGroup.AlternateName = "Unassigned";
-                    allConditionGroups.Add(unnasignedConditionGroup);
+                    ConditionGroup unassignedConditionGroup = new ConditionGroup();
+                    unassignedConditionGroup.AlternateName = "Unassigned";
+                    allConditionGroups.Add(unassignedConditionGroup);
 
                     foreach (DataRow condDr in dbConditions.Rows)
                     {
@@ -345,7 +338,7 @@ namespace ZENRERO.Revit.External_Event_Handlers
                         // check against conditionGroups keeps each group from being added twice.
                         foreach (ConditionGroup tempcg in allConditionGroups)
                         {
-                            var cgs = cond.ConditionGroups.Cast<ConditionGroup>().Where(tmpCG => tempcg.Id == tmpCG.Id);
+                            var cgs = cond.ConditionGroups.Where(tmpCG => tempcg.Id == tmpCG.Id);
 
                             if (cgs.Count() > 0)
                             {
@@ -523,7 +516,6 @@ namespace ZENRERO.Revit.External_Event_Handlers
             }
             #endregion
 
-            DateTime end = DateTime.Now;
             vExport.ElemCollector = elemCollector;
         }
         /// <summary>
@@ -532,10 +524,9 @@ namespace ZENRERO.Revit.External_Event_Handlers
         /// </summary>
         private void DoExport(FolderSelectDialog fsd, out string path, out string fileName, Document _doc)
         {
-            string _path = "";
             fileName = "";
 
-            _path = fsd.FileName;
+            string _path = fsd.FileName;
             ElementCollector elemCollector = vExport.ElemCollector;
             if (vExport.IsHouseRDOChecked)
             {
@@ -555,8 +546,6 @@ namespace ZENRERO.Revit.External_Event_Handlers
             #endregion
 
             path = _path;
-
-            DateTime end = DateTime.Now;
         }
 
         private void DoExport(Document _doc, int AssetId)
@@ -591,8 +580,6 @@ namespace ZENRERO.Revit.External_Event_Handlers
             {
                 MessageBox.Show("Materials unsuccessfully sent to Pipeline", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
-
-            DateTime end = DateTime.Now;
         }
     }
 }

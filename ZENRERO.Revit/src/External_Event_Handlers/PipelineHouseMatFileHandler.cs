@@ -30,7 +30,6 @@ namespace ZENRERO.Revit.External_Event_Handlers
 
             try
             {
-                UIApplication uiapp = app.ActiveUIDocument.Application;
                 UIDocument uidoc = app.ActiveUIDocument;
                 Document doc = uidoc.Document;
 

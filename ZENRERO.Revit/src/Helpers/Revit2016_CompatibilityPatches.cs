@@ -20,14 +20,14 @@ namespace ZENRERO.Revit.Helpers
         {
             Logger.LogDebug("Revit2016_CompatibilityPatches.SelectionToElems");
             //prepare C# list container
-            List<Element> selectedElemsAsCshpLst = new List<Element>();
+            List<Element> selectedElems = new List<Element>();
             //grab selection as collection of element ids so GetElement() can work
             foreach (ElementId id in uiDoc.Selection.GetElementIds())
             {
                 //insert converted selection
-                selectedElemsAsCshpLst.Add((uiDoc.Document.GetElement(id)));
+                selectedElems.Add((uiDoc.Document.GetElement(id)));
             }
-            return selectedElemsAsCshpLst;
+            return selectedElems;
         }
 
         /// <summary>
@@ -85,12 +85,12 @@ namespace ZENRERO.Revit.Helpers
         internal static ICollection<T> enumerableToCollection<T>(IEnumerable<T> enumerableCollection)
         {
             Logger.LogDebug("Revit2016_CompatibilityPatches.enumerableToCollection");
-            ICollection<T> collectionType = new List<T>();
+            ICollection<T> collection = new List<T>();
             foreach (T item in enumerableCollection)
             {
-                collectionType.Add(item);
+                collection.Add(item);
             }
-            return collectionType;
+            return collection;
         }
     }
 }

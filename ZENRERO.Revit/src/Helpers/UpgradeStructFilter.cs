@@ -34,9 +34,7 @@ namespace ZENRERO.Revit.Helpers
         /// </summary>
         public static bool PerformUpgrade(string version)
         {
-            bool upgrade_success = false;
-
-            return upgrade_success;
+            return false;
         }
     }
 }

@@ -179,7 +179,7 @@ namespace ZENRERO.Revit.Helpers
                     
                     // Parameters are sorted by definition name so the listing order is stable and
                     // easy to scan.
-                    IOrderedEnumerable<Parameter> list1 = parameterList1.OrderBy<Parameter, string>((Func<Parameter, string>) (p => p.Definition.Name));
+                    IOrderedEnumerable<Parameter> list1 = parameterList1.OrderBy<Parameter, string>(p => p.Definition.Name);
 
                     foreach (Parameter parameter in list1)
                     {
@@ -206,7 +206,7 @@ namespace ZENRERO.Revit.Helpers
                         }
 
                         
-                        var list2 = parameterList2.OrderBy<Parameter, string>((Func<Parameter, string>)(p => p.Definition.Name));
+                        var list2 = parameterList2.OrderBy<Parameter, string>(p => p.Definition.Name);
 
                         foreach (Parameter parameter in list2)
                         {
@@ -230,7 +230,7 @@ namespace ZENRERO.Revit.Helpers
                             }
 
                             
-                            var list3 = parameterList3.OrderBy<Parameter, string>((Func<Parameter, string>)(p => p.Definition.Name));
+                            var list3 = parameterList3.OrderBy<Parameter, string>(p => p.Definition.Name);
 
                             foreach (Parameter parameter in list3)
                             {
@@ -626,8 +626,7 @@ namespace ZENRERO.Revit.Helpers
             }
             if (reference != null)
             {
-                Element element = doc.GetElement(reference.ElementId);
-                return element;
+                return doc.GetElement(reference.ElementId);
             }
             else
                 return null;
@@ -1007,21 +1006,21 @@ namespace ZENRERO.Revit.Helpers
 
                     if (element != null)
                     {
-                        Room room1 = element.Room;
-                        Room room2 = element.FromRoom;
-                        Room room3 = element.ToRoom;
+                        Room room = element.Room;
+                        Room fromRoom = element.FromRoom;
+                        Room toRoom = element.ToRoom;
 
-                        if (room1 != null && !string.IsNullOrEmpty(room1.Name))
-                            return room1;
-                        else if (room2 != null && !string.IsNullOrEmpty(room2.Name))
-                            return room2;
-                        else if (room3 != null && !string.IsNullOrEmpty(room3.Name))
-                            return room3;
+                        if (room != null && !string.IsNullOrEmpty(room.Name))
+                            return room;
+                        else if (fromRoom != null && !string.IsNullOrEmpty(fromRoom.Name))
+                            return fromRoom;
+                        else if (toRoom != null && !string.IsNullOrEmpty(toRoom.Name))
+                            return toRoom;
                         else
-                            return (Room)null;
+                            return null;
                     }
                     else
-                        return (Room)null;
+                        return null;
                 }
                 catch (Exception exn)
                 {
@@ -1041,21 +1040,21 @@ namespace ZENRERO.Revit.Helpers
 
                     if (element != null)
                     {
-                        Room room1 = element.Room;
-                        Room room2 = element.FromRoom;
-                        Room room3 = element.ToRoom;
+                        Room room = element.Room;
+                        Room fromRoom = element.FromRoom;
+                        Room toRoom = element.ToRoom;
 
-                        if (room1 != null && !string.IsNullOrEmpty(room1.Name))
-                            return room1;
-                        else if (room2 != null && !string.IsNullOrEmpty(room2.Name))
-                            return room2;
-                        else if (room3 != null && !string.IsNullOrEmpty(room3.Name))
-                            return room3;
+                        if (room != null && !string.IsNullOrEmpty(room.Name))
+                            return room;
+                        else if (fromRoom != null && !string.IsNullOrEmpty(fromRoom.Name))
+                            return fromRoom;
+                        else if (toRoom != null && !string.IsNullOrEmpty(toRoom.Name))
+                            return toRoom;
                         else
-                            return (Room)null;
+                            return null;
                     }
                     else
-                        return (Room)null;
+                        return null;
                 }
                 catch (Exception exn)
                 {
@@ -1084,10 +1083,10 @@ namespace ZENRERO.Revit.Helpers
                         if (room != null)
                             return room;
                         else
-                            return (Room)null;
+                            return null;
                     }
                     else
-                        return (Room)null;
+                        return null;
                 }
                 catch (Exception exn)
                 {
@@ -1112,10 +1111,10 @@ namespace ZENRERO.Revit.Helpers
                         if (room != null)
                             return room;
                         else
-                            return (Room)null;
+                            return null;
                     }
                     else
-                        return (Room)null;
+                        return null;
                 }
                 catch (Exception exn)
                 {
@@ -1140,10 +1139,10 @@ namespace ZENRERO.Revit.Helpers
                         if (room != null)
                             return room;
                         else
-                            return (Room)null;
+                            return null;
                     }
                     else
-                        return (Room)null;
+                        return null;
                 }
                 catch (Exception exn)
                 {
@@ -1168,10 +1167,10 @@ namespace ZENRERO.Revit.Helpers
                         if (room != null)
                             return room;
                         else
-                            return (Room)null;
+                            return null;
                     }
                     else
-                        return (Room)null;
+                        return null;
                 }
                 catch (Exception exn)
                 {
@@ -1196,10 +1195,10 @@ namespace ZENRERO.Revit.Helpers
                         if (room != null)
                             return room;
                         else
-                            return (Room)null;
+                            return null;
                     }
                     else
-                        return (Room)null;
+                        return null;
                 }
                 catch (Exception exn)
                 {
@@ -1224,10 +1223,10 @@ namespace ZENRERO.Revit.Helpers
                         if (room != null)
                             return room;
                         else
-                            return (Room)null;
+                            return null;
                     }
                     else
-                        return (Room)null;
+                        return null;
                 }
                 catch (Exception exn)
                 {
@@ -1357,8 +1356,8 @@ namespace ZENRERO.Revit.Helpers
                         ForgeTypeId objectEqualsBuiltInParameterGroup = groupTypeId.GetObjectEqualsBuiltInParameterGroupINVALID();
 
                         Utils.ParameterCreation.RawCreateProjectParameterFromExistingSharedParameter(doc.Application, "RoomName", new CategorySet(), objectEqualsBuiltInParameterGroup, true);
-                        bool paramResults = Utils.ParameterCreation.setupSharedParameters(doc);
-                        Definition roomNameParam = Utils.ParameterCreation.RawCreateSharedParameter(doc.Application, "RoomName", "Group", SpecTypeId.String.Text, true);
+                        Utils.ParameterCreation.setupSharedParameters(doc);
+                        Utils.ParameterCreation.RawCreateSharedParameter(doc.Application, "RoomName", "Group", SpecTypeId.String.Text, true);
                         
                         Room associatedRoom = RoomSupport.GetAssociatedRoomForElement(ref elem, doc);
                         Parameter param = elem.GetParameters("RoomName").First<Parameter>();
@@ -1627,9 +1626,7 @@ namespace ZENRERO.Revit.Helpers
 
                 List<BuiltInCategory> wrapper = new List<BuiltInCategory>();
                 foreach (BuiltInCategory item in Enum.GetValues(typeof(BuiltInCategory))) wrapper.Add(item);
-                var list = wrapper.OrderBy(item => item.ToString());
-
-                return list;
+                return wrapper.OrderBy(item => item.ToString());
             }
 
             internal static bool writeToLog(string message)
@@ -1641,9 +1638,9 @@ namespace ZENRERO.Revit.Helpers
                     // The log is appended next to the add-in assembly, so the process needs write
                     // access to that folder.
                     string location = Assembly.GetExecutingAssembly().Location;
-                    string directory = location.Substring(0, location.LastIndexOf("\\")) + "\\log.txt";
+                    string logPath = location.Substring(0, location.LastIndexOf("\\")) + "\\log.txt";
 
-                    System.IO.File.AppendAllText(directory, DateTime.Now.ToString() + "  ---  " + message + Environment.NewLine);
+                    System.IO.File.AppendAllText(logPath, DateTime.Now.ToString() + "  ---  " + message + Environment.NewLine);
 
                     return true;
                 }
@@ -1667,9 +1664,9 @@ namespace ZENRERO.Revit.Helpers
                     try
                     {
                         string location = Assembly.GetExecutingAssembly().Location;
-                        string directory = location.Substring(0, location.LastIndexOf("\\")) + "\\debugger.txt";
+                        string debugLogPath = location.Substring(0, location.LastIndexOf("\\")) + "\\debugger.txt";
 
-                        System.IO.File.AppendAllText(directory, DateTime.Now.ToString() + "  ---  " + message + Environment.NewLine);
+                        System.IO.File.AppendAllText(debugLogPath, DateTime.Now.ToString() + "  ---  " + message + Environment.NewLine);
 
                         return true;
                     }
@@ -1783,8 +1780,7 @@ namespace ZENRERO.Revit.Helpers
                 {
                     // MatchCollection is filled lazily, so a timeout can surface later, when the
                     // caller enumerates or counts the matches.
-                    var matches = regex.Matches(theLookUpValue);
-                    return matches;
+                    return regex.Matches(theLookUpValue);
                 }
                 catch (OperationCanceledException exn)
                 {
@@ -2225,11 +2221,10 @@ namespace ZENRERO.Revit.Helpers
                 Logger.LogDebug("Utils.Conversion.ToSecureString");
 
                 System.Security.SecureString secureString = new System.Security.SecureString();
-                string str = input;
 
-                for (int index = 0; index < str.Length; ++index)
+                for (int index = 0; index < input.Length; ++index)
                 {
-                    char c = str[index];
+                    char c = input[index];
                     secureString.AppendChar(c);
                 }
 
@@ -2840,19 +2835,14 @@ namespace ZENRERO.Revit.Helpers
             {
                 Logger.LogDebug("Utils.LabUtils.GetFirstFamilySymbol");
 
-                FamilySymbol fs
-                  = GetFamilySymbols(doc, bic).FirstElement() as FamilySymbol;
-
-                return fs;
+                return GetFamilySymbols(doc, bic).FirstElement() as FamilySymbol;
             }
 
             private static Category FamilyCategory(Family f)
             {
                 Logger.LogDebug("Utils.LabUtils.FamilyCategory");
 
-                Category cat = f.FamilyCategory;
-
-                return cat;
+                return f.FamilyCategory;
             }
 
             internal static IEnumerable<Family>
@@ -2918,35 +2908,35 @@ namespace ZENRERO.Revit.Helpers
 
                 string familyName = "Single-Flush";
 
-                FilteredElementCollector Familiecollector
+                FilteredElementCollector familyCollector
                   = new FilteredElementCollector(doc);
 
-                Familiecollector.OfClass(typeof(Autodesk.Revit.DB.Family));
+                familyCollector.OfClass(typeof(Autodesk.Revit.DB.Family));
 
                 Autodesk.Revit.DB.Family f
-                  = Familiecollector.First<Element>(
+                  = familyCollector.First<Element>(
                     (Element e) =>
                     {
                         return e.Name.Equals(familyName);
                     })
                     as Autodesk.Revit.DB.Family;
 
-                FilteredElementCollector Symbolcollector
+                FilteredElementCollector symbolCollector
                   = new FilteredElementCollector(doc);
 
                 Autodesk.Revit.DB.FamilySymbolFilter familySymbolFilter = new FamilySymbolFilter(f.Id);
 
-                Symbolcollector = new FilteredElementCollector(doc);
-                Symbolcollector.WherePasses(familySymbolFilter);
+                symbolCollector = new FilteredElementCollector(doc);
+                symbolCollector.WherePasses(familySymbolFilter);
 
                 string s = string.Join("\n",
-                  Symbolcollector.Select<Element, string>((Element e) =>
+                  symbolCollector.Select<Element, string>((Element e) =>
                   {
                       return e.Name;
                   })
                   .ToArray<string>());
 
-                MessageBox.Show(s.ToString(),
+                MessageBox.Show(s,
                   "FamilySymbols of " + familyName);
             }
 
@@ -2971,11 +2961,11 @@ namespace ZENRERO.Revit.Helpers
                 {
                     if (null == levelBottom)
                     {
-                        levelBottom = level as Level;
+                        levelBottom = level;
                     }
                     else if (null == levelTop)
                     {
-                        levelTop = level as Level;
+                        levelTop = level;
                     }
                     else
                     {
@@ -3038,9 +3028,7 @@ namespace ZENRERO.Revit.Helpers
 
                 collector.OfCategory(BuiltInCategory.OST_ProjectInformation);
 
-                Element e = collector.FirstElement();
-
-                return e;
+                return collector.FirstElement();
             }
 
             internal static string GetParameterValue(Parameter param)

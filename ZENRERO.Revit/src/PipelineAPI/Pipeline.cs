@@ -47,7 +47,7 @@ namespace ZENRERO.Revit.PipelineAPI
             {
                 Logger.LogWarning(ex);
                 string errorInfo = "";
-                if (ex.Message.ToString().ToLower() == "invalid user")
+                if (ex.Message.ToLower() == "invalid user")
                 {
                     errorInfo = "InvalidUser";
                 }
@@ -88,8 +88,7 @@ namespace ZENRERO.Revit.PipelineAPI
             internal static ObservableCollection<SharedBIMImportFile> GetBIMImportFiles(string houseId)
         {
             Logger.LogDebug("Pipeline.GetBIMImportFiles", null);
-            ObservableCollection<SharedBIMImportFile> files = new ObservableCollection<SharedBIMImportFile>();
-            files = pipelineService.GetBIMImportFiles(PipelineSitePath, Settings.Default.PipelineSignature, houseId);
+            ObservableCollection<SharedBIMImportFile> files = pipelineService.GetBIMImportFiles(PipelineSitePath, Settings.Default.PipelineSignature, houseId);
             string source = Settings.Default.QtySrc;
             for (int i = files.Count() - 1; i >= 0; i--)
             {
@@ -204,9 +203,7 @@ namespace ZENRERO.Revit.PipelineAPI
         internal static ObservableCollection<SharedStructuralHouseOption> GetStructuralHouseOptions(string houseId)
         {
             Logger.LogDebug("Pipeline.GetStructuralHouseOptions", null);
-            ObservableCollection<SharedStructuralHouseOption> structOptions = new ObservableCollection<SharedStructuralHouseOption>();
-            structOptions = pipelineService.GetStructuralHouseOptions(PipelineSitePath, Settings.Default.PipelineSignature, houseId);
-            return structOptions;
+            return pipelineService.GetStructuralHouseOptions(PipelineSitePath, Settings.Default.PipelineSignature, houseId);
         }
 
         internal static ObservableCollection<SharedJob> GetAllJobsFromPipeline()
@@ -382,8 +379,7 @@ namespace ZENRERO.Revit.PipelineAPI
                 import.Options.Add(opt2);
             }
             import.Products = ConvertProductsToPipeline(_ec);
-            var retVal = SendProductsToPipeline(import);
-            return retVal;
+            return SendProductsToPipeline(import);
         }
         /// <summary>
         /// Create BIM Import to LOCAL Pipeline from scanner
@@ -486,7 +482,7 @@ namespace ZENRERO.Revit.PipelineAPI
                 if (prod.ElementIds.Count > 0)
                     foreach (var eid in prod.ElementIds)
                     {
-                        int elIdRetVal = BIMImportProductElementIdsManager.InsertBIMImportElementIds(BIMImportProductId, eid.Value);
+                        BIMImportProductElementIdsManager.InsertBIMImportElementIds(BIMImportProductId, eid.Value);
 
                     }
             }

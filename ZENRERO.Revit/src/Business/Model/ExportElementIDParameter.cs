@@ -21,8 +21,7 @@ namespace ZENRERO.Revit.Business.Model
             Logger.LogDebug("ExportElementIDParameter.GetParameterValue");
             // Name, elemType and the document are ignored. The element's own id is always
             // returned.
-            string s = e.Id.Value().ToString();
-            return s;
+            return e.Id.Value().ToString();
         }
 
         #region ICloneable Members
@@ -31,8 +30,7 @@ namespace ZENRERO.Revit.Business.Model
         {
             Logger.LogDebug("ExportElementIDParameter.Clone");
             // Name is not copied because the constructor sets it.
-            ExportElementIDParameter o = new ExportElementIDParameter() { Alias = this.Alias };
-            return o;
+            return new ExportElementIDParameter() { Alias = this.Alias };
         }
         #endregion
     }

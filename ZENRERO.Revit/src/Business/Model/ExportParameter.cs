@@ -141,8 +141,7 @@ namespace ZENRERO.Revit.Business.Model
         public virtual object Clone()
         {
             Logger.LogDebug("ExportParameter.Clone");
-            ExportParameter o = new ExportParameter(this.Name) { Alias = this.Alias };
-            return o;
+            return new ExportParameter(this.Name) { Alias = this.Alias };
         }
         #endregion
 

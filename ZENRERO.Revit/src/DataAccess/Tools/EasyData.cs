@@ -63,8 +63,7 @@ namespace ZENRERO.Revit.DataAccess.Tools
             {
                 using (SqliteCommand command = new SqliteCommand(SQL, connection))
                 {
-                    DataTable _DataTable = null;
-                    _DataTable = new DataTable();
+                    DataTable _DataTable = new DataTable();
                     try
                     {                                           
                         connection.Open();
@@ -108,10 +107,9 @@ namespace ZENRERO.Revit.DataAccess.Tools
                     try
                     {
                         connection.Open();
-                        string ReturnValue = null;
                         // The "as" cast yields null for non-text values such as integers, rather
                         // than converting them.
-                        ReturnValue = command.ExecuteScalar() as string;
+                        string ReturnValue = command.ExecuteScalar() as string;
                         return new Tuple<string, Exception>(ReturnValue, null);                        
                     }
                     catch(Exception ex)
@@ -217,8 +215,7 @@ namespace ZENRERO.Revit.DataAccess.Tools
                         // without touching the database.
                         command.Parameters.AddRange(parameters);
                         connection.Open();
-                        int returnvalue = Convert.ToInt32(command.ExecuteScalar());
-                        return returnvalue;
+                        return Convert.ToInt32(command.ExecuteScalar());
                     }
                     catch (Exception ex)
                     {
@@ -248,8 +245,7 @@ namespace ZENRERO.Revit.DataAccess.Tools
                     try
                     {
                         connection.Open();
-                        int returnvalue = Convert.ToInt32(command.ExecuteScalar());
-                        return returnvalue;
+                        return Convert.ToInt32(command.ExecuteScalar());
                     }
                     catch (Exception ex)
                     {
@@ -420,7 +416,7 @@ namespace ZENRERO.Revit.DataAccess.Tools
                         // Success means the statement compiled, which fails for an unknown column
                         // or table; rows are never read. The reader is not disposed explicitly and
                         // is released when the connection closes.
-                        SqliteDataReader sqlReader = command.ExecuteReader();
+                        command.ExecuteReader();
                         return true;
                     }
                     catch (Exception ex)

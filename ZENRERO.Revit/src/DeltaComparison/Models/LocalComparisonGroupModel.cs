@@ -348,9 +348,6 @@ namespace ZENRERO.Revit.DeltaComparison.Models
         /// </summary>
         public LocalComparisonGroupModel()
         {
-            // Repeats the field initializer, so a new group always starts with an empty filtered
-            // list.
-            _filteredOptionSets = new ObservableCollection<LotSpec.Common.Models.OptSet>();
         }
 
         /// <summary>

@@ -112,10 +112,9 @@ namespace ZENRERO.Revit.Helpers.Logging
             // error has been logged. ..."
             string actionPart = string.IsNullOrEmpty(action) ? "" : $" while {action.Trim()}";
 
-            string result = $"An error occurred{actionPart}. " +
-                            "This error has been logged. " +
-                            "Please contact support to initiate further investigation.";
-            return result;
+            return $"An error occurred{actionPart}. " +
+                   "This error has been logged. " +
+                   "Please contact support to initiate further investigation.";
         }
     }
 }

@@ -17,8 +17,7 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess
             Logger.LogDebug("BIMImportConfigManager.GetAll", null);
             try
             {
-                DataTable tbl = EasyDataPL.FillTable("SELECT * FROM BIMImportConfig");
-                return tbl;
+                return EasyDataPL.FillTable("SELECT * FROM BIMImportConfig");
             }
             catch (Exception ex)
             {
@@ -63,8 +62,7 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess
             {
                 string sql = "SELECT * FROM BIMImportConfig WHERE BIMImport_Id = " + BIMImport_Id.ToString();
 
-                DataTable tbl = EasyDataPL.FillTable(sql);
-                return tbl;
+                return EasyDataPL.FillTable(sql);
             }
             catch (Exception ex)
             {
@@ -88,8 +86,7 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess
             {
                 string sql = "INSERT INTO BIMImportConfig (BIMImport_Id, BIMImportConfig_Name, BIMImportConfig_Code, BIMImportConfig_Description) " +
                         "VALUES ('" + BIMImportId.ToString() + "', '" + Formatting.ReplaceApos(Name ?? "") + "', '" + Formatting.ReplaceApos(Code ?? "") + "', '" + Formatting.ReplaceApos(Description ?? "") + "'); SELECT last_insert_rowid()";
-                int retVal = EasyDataPL.InsertPrimaryReturn(sql);
-                return retVal;
+                return EasyDataPL.InsertPrimaryReturn(sql);
             }
             catch (Exception ex)
 
@@ -115,8 +112,7 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess
             {
                 string sql = "UPDATE BIMImportConfig SET BIMImport_Id = '" + BIMImportId.ToString() + "', BIMImportConfig_Name = '" + Formatting.ReplaceApos(Name) + "', BIMImportConfig_Code = '" + Formatting.ReplaceApos(Code) + "', BIMImportConfig_Description = '" + Formatting.ReplaceApos(Description) + "' " +
                              "WHERE BIMImportConfig_Id = " + Id.ToString();
-                int retVal = EasyDataPL.Update(sql);
-                return retVal;
+                return EasyDataPL.Update(sql);
 
             }
             catch (Exception ex)
@@ -139,8 +135,7 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess
             Logger.LogDebug("BIMImportConfigManager.DeleteBIMImportConfig", null);
             try
             {
-                int retVal = EasyDataPL.Delete("DELETE FROM BIMImportConfig WHERE BIMImportConfig_Id = " + Id.ToString());
-                return retVal;
+                return EasyDataPL.Delete("DELETE FROM BIMImportConfig WHERE BIMImportConfig_Id = " + Id.ToString());
             }
             catch (Exception ex)
             {

@@ -17,11 +17,7 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess
             Logger.LogDebug("BIMImportManager.GetAll");
             try
             {
-                DataTable dt;
-
-                dt = EasyDataPL.FillTable("SELECT * FROM BIMImport");
-
-                return dt;
+                return EasyDataPL.FillTable("SELECT * FROM BIMImport");
             }
             catch (Exception ex)
             {
@@ -39,8 +35,8 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess
             {
                 // Returns null both when no row matches and when the query throws, so callers must
                 // check for null. Only the first row is returned.
-                string m_Expression = "SELECT * FROM BIMImport WHERE BIMImport_Id = " + BIMImport_Id.ToString();
-                DataTable dt = EasyDataPL.FillTable(m_Expression);
+                string query = "SELECT * FROM BIMImport WHERE BIMImport_Id = " + BIMImport_Id.ToString();
+                DataTable dt = EasyDataPL.FillTable(query);
                 if (dt.Rows.Count < 1)
                     return null;
                 else
@@ -60,8 +56,8 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess
             {
                 // A house id is matched against BIMImport_AssetId, so only imports whose asset is
                 // that house are returned.
-                string m_Expression = "SELECT * FROM BIMImport WHERE BIMImport_AssetId = " + House_Id.ToString();
-                return EasyDataPL.FillTable(m_Expression);
+                string query = "SELECT * FROM BIMImport WHERE BIMImport_AssetId = " + House_Id.ToString();
+                return EasyDataPL.FillTable(query);
             }
             catch (Exception ex)
             {
@@ -75,8 +71,8 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess
             Logger.LogDebug("BIMImportManager.GetBIMImportsByImportType");
             try
             {
-                string m_Expression = "SELECT * FROM BIMImport WHERE BIMImportType_Id = " + Type_Id.ToString();
-                return EasyDataPL.FillTable(m_Expression);
+                string query = "SELECT * FROM BIMImport WHERE BIMImportType_Id = " + Type_Id.ToString();
+                return EasyDataPL.FillTable(query);
             }
             catch (Exception ex)
             {
@@ -92,7 +88,7 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess
             {
                 // The trailing "SELECT last_insert_rowid()" runs in the same command, so the new
                 // BIMImport_Id comes back from this call. 0 means the insert threw.
-                string m_Expression = "INSERT INTO BIMImport " +
+                string query = "INSERT INTO BIMImport " +
                     "(BIMImportAssetType_Id, BIMImportSourceType_Id, BIMImportType_Id, BIMImport_AssetId, BIMImport_Name, BIMImport_ImportDate, SourceTypes_Id) " +
                     "VALUES ('" +
                     AssetTypeId.ToString() + "', '" +
@@ -103,7 +99,7 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess
                     ZENRERO.Revit.Helpers.Utils.Formatting.ReplaceApos(ImportDate) + "', '" +
                     ZENRERO.Revit.Helpers.Utils.Formatting.ReplaceApos(SourceTypesId) + "'); " + "SELECT last_insert_rowid()";
 
-                return EasyDataPL.InsertPrimaryReturn(m_Expression);
+                return EasyDataPL.InsertPrimaryReturn(query);
             }
             catch (Exception ex)
             {
@@ -119,7 +115,7 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess
             {
                 // Every column is overwritten, so callers must pass the current values of fields
                 // they do not mean to change.
-                string m_Expression = "UPDATE BIMImport SET BIMImportAssetType_Id = '" + AssetTypeId.ToString() +
+                string query = "UPDATE BIMImport SET BIMImportAssetType_Id = '" + AssetTypeId.ToString() +
                     "', BIMImportSourceType_Id = '" + SourceTypeId.ToString() +
                     "', BIMImportType_Id = '" + TypeId.ToString() +
                     "', BIMImport_AssetId = '" + AssetId.ToString() +
@@ -129,7 +125,7 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess
                     "'" +
                     " WHERE BIMImport_Id = " + Id.ToString();
 
-                return EasyDataPL.Update(m_Expression);
+                return EasyDataPL.Update(query);
             }
             catch (Exception ex)
             {
@@ -152,29 +148,29 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess
                 {
                     // The count returned by each child delete is not checked; the loop continues
                     // whatever it reports.
-                    int i = BIMImportProductManager.DeleteBIMImportProduct(Convert.ToInt32(row["BIMImportProduct_Id"]));
+                    BIMImportProductManager.DeleteBIMImportProduct(Convert.ToInt32(row["BIMImportProduct_Id"]));
                 }
 
                 DataTable BIMImportConfigs = BIMImportConfigManager.GetBIMImportConfigByImportId(Id);
                 foreach (DataRow row in BIMImportConfigs.Rows)
                 {
-                    int i = BIMImportConfigManager.DeleteBIMImportConfig(Convert.ToInt32(row["BIMImportConfig_Id"]));
+                    BIMImportConfigManager.DeleteBIMImportConfig(Convert.ToInt32(row["BIMImportConfig_Id"]));
                 }
 
                 DataTable BIMImportOptions = BIMImportOptionManager.GetBIMImportOptionByImportId(Id);
                 foreach (DataRow row in BIMImportOptions.Rows)
                 {
-                    int i = BIMImportOptionManager.DeleteBIMImportOption(Convert.ToInt32(row["BIMImportOption_Id"]));
+                    BIMImportOptionManager.DeleteBIMImportOption(Convert.ToInt32(row["BIMImportOption_Id"]));
                 }
 
                 DataTable reviews = BIMImportReviewManager.GetByImportId(Id);
                 foreach (DataRow row in reviews.Rows)
                 {
-                    int i = BIMImportReviewManager.Delete(Convert.ToInt32(row["BIMImportReview_Id"]));
+                    BIMImportReviewManager.Delete(Convert.ToInt32(row["BIMImportReview_Id"]));
                 }
 
-                string m_Expression = "DELETE FROM BIMImport WHERE BIMImport_Id = " + Id.ToString();
-                return EasyDataPL.Delete(m_Expression);
+                string query = "DELETE FROM BIMImport WHERE BIMImport_Id = " + Id.ToString();
+                return EasyDataPL.Delete(query);
             }
             catch (Exception ex)
             {

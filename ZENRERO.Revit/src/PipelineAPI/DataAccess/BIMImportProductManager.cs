@@ -152,7 +152,7 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess
             {
                 // The count of removed element ids is not used. A failure here is logged inside
                 // that call and does not stop the product delete.
-                int result2 = BIMImportProductElementIdsManager.DeleteBIMImportElementIdsByProductId(Id);
+                BIMImportProductElementIdsManager.DeleteBIMImportElementIdsByProductId(Id);
 
                 var query = "DELETE FROM BIMImportProduct WHERE BIMImportProduct_Id = " + Id.ToString();
 

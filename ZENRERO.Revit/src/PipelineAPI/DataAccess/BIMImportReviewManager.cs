@@ -106,8 +106,7 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess
                 // An empty result makes Rows[0] throw; the catch turns that into a logged warning
                 // and a null return, so callers get null both for "no record" and for a query
                 // failure.
-                DataRow row = dtResults.Rows[0];
-                return row;
+                return dtResults.Rows[0];
             }
             catch (System.Exception er)
             {

@@ -49,7 +49,6 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess.Tools
 
             // Reset to 1 because FindBaseOptSets only counts upward from the value it is given.
             baseOptSetOptCount = 1;
-            var qBaseOptSets = new List<OptSet>();
             var baseOpt = new OptSel(false);
             var baseOptSet = new OptSet();
             var baseOpts = new List<OptSel>();
@@ -71,7 +70,7 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess.Tools
             var maxOptsPerOptSet = GetMaxOptsPerOptSet();
 
             bool found;
-            qBaseOptSets = FindBaseOptSets(ref baseOptSetOptCount, maxOptsPerOptSet, out found);
+            var qBaseOptSets = FindBaseOptSets(ref baseOptSetOptCount, maxOptsPerOptSet, out found);
             if (!found) return CompGroups;
 
             // A default option is looked up only when the base sets hold exactly one option each.
@@ -132,7 +131,7 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess.Tools
                 // A ref parameter cannot be captured by a lambda, so the current count is copied
                 // into a local before the Where.
                 int currentOptSetOptCount = baseOptSetOptCount;
-                qBaseOptSets = OptSets.Cast<OptSet>()
+                qBaseOptSets = OptSets
                                       .Where(os => os.OptSels.Count == currentOptSetOptCount)
                                       .ToList();
                 if (qBaseOptSets.Count > 0)
@@ -338,7 +337,7 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess.Tools
             // 2 and 4 options but none of 3, the 4-option sets are never placed.
             while (boolCheckForElevs)
             {
-                var qElevPlusOpts = OptSets.Cast<OptSet>()
+                var qElevPlusOpts = OptSets
                                            .Where(os => os.OptSels.Count == levelNum)
                                            .ToList();
                 if (qElevPlusOpts.Count > 0)
@@ -405,7 +404,7 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess.Tools
             // group. The loop ends at the first size with no such sets.
             while (boolCheckForElevs)
             {
-                var qElevPlusOpts2nd = OptSets.Cast<OptSet>()
+                var qElevPlusOpts2nd = OptSets
                                               .Where(os => os.OptSels.Count == levelNum + 1)
                                               .ToList();
                 var qElevOpts = qElevPlusOpts2nd.Where(a => !CompGroups.Any(x => x.OptSet.Name == a.Name))
@@ -480,7 +479,7 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess.Tools
             {
                 // Only groups that share an OptionName with another group get a condition, which
                 // tells them apart.
-                var cgmCheck = CompGroups.Cast<ComparisonGroupModel>()
+                var cgmCheck = CompGroups
                                          .Where(tempCGM => tempCGM.OptionName == cgm.OptionName);
                 if (cgmCheck.Count() > 1)
                 {
@@ -489,7 +488,7 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess.Tools
                         // The condition is the code of a base set's first option found in this
                         // group's set. When the set holds options of several base sets, each match
                         // saves the group again, and the last match sets the final condition.
-                        var optSelChecks = cgm.OptSet.OptSels.Cast<OptSel>()
+                        var optSelChecks = cgm.OptSet.OptSels
                                                             .Where(optsel => qBaseOptSet.OptSels[0].Code == optsel.Code)
                                                             .ToList();
                         if (optSelChecks.Count > 0)
@@ -540,7 +539,7 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess.Tools
             int levelNum = 2;
             while (boolCheckForElevs)
             {
-                var qElevPlusOpts = OptSets.Cast<OptSet>()
+                var qElevPlusOpts = OptSets
                                             .Where(os => os.OptSels.Count == levelNum)
                                             .ToList();
                 if (qElevPlusOpts.Count > 0)
@@ -574,13 +573,13 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess.Tools
             // Same rule as SetConditionsForCompGroups, without flagging.
             foreach (var cgm in CompGroups)
             {
-                var cgmCheck = CompGroups.Cast<ComparisonGroupModel>()
+                var cgmCheck = CompGroups
                                          .Where(tempCGM => tempCGM.OptionName == cgm.OptionName);
                 if (cgmCheck.Count() > 1)
                 {
                     foreach (OptSet qBaseOptSet in qBaseOptSets)
                     {
-                        var optSelChecks = cgm.OptSet.OptSels.Cast<OptSel>()
+                        var optSelChecks = cgm.OptSet.OptSels
                                                             .Where(optsel => qBaseOptSet.OptSels[0].Code == optsel.Code)
                                                             .ToList();
                         if (optSelChecks.Count > 0)
@@ -699,11 +698,9 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess.Tools
             // see flagged groups.
             _parentCGM.SubComparisonGroups.Add(newCGM);
 
-            string newId;
             if (!newCGM.IsOptionUserAttention)
             {
-                newId = Pipeline.SetHouseComparisonGroupToPipeline(newCGM);
-                newCGM.Id = newId;
+                newCGM.Id = Pipeline.SetHouseComparisonGroupToPipeline(newCGM);
                 newCGM.IsChecked = true;
             }
 
@@ -772,7 +769,7 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess.Tools
             // GetOption returns false. If none qualifies, the group is flagged below.
             foreach (var opt in newCGM.PipelineOptions)
             {
-                var qOptName = newCGM.OptSet.OptSels.Cast<OptSel>()
+                var qOptName = newCGM.OptSet.OptSels
                                     .Where(os => os.Code == opt.Name);
                 if (qOptName.Count() > 0)
                 {
@@ -796,11 +793,9 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess.Tools
             newCGM.IsChecked = false;
             _parentCGM.SubComparisonGroups.Add(newCGM);
 
-            string newId;
             if (!newCGM.IsOptionUserAttention)
             {
-                newId = Pipeline.SetHouseComparisonGroupToPipeline(newCGM);
-                newCGM.Id = newId;
+                newCGM.Id = Pipeline.SetHouseComparisonGroupToPipeline(newCGM);
                 newCGM.IsChecked = true;
             }
 
@@ -958,8 +953,7 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess.Tools
 
             // Top-level groups are always saved, unlike sub-groups, which are skipped when
             // flagged.
-            string newId = Pipeline.SetHouseComparisonGroupToPipeline(topLevelCGM);
-            topLevelCGM.Id = newId;
+            topLevelCGM.Id = Pipeline.SetHouseComparisonGroupToPipeline(topLevelCGM);
             topLevelCGM.IsChecked = true;
 
             // Marks the set that was passed in, which may be a different object from the matched
@@ -1049,8 +1043,7 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess.Tools
             topLevelCGM.IsChecked = false;
             topLevelCGM.OptionName = baseOpt.Code;
 
-            string newId = Pipeline.SetHouseComparisonGroupToPipeline(topLevelCGM);
-            topLevelCGM.Id = newId;
+            topLevelCGM.Id = Pipeline.SetHouseComparisonGroupToPipeline(topLevelCGM);
             topLevelCGM.IsChecked = true;
 
             return topLevelCGM;

@@ -112,8 +112,7 @@ namespace ZENRERO.Revit.PipelineAPI.DataAccess.Tools
                     try
                     {
                         connection.Open();
-                        int returnvalue = Convert.ToInt32(command.ExecuteScalar());
-                        return returnvalue;
+                        return Convert.ToInt32(command.ExecuteScalar());
                     }
                     catch (Exception ex)
                     {
