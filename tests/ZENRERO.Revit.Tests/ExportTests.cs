@@ -145,6 +145,16 @@ namespace ZENRERO.Revit.Tests
                 Assert.Equal("Wall 1 HR", (string)root.Descendants(ns + "product").First(p => (string)p.Attribute("name") == "Z7W-1 HR").Element(ns + "product_description"));
                 // UpdateHanding ran before the scan.
                 Assert.Equal("LH", doc.GetElement(new ElementId(200)).LookupParameter("Z7 Swing").AsString());
+
+                // Without design options the main-model elements are counted once.
+                foreach (int id in new[] { 102, 103, 60, 61 })
+                {
+                    doc.Delete(new ElementId(id));
+                }
+                stream = new MemoryStream();
+                new ApiCollector().Collect_AsBIMPipelineXML(doc, stream, RevitOptions, false);
+                root = XDocument.Parse(System.Text.Encoding.UTF8.GetString(stream.ToArray()).TrimStart('\uFEFF')).Root;
+                Assert.Equal(new[] { "Z7D-Z7 36x80 2 EA", "Z7M-Z7 Brick 302.5 SF", "Z7W-1 HR 312.5 SF" }, Options(root)["Main Model"].Where(p => p.StartsWith("Z7")));
             }
         }
 

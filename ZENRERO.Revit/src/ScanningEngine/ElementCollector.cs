@@ -548,7 +548,7 @@ namespace ZENRERO.Revit.ScanningEngine
         /// Gathers the elements that sit in design options and prepends them to the list passed in,
         /// returning the new head. When the document has no design options, a single null
         /// placeholder forces one pass with no option restriction, which collects across the whole
-        /// document with no workset filter.
+        /// document with no workset filter; the elements already in the list passed in are left out.
         /// </summary>
         private LL_Elements SetupFilterAndRetrieveQualifyingElements_Options(
             string type, ref Autodesk.Revit.DB.Document _doc,
@@ -571,6 +571,9 @@ namespace ZENRERO.Revit.ScanningEngine
                 DesignOption d = null;
                 designoptions.Add(d);
             }
+            var mainModelIds = new HashSet<long>();
+            for (LL_Elements cursor = LL_Elements; cursor != null; cursor = cursor.link)
+                mainModelIds.Add(cursor.Element.Id.Value);
 
             foreach (DesignOption designoption in designoptions)
             {
@@ -682,6 +685,8 @@ namespace ZENRERO.Revit.ScanningEngine
                     {
                         foreach (Element elem in _elems)
                         {
+                            if (designoption == null && mainModelIds.Contains(elem.Id.Value))
+                                continue;
                             if (LL_Elements != null)
                             {
                                 LL_Elements elements = new LL_Elements(elem);

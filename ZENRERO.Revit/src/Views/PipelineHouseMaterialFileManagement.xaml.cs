@@ -901,11 +901,12 @@ namespace ZENRERO.Revit.Views
                     bifm.ImportFile.BIMImport.ImportSourceType = "API_Call";
                     bifm.ImportFile.BIMImport.ImportType = "As Built";
                     int importId = bifm.ImportFile.BIMImport.Id;
-                    // The upload is sent with Id 0, while the local Id is kept in importId so the
-                    // local copy can still be deleted after a successful send.
+                    // The upload is sent with Id 0, and the local Id is put back after the send so
+                    // the local copy is deleted after a successful send, or after a retry or delete of a failed one.
                     bifm.ImportFile.BIMImport.Id = 0;
 
                     bool isDone = Pipeline.SendProductsToPipeline(bifm.ImportFile.BIMImport);
+                    bifm.ImportFile.BIMImport.Id = importId;
 
                     if (isDone)
                     {
